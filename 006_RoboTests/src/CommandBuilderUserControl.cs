@@ -1,0 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+using Server;
+using Server.GlobalVariables;
+
+namespace RoboTests
+{
+    public partial class CommandBuilderUserControl : UserControl
+    {
+        public CommandBuilderUserControl()
+        {
+            InitializeComponent();
+            DataContext = CommandBuilderViewModel.Instance;
+        }       
+    }
+}
