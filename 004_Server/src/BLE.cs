@@ -1,4 +1,4 @@
-using GlobalVariables;
+using static Server.GlobalVariables;
 using log4net;
 using log4net.Config;
 using Server.Events;

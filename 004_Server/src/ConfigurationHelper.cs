@@ -1,7 +1,6 @@
 using CsvHelper;
 using CsvHelper.Configuration;
 using CsvHelper.TypeConversion;
-using Ini;
 using log4net.Appender;
 using Server.Events;
 using System.Collections.Generic;

@@ -1,12 +1,9 @@
-using BLE;
 using CsvHelper;
 using Google.Protobuf;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using Server.API;
-using Software_Data;
-using EvnoVex.Files;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,4 +1,5 @@
-using GlobalFunctions;
+using Server.API;
+using static Server.GlobalFunctions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,4 @@
+using Server.API;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Input;
 
-using BLELib.Source;
 using Google.Protobuf;
 using log4net.Appender;
 using Newtonsoft.Json;
@@ -14,9 +13,8 @@ using Prism.Events;
 
 using Server.API;
 using Server.Events;
-using Server.Source;
 
-using Software_Version_Programmer.Utilitys;
+using SW_Version_Programmer;
 using System.Configuration;
 using System.Media;
 using System.Xml.Linq;
@@ -25,9 +23,7 @@ using System.Data.OleDb;
 using System.Data;
 using System.Data.SqlClient;
 using System.Windows.Controls;
-using Atlassian.Jira;
-using Software_Version_Programmer.Source;
-using SharpAESCrypt;
+using SW_Version_Programmer;
 using System.Security.Cryptography;
 
 namespace Server

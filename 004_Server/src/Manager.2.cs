@@ -10,7 +10,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using static Server.GlobalVariables;
-using static Server.GlobalVariables.Menu.Robot_Information;
 
 namespace Server
 {

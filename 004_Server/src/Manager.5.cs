@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace Server
 {
-    using static GlobalVariables;
+    using static Server.GlobalVariables;
 
     public static partial class Manager
     {

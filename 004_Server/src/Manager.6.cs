@@ -1,8 +1,5 @@
-using GlobalVariables.Dialogs_configuration;
-using GlobalVariables.Events;
 using Server.API;
 using Server.Events;
-using Server.Handlers;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

@@ -1,12 +1,9 @@
-using Atlassian.Jira;
 using CsvHelper;
 using log4net.Core;
 using log4net.Repository.Hierarchy;
 using log4net.Util;
 using Server.Events;
 using Server.Properties;
-using Server.Utilities.Remote;
-using SharpAESCrypt;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -531,7 +531,7 @@ namespace Server
         {
             switch (dealer_detail)
             {
-                case DealerDetails.Logo:
+                case DealerDetails.logo_path:
                     var file_name = Path.GetFileName(dealer_logo_path);
                     // The logo is copied into Company Settings only when no file of that name is
                     // there. A different logo with the same file name keeps the old copy.

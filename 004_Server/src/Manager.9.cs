@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Management;
 using Server.Events;
-using Server.Serial;
 using log4net.Appender;
 using Newtonsoft.Json;
 using Server.API;

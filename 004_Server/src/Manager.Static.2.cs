@@ -1,6 +1,5 @@
 using Server.API;
 using Server.Events;
-using SharpAESCrypt;
 using System;
 using System.Collections.Generic;
 using System.IO;

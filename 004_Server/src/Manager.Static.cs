@@ -1,3 +1,4 @@
+using Server.API;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -10,7 +11,7 @@ using Server.Events;
 
 namespace Server
 {
-    using static GlobalVariables;
+    using static Server.GlobalVariables;
 
     public static partial class Manager
     {

@@ -1,3 +1,4 @@
+using Server.API;
 using Server.Events;
 using System;
 using System.Collections.Generic;
@@ -18,7 +19,6 @@ using System.Management;
 using System.Windows;
 using static Server.GlobalVariables;
 using static System.Net.Mime.MediaTypeNames;
-using SharpAESCrypt;
 using static System.Net.WebRequestMethods;
 using static Server.ExcelAPI;
 using System.Runtime;

@@ -4,10 +4,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.IO.Ports;
 
-using GlobalFunctions;
-using GlobalVariables;
-using static GlobalVariables.GlobalVariables;
-using Json;
+using static Server.GlobalFunctions;
+using static Server.GlobalVariables;
+using static Server.GlobalVariables;
 using Server.Events;
 
 namespace Server

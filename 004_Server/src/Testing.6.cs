@@ -1,5 +1,3 @@
-using Server.Utils;
-using Server.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,17 +6,13 @@ using CsvHelper;
 using CsvHelper.Configuration;
 using BLELib;
 
-using Auxiliary;
 using System.Windows.Forms;
 using Server.Events;
 using Prism.Events;
 using System.Windows;
-using Atlassian.Jira;
-using Server.Helper_classes;
 using System.Net.Http;
 using Newtonsoft.Json;
 using EvnoVex;
-using DIM_series;
 
 namespace Server
 {

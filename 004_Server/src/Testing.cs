@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Diagnostics;
-using static GlobalVariables;
+using static Server.GlobalVariables;
 
 namespace Server
 {

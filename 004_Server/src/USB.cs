@@ -5,7 +5,7 @@ using System.Linq;
 using System.Management;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using GlobalVariables;
+using static Server.GlobalVariables;
 
 
 namespace Server

@@ -1,5 +1,5 @@
 using Server.Data_History;
-using Logger;
+using static Server.Logger;
 using static Server.GlobalVariables;
 using System;
 using System.Collections.Generic;
