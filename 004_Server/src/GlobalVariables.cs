@@ -1689,14 +1689,17 @@ namespace Server
 
                 public List<int> Param_ids { get; set; }
 
-                public List<CheckBox> Enabled_params { get; set; }
+                /// <summary>
+                /// The checked state (CheckBox.IsChecked) of each parameter's box, held without WPF.
+                /// </summary>
+                public List<bool?> Enabled_params { get; set; }
 
                 public Param()
                 {
                     Row_number = 0;
                     Debug_type = 0;
                     Param_ids = new List<int>();
-                    Enabled_params = new List<CheckBox>();
+                    Enabled_params = new List<bool?>();
                 }
 
                 /// <summary>
@@ -1765,7 +1768,12 @@ namespace Server
             RC_robot,
             RX_robot,
             RK_robot,
-            RT_robot
+            RT_robot,
+            M051,
+            M051BootLoader,
+            MobyLE,
+            Moby_BL,
+            Moby_BL_2
         }
 
         public class DealerInfoType
@@ -2479,7 +2487,7 @@ namespace Server
             public double? Min_expected_value { get; set; }
             public double? Max_expected_value { get; set; }
             public List<int> Expected_values;
-            public object Result_values { get; set; }
+            public dynamic Result_values { get; set; }
             public ResultAnalizeFunction Analize_function;
             public int Sampling_time;
             public int Sampling_number;
@@ -2579,7 +2587,10 @@ namespace Server
             Ate,
             Docking_station,
             Mulitimeter,
-            Gsm
+            Gsm,
+            Embedded,
+            External_Programmer,
+            Unique_Programmer
         }
 
         [Serializable]
@@ -2614,7 +2625,9 @@ namespace Server
             Auto,
             Single_command,
             Start_from,
-            Ignor_fail
+            Ignor_fail,
+            Trial,
+            None_saved
         }
 
         [Serializable]
@@ -3026,6 +3039,39 @@ namespace Server
             }
         }
 
+        public enum MiscellaneousType
+        {
+            set_ble_debug
+        }
+
+        /// <summary>
+        /// Keys of RobotState.Robot_sensors_state, in the order of the navigation debug values.
+        /// </summary>
+        public enum RobotSensorsStatesMembers
+        {
+            Navigation_trajetory,
+            Navigation_mode,
+            Guided_angle,
+            Navigation_angle,
+            Wheel_speed,
+            Battery_level,
+            Battery_charging,
+            Drive_motor_current,
+            Mow_motor,
+            Orientation_count,
+            Line_count,
+            Crossing_count,
+            Stages,
+            Home_reason,
+            Docking_state
+        }
+
+        public enum EepromParamsType
+        {
+            EEPROM_ADR_BOUNDARY_RECORDER_DIRECTION_BACK,
+            EEPROM_ADR_BOUNDARY_RECORDER_DIRECTION_FRONT
+        }
+
         public static class RobotState
         {
             /// <summary>
@@ -3366,7 +3412,16 @@ namespace Server
             Get_robot_info_details,
             Set_robot_info_details,
             Wait_for_robot,
-            Set_date_time
+            Set_date_time,
+            Pause,
+            Input,
+            Restart_simulation,
+            Test_motors,
+            Sonar_test,
+            Install_coil,
+            Set_clear_dock,
+            Set_clear_heater,
+            Set_clear_grass_detect
         }
 
         public enum ProductionProcedureState

@@ -331,7 +331,7 @@ namespace Server
                 /*Move Text File From Temp To Desired Location And Name On User Computer*/
                 if (File.Exists(Application_local_folder_path + "Temp\\" + Start_application_date_time + ".txt"))
                 {
-                    Move_File(Application_local_folder_path + "Temp\\" + Start_application_date_time + ".txt", file_path + " \\" + file_name + ".txt");
+                    Move_File(Application_local_folder_path + "Temp\\" + Start_application_date_time + ".txt", file_path + " \\" + file_name + ".txt", true);
                     res += "Text File Saved" + Environment.NewLine;
                 }
                 else
@@ -352,7 +352,7 @@ namespace Server
                     }
                     File.AppendAllText(Application_local_folder_path + "Temp\\unfiltered_" + Start_application_date_time + ".txt", filter_params_data);
                     /*Move Text File From Temp To Desired Location And Name On User Computer*/
-                    Move_File(Application_local_folder_path + "Temp\\unfiltered_" + Start_application_date_time + ".txt", file_path + " \\" + "Filtered_" + file_name + ".txt");
+                    Move_File(Application_local_folder_path + "Temp\\unfiltered_" + Start_application_date_time + ".txt", file_path + " \\" + "Filtered_" + file_name + ".txt", true);
                     res += "Unfiltered text File Saved";
                 }
                 else

@@ -257,7 +257,7 @@ namespace Server
                 {
                     is_robot_change = true;
                 }
-                if (!Robot_connection_enable || Robot_Check_connection_time != 2000) Robot_check_connection();
+                if (!Robot_connection_enable || Robot_Check_connection_time != 2000) Robot_check_connection(true);
                 robot_lost_connection = 0;
                 Search_robot_enable = false;
                 if (is_robot_change)
@@ -293,7 +293,7 @@ namespace Server
             App_version = version;
             Set_client_type(client_type);
             Project_id = project_id;
-            Robot_enable_periodic_communication();
+            Robot_enable_periodic_communication(true);
             // Set the pause event to true => resume the thread that is waiting on WaitOne()
             Client_up_pause_event.Set();
             Logger.Log.InfoFormat("{0}:{1}  Version - {2}", App_name, client_type, version);
@@ -589,7 +589,7 @@ namespace Server
             Get_robot_eeprom_parameter_by_index((short)Get_index_of_enum_value("EepromParameterId", "API_EEPROM_PARAM_ID_ENABLE_GSM"), 2);
             Publish(new EepromParameterResponseEvent((short)Get_index_of_enum_value("EepromParameterId", "API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP"), (int)Get_debug_bitmap(), "API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP"));
             Robot_enable_telemetry();                       //enables Robot periodic sampling and sends them as notifications.
-            Robot_check_connection();
+            Robot_check_connection(true);
             Robot_enable_keep_alive(true);          //enables background communication to the connected robot which lasts untill connection is lost.
             Robot_reset_sleep_counter(true);
             Robot_api.Robot_get_telemetry();                //send robot_request_telemetry
@@ -715,7 +715,7 @@ namespace Server
             }
             else
             {
-                Robot_enable_periodic_communication();
+                Robot_enable_periodic_communication(true);
                 if (!Robot_api.Communication_device.Is_open())
                 {
                     try { Robot_api.Communication_device.Open(5, false); }

@@ -299,8 +299,8 @@ namespace Server
                 Robot_api.Communication_device.Close(nameof(Remote_access));
                 Devices[0].Connection_type = ConnectionType.Serial_port;
                 Robot_api.Set_Connection_Type(Devices[0].Connection_type);
-                Robot_enable_keep_alive();
-                Robot_reset_sleep_counter();
+                Robot_enable_keep_alive(true);
+                Robot_reset_sleep_counter(true);
                 Set_robot_type(RobotType.None);
                 Search_robot_enable = true;
             }

@@ -274,12 +274,6 @@ namespace Server
 
             Enable_debug_excel_file(false);
 
-            Connection_handler_thread = new System.Threading.Thread(() => Connection_handler()) { IsBackground = true, Name = "Manager connection thread" };
-            Connection_handler_thread.Start();
-
-            Background_tasks_handler_thread = new System.Threading.Thread(() => Background_tasks_handler()) { IsBackground = true, Name = "Manager Background thread" };
-            Background_tasks_handler_thread.Start();
-
             Client_type = ClientType.Robotools;
             App_name = string.Empty;
             Start_application_date_time = DateTime.Now.ToString("yyyy.MM.dd_HH.mm.ss.ffff");
@@ -364,6 +358,13 @@ namespace Server
             New_translation_keys = new List<TranslationRowType>();
 
             RobotState.Robot_sensors_state = new Dictionary<int, double>();
+
+            // The threads start last, once the events and state they wait on exist.
+            Connection_handler_thread = new System.Threading.Thread(() => Connection_handler()) { IsBackground = true, Name = "Manager connection thread" };
+            Connection_handler_thread.Start();
+
+            Background_tasks_handler_thread = new System.Threading.Thread(() => Background_tasks_handler()) { IsBackground = true, Name = "Manager Background thread" };
+            Background_tasks_handler_thread.Start();
         }
         #endregion constructor
 

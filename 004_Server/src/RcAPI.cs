@@ -3,7 +3,7 @@ using System.Windows;
 
 namespace Server
 {
-	public class RcAPI : RobotAPI
+	public partial class RcAPI : RobotAPI
 	{
 		// ========================================================================================
 		//                                      Constants

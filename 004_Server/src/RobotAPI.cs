@@ -13,7 +13,7 @@ namespace Server
     /// <summary>
     /// Base class for Robot API
     /// </summary>
-    public abstract class RobotAPI : DeviceTypeAPI, Interfaces.IRobotAPI
+    public abstract partial class RobotAPI : DeviceTypeAPI, Interfaces.IRobotAPI
     {
 
         public Thread incoming_communication_buffer_handler_thread;   // Handle the incoming comm messages

@@ -231,7 +231,7 @@ namespace Server
                         {
                             // Published on the calling thread so the cancel result reaches
                             // subscribers before the end message is sent.
-                            Manager.Publish(new TestResultEvent(Current_test, string.Empty, string.Empty, GlobalVariables.DialogsUserButton.Ok, GlobalVariables.DialogsUserButton.Cancel, false, false), Multithreaded: false);
+                            Manager.Publish(new TestResultEvent(Current_test, string.Empty, string.Empty, GlobalVariables.DialogsUserButton.Ok, GlobalVariables.DialogsUserButton.Cancel, false, false), new_task: false);
                         }
                         break;
                 }
@@ -248,7 +248,7 @@ namespace Server
                     // The MMI tree and result detail are updated only for a top-level test; a
                     // sub-test reports through its parent.
                     Update_test_tree(Current_test.Current_command, false);
-                    Manager.Publish(new UpdateTestResultEvent(Current_test, Current_test.Current_command, Current_test.Current_command.Current_param, Is_sub_test), Multithreaded: true);
+                    Manager.Publish(new UpdateTestResultEvent(Current_test, Current_test.Current_command, Current_test.Current_command.Current_param, Is_sub_test), new_task: true);
                 }
                 #endregion
             }
@@ -339,7 +339,7 @@ namespace Server
                 // earlier fail reason.
                 Current_test.Test_state = GlobalVariables.TestState.Finish_Fail;
                 Current_test.Test_fail_reason = "Save to Priority Failed, Fail reason: " + Set_robot_info_details[1].Split('=')[1];
-                Manager.Publish(new UserMessageEvent("Save test result", "Save to Priority Failed.", null), Multithreaded: false);
+                Manager.Publish(new UserMessageEvent("Save test result", "Save to Priority Failed.", null), new_task: false);
             }
 
             return Save_erp_result;

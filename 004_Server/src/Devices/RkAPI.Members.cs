@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+
+namespace Server
+{
+    /// <summary>
+    /// RK robot: constructor, the nested enums Manager looks up by name, and the state of the BIT,
+    /// SD card and remote control commands.
+    /// </summary>
+    public partial class RkAPI
+    {
+        // Telemetry field numbers reused by the commands: the tilt state field is sent as the packet
+        // id of a BIT start, the drive left speed field (30) as the UART packet type.
+        private const byte API_MSG_TYPE_RK_TELEMETRY_TILT_STATE = 12;
+        private const byte API_MSG_TYPE_RK_TELEMETRY_DRIVE_LEFT_SPEED = 30;
+
+        public enum BitType { Normal = 1, Failure = 2, Final_test = 3 }
+        public enum RobotCalibration { calibrate_wire = 1, calibrate_bumper = 2, calibrate_tilt = 3 }
+        public enum TelemetryIndex { battery_voltage, battery_state, mainboard_temperature, drive_left_speed, drive_right_speed, mow_left_speed, mow_right_speed, tilt_state }
+        public enum FakeButtonPressType { button_ok = 1, button_stop = 2, button_stop_cancel = 3 }
+        public enum ExternalDataType { current_date_and_time = 1 }
+        public enum MiscellaneousEepromParameterType { eeprom_param_number = 0 }
+        public enum MiscellaneousType
+        {
+            eeprom_param_id_number = 1, connector_communication_keep_alive = 2, reset_sleep_counter = 3, final_test_beep = 4, audio_test = 5,
+            bluetooth_device_name = 6, bluetooth_mainboard_serial_number = 7, sd_card_manage = 8,
+        }
+        public enum EepromStringId { API_EEPROM_STRING_ID_BOARD_VERSION = 0, API_EEPROM_STRING_ID_ROBOT_SERIAL_NUMBER = 1, API_EEPROM_STRING_ID_MAINBOARD_SERIAL_NUMBER = 2 }
+        /// <summary>The logs are ten consecutive ids from each *_LOG_* base (twenty for RUN_TIME_LOG_DAYS_COUNTER).</summary>
+        public enum EepromParameterId
+        {
+            API_EEPROM_PARAM_ID_SOFTWARE_VERSION = 0,
+            API_EEPROM_PARAM_ID_ROBOT_MODEL_ID = 1,
+            API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP = 2,
+            API_EEPROM_PARAM_ID_ENABLE_GSM = 3,
+            ROBOT_RK_EEPROM_PARAMETER_ID_OPERATION_LOG_DAYS_COUNTER = 10,
+            ROBOT_RK_EEPROM_PARAMETER_ID_DAYS_COUNTER = 20,
+            ROBOT_RK_EEPROM_PARAMETER_ID_OPERATION_LOG_MOWING_DECK_LEVEL = 30,
+            ROBOT_RK_EEPROM_PARAMETER_ID_OPERATION_LOG_OPERATION_TIME = 40,
+            ROBOT_RK_EEPROM_PARAMETER_ID_OPERATION_LOG_BATTERY_BASE_VOLTAGE = 50,
+            ROBOT_RK_EEPROM_PARAMETER_ID_OPERATION_LOG_OPERATION_STOP_REASON = 60,
+            ROBOT_RK_EEPROM_PARAMETER_ID_OPERATION_LOG_ZONES_LIST = 70,
+            ROBOT_RK_EEPROM_PARAMETER_ID_RUN_TIME_LOG_DAYS_COUNTER = 80,
+            ROBOT_RK_EEPROM_PARAMETER_ID_RUN_TIME_LOG_TIME = 100,
+            ROBOT_RK_EEPROM_PARAMETER_ID_RUN_TIME_LOG_BATTERY_VOLTAGE = 110,
+            ROBOT_RK_EEPROM_PARAMETER_ID_RUN_TIME_LOG_OPERATION_TIME = 120,
+        }
+
+        public int Last_bit_user_message;
+        public int Last_bit_state;
+        public int Bit_result_recive_counter;
+        public Stopwatch Bit_result_recived_timer = new Stopwatch();
+        public GlobalVariables.SdCardCommand Sd_card_command;
+        public string Selected_file_name;
+        public bool Sd_card_proccess_end;
+        private readonly Stopwatch stop_watch = new Stopwatch();
+        private int remote_control_interval;
+
+        public RkAPI(GlobalVariables.ConnectionType connection_type, string com_port = null)
+            : base(connection_type, GlobalVariables.DeviceType.Robot, GlobalVariables.RobotType.RK_robot, com_port)
+        {
+            Fill_response_info(typeof(ApiMessageId));
+        }
+    }
+}

@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Server
+{
+    /// <summary>
+    /// Features only some robot types have (RK: built-in tests, calibrations, SD card, debug stream).
+    /// The defaults here are for robots that lack them: nothing is sent and nothing is reported.
+    /// </summary>
+    public abstract partial class RobotAPI
+    {
+        public virtual Dictionary<int, bool> Get_calibrations_state()
+        {
+            return new Dictionary<int, bool>();
+        }
+
+        public virtual bool Robot_start_bit(byte bit_type, string bit_name, Dictionary<int, string> params_to_change = null, bool wait_for_ack = false, int max_waiting_time = 1000, int max_retry = 3)
+        {
+            return false;
+        }
+
+        public virtual bool Robot_start_bit(byte bit_type, int bit_id, Dictionary<int, string> params_to_change = null, bool wait_for_ack = false, int max_waiting_time = 1000, int max_retry = 10)
+        {
+            return false;
+        }
+
+        public virtual void Get_sd_card_files_name() { }
+
+        public virtual void Get_sd_card_files_content(List<string> files_name) { }
+
+        public virtual void Delete_sd_card_file(List<string> files_name) { }
+
+        public virtual void debug_enable_disable(bool enable) { }
+
+        /// <summary>
+        /// Asks the robot for its ROM CRC; the reply lands in Response_info[rom_memory_test].
+        /// </summary>
+        public virtual bool Robot_get_rom_crc(bool wait_for_response = false, int max_waiting_time = 500)
+        {
+            Get_rom_crc_reset_event.Reset();
+            Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_api_message_id("rom_memory_test", GlobalVariables.DeviceType.Robot)), 5);
+            return !wait_for_response || Get_rom_crc_reset_event.WaitOne(max_waiting_time);
+        }
+
+        /// <summary>
+        /// One command per member of the robot type's nested ApiMessageId enum, without parameters.
+        /// </summary>
+        public override List<GlobalVariables.ApiMessageCommandType> Build_api_messages()
+        {
+            return System.Enum.GetValues(System.Type.GetType(GetType().FullName + "+ApiMessageId")).Cast<object>()
+                .Select(message => new GlobalVariables.ApiMessageCommandType(message.ToString(), (int)message, null, null)).ToList();
+        }
+
+        /// <summary>
+        /// Stores the 16-bit data words of a reply (from byte 6 up to the checksum) as the parameters
+        /// of Response_info[message_id], for devices whose replies are plain lists of values.
+        /// </summary>
+        protected void Store_packet_words(byte[] incoming_packet, int message_id)
+        {
+            for (int i = 0; 6 + i * 2 + 1 < incoming_packet[1] - 1; i++)
+                Response_info[message_id].api_parameters[i].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 6 + i * 2);
+        }
+
+        /// <summary>
+        /// One response slot per API message id of the robot type (replies are stored at Response_info[id]).
+        /// </summary>
+        protected void Fill_response_info(System.Type api_message_id_enum)
+        {
+            for (int i = 0; i <= System.Enum.GetValues(api_message_id_enum).Cast<int>().Max(); i++)
+                Response_info.Add(new GlobalVariables.ResponseInfoType() { api_message_id = i });
+        }
+    }
+}
