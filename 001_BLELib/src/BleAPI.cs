@@ -9,7 +9,6 @@ using Windows.Devices.Enumeration;
 using Windows.Storage.Streams;
 using Windows.Devices.Bluetooth.Advertisement;
 using Windows.Devices.Bluetooth.GenericAttributeProfile;
-using Windows.UI.Xaml.Input;
 
 namespace BLELib
 {   
@@ -276,6 +275,7 @@ namespace BLELib
             if (_rx != null)
                 statusRx = await _rx.WriteClientCharacteristicConfigurationDescriptorAsync(
                     GattClientCharacteristicConfigurationDescriptorValue.None);
+            _disconnected.Set();
         }
 
         ~BleAPI()

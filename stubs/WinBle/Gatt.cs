@@ -1,0 +1,115 @@
+// Stand-in for Windows.Devices.Bluetooth.GenericAttributeProfile: the robot service of a BLE_DATA
+// peripheral (see Radio.cs), whose TX characteristic echoes each write as an RX notification.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Windows.Devices.Bluetooth;
+using Windows.Foundation;
+using Windows.Storage.Streams;
+
+namespace Windows.Devices.Bluetooth.GenericAttributeProfile
+{
+    public enum GattCommunicationStatus { Success, Unreachable, ProtocolError, AccessDenied }
+
+    public enum GattClientCharacteristicConfigurationDescriptorValue { None, Notify, Indicate }
+
+    public sealed class GattSession
+    {
+        public ushort MaxPduSize { get; internal set; }
+    }
+
+    public sealed class GattDeviceServicesResult
+    {
+        internal GattDeviceServicesResult(GattCommunicationStatus status, IReadOnlyList<GattDeviceService> services)
+        {
+            Status = status;
+            Services = services;
+        }
+
+        public GattCommunicationStatus Status { get; }
+        public IReadOnlyList<GattDeviceService> Services { get; }
+    }
+
+    public sealed class GattCharacteristicsResult
+    {
+        internal GattCharacteristicsResult(GattCommunicationStatus status, IReadOnlyList<GattCharacteristic> characteristics)
+        {
+            Status = status;
+            Characteristics = characteristics;
+        }
+
+        public GattCommunicationStatus Status { get; }
+        public IReadOnlyList<GattCharacteristic> Characteristics { get; }
+    }
+
+    public sealed class GattWriteResult
+    {
+        internal GattWriteResult(GattCommunicationStatus status) { Status = status; }
+
+        public GattCommunicationStatus Status { get; }
+    }
+
+    public sealed class GattValueChangedEventArgs
+    {
+        internal GattValueChangedEventArgs(IBuffer value) { CharacteristicValue = value; }
+
+        public IBuffer CharacteristicValue { get; }
+    }
+
+    public sealed class GattDeviceService : IDisposable
+    {
+        private readonly Peripheral peripheral;
+        private readonly List<GattCharacteristic> characteristics;
+
+        internal GattDeviceService(Peripheral p)
+        {
+            peripheral = p;
+            Session = new GattSession { MaxPduSize = p.Mtu };
+            var rx = new GattCharacteristic(p, Radio.Rx, null);
+            characteristics = new List<GattCharacteristic> { new GattCharacteristic(p, Radio.Auth, null), new GattCharacteristic(p, Radio.Tx, rx), rx };
+        }
+
+        public Guid Uuid => Radio.Service;
+        public GattSession Session { get; }
+
+        public Task<GattCharacteristicsResult> GetCharacteristicsForUuidAsync(Guid characteristicUuid, BluetoothCacheMode cacheMode) =>
+            Task.FromResult(new GattCharacteristicsResult(Radio.Status(peripheral), characteristics.Where(c => c.Uuid == characteristicUuid).ToList()));
+
+        public void Dispose() { }
+    }
+
+    public sealed class GattCharacteristic
+    {
+        private readonly Peripheral peripheral;
+        private readonly GattCharacteristic echo;
+        private GattClientCharacteristicConfigurationDescriptorValue configuration;
+
+        internal GattCharacteristic(Peripheral p, Guid uuid, GattCharacteristic echo)
+        {
+            peripheral = p;
+            Uuid = uuid;
+            this.echo = echo;
+        }
+
+        public Guid Uuid { get; }
+        public event TypedEventHandler<GattCharacteristic, GattValueChangedEventArgs> ValueChanged;
+
+        public Task<GattCommunicationStatus> WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue clientCharacteristicConfigurationDescriptorValue)
+        {
+            GattCommunicationStatus status = Radio.Status(peripheral);
+            if (status == GattCommunicationStatus.Success)
+                configuration = clientCharacteristicConfigurationDescriptorValue;
+            return Task.FromResult(status);
+        }
+
+        /// <summary>A write to TX is notified on RX, before the write's answer, while RX notifications are on.</summary>
+        public Task<GattWriteResult> WriteValueWithResultAsync(IBuffer value)
+        {
+            GattCommunicationStatus status = Radio.Status(peripheral);
+            if (status == GattCommunicationStatus.Success && echo != null && echo.configuration != GattClientCharacteristicConfigurationDescriptorValue.None)
+                echo.ValueChanged?.Invoke(echo, new GattValueChangedEventArgs(new ByteBuffer(((ByteBuffer)value).Bytes)));
+            return Task.FromResult(new GattWriteResult(status));
+        }
+    }
+}
