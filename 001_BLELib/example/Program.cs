@@ -16,16 +16,16 @@ namespace BleExample
         static int Main(string[] args)
         {
             BleAPI ble_api = BleAPI.Instance;
-            var found = new ManualResetEvent(false);
             var received = new List<byte>();
-            ble_api.DeviceAdded += devices => found.Set();
+            ble_api.DeviceAdded += devices => { };
             ble_api.DeviceRemoved += devices => { };
             ble_api.DataReceived += (sender, data) => { lock (received) received.AddRange(data); };
             ble_api.Start();
 
-            // Gives the other advertisements a moment after the first device is found.
-            if (found.WaitOne(10000))
-                Thread.Sleep(1000);
+            // Waits up to 10 s for a first device, then gives the other advertisements a moment.
+            for (int i = 0; i < 100 && ble_api.GetDiscoveredCount() == 0; i++)
+                Thread.Sleep(100);
+            Thread.Sleep(1000);
             List<BleAPI.DeviceInfo> devices = ble_api.GetDiscovered().OrderByDescending(o => o.rssi).ToList();
             Console.WriteLine("Found " + devices.Count + " device(s):");
             devices.ForEach(d => Console.WriteLine("  " + d));
