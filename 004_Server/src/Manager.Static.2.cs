@@ -180,7 +180,7 @@ namespace Server
                 case GlobalVariables.DeviceType.Ate:
                     return "Server.AteAPI";
                 case GlobalVariables.DeviceType.Docking_station:
-                    return "Server.DockingStationApi";
+                    return "Server.DockingStationAPI";
                 case GlobalVariables.DeviceType.Gsm:
                     // Gsm has no API class and falls through to the empty result.
                     break;

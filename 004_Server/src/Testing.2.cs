@@ -448,13 +448,13 @@ namespace Server
                                                 Get_response = true;
                                             // On a failed check, Get_response remains true from
                                             // above and Programming_result stays empty.
-                                            if (Software_updates_event.Check_Fail == true)
+                                            if (Software_updates_event.Is_error == true)
                                             {
                                             }
                                             else if (Software_updates_event.Have_update == true)
                                             {
                                                 Manager.Publish(Production_procedure_test_event, false);
-                                                Programming_result = await Manager.Robot_programming(Current_test.Robot_type, "", Software_updates_event.Version_name, null, false);
+                                                Programming_result = await Manager.Robot_programming(Current_test.Robot_type, "", Software_updates_event.Software_version_path, null, false);
                                                 // The port is reopened and the robot is waited on
                                                 // for up to 60 s because programming resets the
                                                 // robot. Periodic communication is then turned off.

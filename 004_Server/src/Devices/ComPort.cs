@@ -19,8 +19,10 @@ namespace Server
         private const int RK_BAUDRATE = 115200;
         private const int DEFAULT_BAUDRATE = 19200;
         private const int TEST_RIG_BAUDRATE = 9600;
+        private const int READ_TIMEOUT = 100;
 
         protected SerialPort Serial_port;
+        private Thread reader_thread;
         private static readonly List<string> locked_comports = new List<string>();
 
         public ComPort(AutoResetEvent incoming_byte_auto_reset_event)
@@ -29,27 +31,30 @@ namespace Server
             Robot_get_configuration_wait_time = ROBOT_GET_CONFIGURATION_WAIT_TIME;
             Incomming_buffer = new byte[COM_INCOMING_BUFFER_BYTES_NUMBER_MAX];
             Communication_port = this;
-            Serial_port = new SerialPort() { BaudRate = DEFAULT_BAUDRATE };
-            Serial_port.DataReceived += Data_received_handler;
+            Serial_port = new SerialPort() { BaudRate = DEFAULT_BAUDRATE, ReadTimeout = READ_TIMEOUT };
         }
 
-        void Data_received_handler(object sender, SerialDataReceivedEventArgs e)
+        /// <summary>
+        /// Reads the port while it is open (Mono raises no DataReceived event, so a thread reads).
+        /// </summary>
+        void Reader()
         {
-            try
+            var data = new byte[COM_INCOMING_BUFFER_BYTES_NUMBER_MAX];
+            while (Serial_port.IsOpen)
             {
-                while (Serial_port.IsOpen && Serial_port.BytesToRead > 0)
+                try
                 {
-                    Incomming_buffer[Receive_buffer_cyclic_index] = (byte)Serial_port.ReadByte();
-                    Receive_buffer_cyclic_index = (Receive_buffer_cyclic_index + 1) % COM_INCOMING_BUFFER_BYTES_NUMBER_MAX;
-                    if (!Software_programmer_mode)
-                        Incoming_byte_auto_reset_event?.Set();
-                    else
-                        Incoming_byte_software_programmer_auto_reset_event.Set();
+                    int count = Serial_port.Read(data, 0, data.Length);
+                    for (int i = 0; i < count; i++)
+                        Store_incoming_byte(data[i]);
                 }
-            }
-            catch (Exception ex)
-            {
-                Manager.Catch_exception(ex);
+                catch (TimeoutException) { }
+                catch (Exception) when (!Serial_port.IsOpen) { }
+                catch (Exception ex) when (!(ex is ThreadAbortException))
+                {
+                    Manager.Catch_exception(ex);
+                    Thread.Sleep(READ_TIMEOUT);
+                }
             }
         }
 
@@ -88,9 +93,18 @@ namespace Server
                     Thread.Sleep(100);
                 }
             }
-            if (!Serial_port.IsOpen && send_user_message)
-                Manager.Show_user_message("Open Comport", "Unable to open " + Serial_port.PortName);
-            return Serial_port.IsOpen;
+            if (!Serial_port.IsOpen)
+            {
+                if (send_user_message)
+                    Manager.Show_user_message("Open Comport", "Unable to open " + Serial_port.PortName);
+                return false;
+            }
+            if (reader_thread == null || !reader_thread.IsAlive)
+            {
+                reader_thread = new Thread(Reader) { IsBackground = true, Name = "ComPort reader " + Serial_port.PortName };
+                reader_thread.Start();
+            }
+            return true;
         }
 
         public override bool Try_open()

@@ -45,6 +45,20 @@ namespace Server
         public virtual int Get_baudrate() { return 0; }
         public virtual void Add_new_locked_comport(string port_name) { }
 
+        /// <summary>
+        /// Puts a received byte into the cyclic buffer (overwriting the oldest when it wraps) and wakes
+        /// the current reader.
+        /// </summary>
+        protected void Store_incoming_byte(byte incoming_byte)
+        {
+            Incomming_buffer[Receive_buffer_cyclic_index] = incoming_byte;
+            Receive_buffer_cyclic_index = (Receive_buffer_cyclic_index + 1) % COM_INCOMING_BUFFER_BYTES_NUMBER_MAX;
+            if (!Software_programmer_mode)
+                Incoming_byte_auto_reset_event?.Set();
+            else
+                Incoming_byte_software_programmer_auto_reset_event.Set();
+        }
+
         public List<string> Get_ports_name()
         {
             return Ports_name;

@@ -97,14 +97,7 @@ namespace Server
             try
             {
                 foreach (byte incoming_byte in http_client.GetByteArrayAsync(Session_url("read")).Result)
-                {
-                    Incomming_buffer[Receive_buffer_cyclic_index] = incoming_byte;
-                    Receive_buffer_cyclic_index = (Receive_buffer_cyclic_index + 1) % COM_INCOMING_BUFFER_BYTES_NUMBER_MAX;
-                    if (!Software_programmer_mode)
-                        Incoming_byte_auto_reset_event?.Set();
-                    else
-                        Incoming_byte_software_programmer_auto_reset_event.Set();
-                }
+                    Store_incoming_byte(incoming_byte);
             }
             catch (Exception ex)
             {

@@ -61,5 +61,11 @@ namespace Server
         {
             Fill_response_info(typeof(ApiMessageId));
         }
+
+        /// <summary>The telemetry reply is one 16-bit word per TelemetryIndex member.</summary>
+        public override void Analyze_incoming_telemetry_message(byte[] incoming_packet, int message_size, int packet_type, int message_id, int indication_byte_1, int indication_byte_2)
+        {
+            Store_packet_words(incoming_packet, message_id);
+        }
     }
 }

@@ -9,11 +9,36 @@ using static Server.GlobalVariables;
 namespace Server
 {
     /// <summary>
-    /// The automatic test equipment (ATE) of the production line: a serial rig speaking the robot
-    /// protocol. It lays out a test garden (wire loop), drives the robot's wheels, switches pistons,
-    /// relays and LEDs, and reports its parameters in the telemetry reply.
+    /// A production rig on a serial port that speaks the robot protocol and reports its parameters as
+    /// the 16-bit words of its telemetry reply.
     /// </summary>
-    public class AteAPI : RobotAPI
+    public abstract class TestRigAPI : RobotAPI
+    {
+        protected TestRigAPI(ConnectionType connection_type, DeviceType device_type, System.Type api_message_id_enum, string com_port)
+            : base(connection_type, device_type, RobotType.None, com_port)
+        {
+            Fill_response_info(api_message_id_enum);
+        }
+
+        /// <summary>Requests the telemetry reply; its values land in Response_info[Telemetry].</summary>
+        protected bool Get_parameters()
+        {
+            Api_params_returned.Reset();
+            Robot_get_telemetry();
+            return Api_params_returned.WaitOne(Manager.LONG_TIME_FOR_ROBOT_RESPONSE);
+        }
+
+        public override void Analyze_incoming_telemetry_message(byte[] incoming_packet, int message_size, int packet_type, int message_id, int indication_byte_1, int indication_byte_2)
+        {
+            Store_packet_words(incoming_packet, message_id);
+        }
+    }
+
+    /// <summary>
+    /// The automatic test equipment (ATE) of the production line. It lays out a test garden (wire loop), drives the robot's wheels, switches pistons,
+    /// relays and LEDs.
+    /// </summary>
+    public class AteAPI : TestRigAPI
     {
         public enum ApiMessageId { Telemetry = 2, Acknowledge = 4, Robot_configuration = 15, Miscellaneous = 22, drive_motor = 24 }
         public enum MiscellaneousType { Ate_config_garden = 1, Switch_pneumatic_pistons, Set_configuration_port_input_output, Set_port_enable_disable, Switch_high_amper_relay, Switch_output_relay, Set_leds, Garden_direct }
@@ -25,10 +50,7 @@ namespace Server
         public enum HighAmperRelays { Charge, Battery, Motors }
         public enum OutputRealys { Output_1, Output_2, Output_3, Output_4 }
 
-        public AteAPI(ConnectionType connection_type, string com_port = null) : base(connection_type, DeviceType.Ate, RobotType.None, com_port)
-        {
-            Fill_response_info(typeof(ApiMessageId));
-        }
+        public AteAPI(ConnectionType connection_type, string com_port = null) : base(connection_type, DeviceType.Ate, typeof(ApiMessageId), com_port) { }
 
         bool Send(MiscellaneousType type, params byte[] parameters)
         {
@@ -58,51 +80,26 @@ namespace Server
             return !wait_for_ack || Wait_for_acknowledge(max_waiting_time);
         }
 
-        /// <summary>Requests the telemetry reply; its values land in Response_info[Telemetry].</summary>
-        public bool Get_ate_parameters()
-        {
-            Api_params_returned.Reset();
-            Robot_get_telemetry();
-            return Api_params_returned.WaitOne(Manager.LONG_TIME_FOR_ROBOT_RESPONSE);
-        }
-
-        public override void Analyze_incoming_telemetry_message(byte[] incoming_packet, int message_size, int packet_type, int message_id, int indication_byte_1, int indication_byte_2)
-        {
-            Store_packet_words(incoming_packet, message_id);
-        }
+        public bool Get_ate_parameters() { return Get_parameters(); }
     }
 
     /// <summary>
-    /// Docking station under test: a serial device speaking the robot protocol. It sends the
-    /// perimeter wire signal chosen by Set_signal_type and reports its parameters in telemetry.
+    /// Docking station under test: it sends the perimeter wire signal chosen by Set_signal_type.
     /// </summary>
-    public class DockingStationAPI : RobotAPI
+    public class DockingStationAPI : TestRigAPI
     {
         public enum ApiMessageId { Telemetry = 2, Acknowledge = 4, Robot_configuration = 15, Miscellaneous = 22 }
         public enum MiscellaneousType { Set_signal_type = 1 }
         public enum WireSignalType { Off, Main_zone, Zone_a, Zone_b }
 
-        public DockingStationAPI(ConnectionType connection_type, string com_port = null) : base(connection_type, DeviceType.Docking_station, RobotType.None, com_port)
-        {
-            Fill_response_info(typeof(ApiMessageId));
-        }
+        public DockingStationAPI(ConnectionType connection_type, string com_port = null) : base(connection_type, DeviceType.Docking_station, typeof(ApiMessageId), com_port) { }
 
         public bool Set_signal_type(WireSignalType wires_signal)
         {
             return Robot_send_miscellaneous((int)MiscellaneousType.Set_signal_type, new List<byte> { (byte)wires_signal }, true, Manager.SHORT_TIME_FOR_ROBOT_RESPONSE);
         }
 
-        public bool Get_docking_station_parameters()
-        {
-            Api_params_returned.Reset();
-            Robot_get_telemetry();
-            return Api_params_returned.WaitOne(Manager.LONG_TIME_FOR_ROBOT_RESPONSE);
-        }
-
-        public override void Analyze_incoming_telemetry_message(byte[] incoming_packet, int message_size, int packet_type, int message_id, int indication_byte_1, int indication_byte_2)
-        {
-            Store_packet_words(incoming_packet, message_id);
-        }
+        public bool Get_docking_station_parameters() { return Get_parameters(); }
     }
 
     /// <summary>

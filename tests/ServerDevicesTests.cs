@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Server;
+using Xunit;
+using static Server.GlobalVariables;
+
+namespace Tests
+{
+    /// <summary>Server group 3: device classes and transports (USB over the WMI stand-in).</summary>
+    public class ServerDevicesTests
+    {
+        const string Ports = "{4d36e978-e325-11ce-bfc1-08002be10318}";
+
+        static string Row(string caption, string guid = Ports) => $"{{'Caption':'{caption}','ClassGuid':'{guid}'}}";
+
+        [Fact]
+        public void Usb_lists_the_STMicro_serial_ports_and_rescans_when_a_device_arrives()
+        {
+            string file = Path.Combine(Run.NewFolder(), "wmi.json");
+            string rows = Row("STMicroelectronics Virtual COM Port (COM7)") + "," + Row("Communications Port (COM1)") + "," + Row("STMicro DFU (COM8)", "{other}");
+            File.WriteAllText(file, "{'Win32_PnPEntity':[" + rows + "]}");
+            Environment.SetEnvironmentVariable("WMI_DATA", file);
+
+            var usb = new Usb(new AutoResetEvent(false));
+            Assert.Equal(new[] { "COM7" }, usb.Get_ports_name());
+
+            File.WriteAllText(file, "{'Win32_PnPEntity':[" + rows + "," + Row("STMicroelectronics Virtual COM Port (COM9)") + "]}");
+            for (int i = 0; i < 50 && usb.Get_ports_name().Count < 2; i++)
+                Thread.Sleep(100);
+            Assert.Equal(new[] { "COM7", "COM9" }, usb.Get_ports_name());
+        }
+
+        [Fact]
+        public void Every_device_class_is_created_without_hardware_and_lists_its_api_messages()
+        {
+            var messages = Manager.Get_api_messges();
+
+            Assert.Contains(messages[DeviceType.Robot, RobotType.RK_robot], m => m.Name == "Bit" && m.Api_message_id == 3);
+            Assert.Contains(messages[DeviceType.Robot, RobotType.RT_robot], m => m.Name == "Robot_configuration" && m.Api_message_id == 15);
+            Assert.Contains(messages[DeviceType.Ate, RobotType.None], m => m.Name == "drive_motor");
+            Assert.Equal(new[] { 1, 2 }, messages[DeviceType.Mulitimeter, RobotType.None].Select(m => m.Api_message_id));
+            Assert.Equal(4, Manager.Get_enum_as_dictionary(DeviceType.Docking_station, RobotType.None, "WireSignalType").Count);
+        }
+    }
+}
