@@ -104,7 +104,7 @@ namespace SW_Version_Programmer
 		}
 
 		// Communication check sum.
-		private byte Communication_check_sum(byte[] packet, int length)
+		internal byte Communication_check_sum(byte[] packet, int length)
 		{
 			try
 			{
