@@ -461,11 +461,11 @@ namespace Server
             {
                 for (int i = 0; i < 10; i++)
                 {
-                    if (Set_robot_eeprom_param((uint)GlobalVariables.EepromParamsType.EEPROM_ADR_BOUNDARY_RECORDER_DIRECTION_BACK, 0, true, 1500)) break;
+                    if (Set_robot_eeprom_param((int)GlobalVariables.EepromParamsType.EEPROM_ADR_BOUNDARY_RECORDER_DIRECTION_BACK, 0, true, 1500)) break;
                 }
                 for (int i = 0; i < 10; i++)
                 {
-                    if (Set_robot_eeprom_param((uint)GlobalVariables.EepromParamsType.EEPROM_ADR_BOUNDARY_RECORDER_DIRECTION_FRONT, 0, true, 1500)) break;
+                    if (Set_robot_eeprom_param((int)GlobalVariables.EepromParamsType.EEPROM_ADR_BOUNDARY_RECORDER_DIRECTION_FRONT, 0, true, 1500)) break;
                 }
             }
         }

@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Server;
+using Server.Events;
+using Xunit;
+using static Server.GlobalVariables;
+
+namespace Tests
+{
+    /// <summary>Server group 1 (core): robot settings files of Manager, the complex strings of test commands.</summary>
+    public class ServerCoreTests
+    {
+        [Fact]
+        public void Robot_settings_saved_to_a_file_are_listed_and_loaded_back()
+        {
+            string folder = Run.NewFolder();
+            Directory.CreateDirectory(Path.Combine(folder, "User Settings"));
+            Manager.Application_local_folder_path = folder + Path.DirectorySeparatorChar;
+            Manager.Robot_info.Robot_serial_number = "RK0042";
+            User_settings_dictionary = new List<UserSettingType> { new UserSettingType(12, "Mow height", 35), new UserSettingType(40, "Rain delay", -1) };
+            Assert.True(Manager.Save_robot_setting());
+
+            KeyValuePair<string, string> saved = Assert.Single(Manager.Get_robot_settings_List());
+            Assert.True(DateTime.TryParseExact(saved.Key, "yyyy.MM.dd_HH.mm.ss", null, System.Globalization.DateTimeStyles.None, out _));
+            Assert.Equal(new[] { "12,Mow height,35", "40,Rain delay,-1" }, File.ReadAllLines(saved.Value));
+
+            var results = new System.Collections.Concurrent.BlockingCollection<LoadSettingsResultEvent>();
+            EventHandler<BaseEventArgs> subscriber = (sender, e) => { if (e is LoadSettingsResultEvent r) results.Add(r); };
+            Publisher.Instance.Raise_custom_event += subscriber;
+            try
+            {
+                // No robot is connected here, so the first parameter gets no acknowledge in its three tries.
+                Manager.Load_robot_settings();
+                Assert.True(results.TryTake(out LoadSettingsResultEvent result, 10000));
+                Assert.False(result.Success);
+            }
+            finally { Publisher.Instance.Raise_custom_event -= subscriber; }
+        }
+
+        [Fact]
+        public void Complex_string_lists_ranges_and_doubled_minus_signs()
+        {
+            List<DBComplexStringParse> list = GlobalFunctions.Convert_db_complex_string_to_list("{0:5}{3,7:20,21}{1-3:4,5,--6}");
+            Assert.Equal(new[] { "0:5", "3,7:20,21", "1,2,3:4,5,-6" }, list.Select(p => string.Join(",", p.range1) + ":" + string.Join(",", p.range2)));
+            Assert.Equal("{0:5}{3,7:20,21}{1,2,3:4,5,-6}", GlobalFunctions.Convert_db_complex_list_to_string(list));
+        }
+    }
+}
