@@ -15,6 +15,8 @@ namespace Tests
         [Fact]
         public void Robot_settings_saved_to_a_file_are_listed_and_loaded_back()
         {
+            // An RK robot on a serial port that is not there: nothing will acknowledge what Manager sends.
+            Manager.Add_new_device(DeviceType.Robot, ConnectionType.Serial_port, RobotType.RK_robot, "COM99");
             string folder = Run.NewFolder();
             Directory.CreateDirectory(Path.Combine(folder, "User Settings"));
             Manager.Application_local_folder_path = folder + Path.DirectorySeparatorChar;
@@ -26,15 +28,16 @@ namespace Tests
             Assert.True(DateTime.TryParseExact(saved.Key, "yyyy.MM.dd_HH.mm.ss", null, System.Globalization.DateTimeStyles.None, out _));
             Assert.Equal(new[] { "12,Mow height,35", "40,Rain delay,-1" }, File.ReadAllLines(saved.Value));
 
-            var results = new System.Collections.Concurrent.BlockingCollection<LoadSettingsResultEvent>();
-            EventHandler<BaseEventArgs> subscriber = (sender, e) => { if (e is LoadSettingsResultEvent r) results.Add(r); };
+            var failures = new System.Collections.Concurrent.BlockingCollection<LoadSettingsResultEvent>();
+            EventHandler<BaseEventArgs> subscriber = (sender, e) => { if (e is LoadSettingsResultEvent r && !r.Success) failures.Add(r); };
             Publisher.Instance.Raise_custom_event += subscriber;
             try
             {
-                // No robot is connected here, so the first parameter gets no acknowledge in its three tries.
+                // The newest file is loaded: its first parameter goes out three times, unanswered, and the load fails.
+                var watch = System.Diagnostics.Stopwatch.StartNew();
                 Manager.Load_robot_settings();
-                Assert.True(results.TryTake(out LoadSettingsResultEvent result, 10000));
-                Assert.False(result.Success);
+                Assert.True(failures.TryTake(out _, 10000));
+                Assert.InRange(watch.ElapsedMilliseconds, 3000, 10000);
             }
             finally { Publisher.Instance.Raise_custom_event -= subscriber; }
         }

@@ -12,17 +12,18 @@ namespace Tests
         [Fact]
         public void Published_event_reaches_subscriber_at_once_or_on_a_new_task()
         {
+            var now = new LoadSettingsResultEvent(true);
+            var later = new SendFeedbackResponseEvent(false, "offline");
             var received = new System.Collections.Concurrent.BlockingCollection<BaseEventArgs>();
-            EventHandler<BaseEventArgs> subscriber = (sender, e) => received.Add(e);
+            // Manager's own threads publish too; only the two events sent here are kept.
+            EventHandler<BaseEventArgs> subscriber = (sender, e) => { if (e == now || e == later) received.Add(e); };
             Publisher.Instance.Raise_custom_event += subscriber;
             try
             {
-                var now = new LoadSettingsResultEvent(true);
                 Manager.Publish(now, false);
                 Assert.True(received.TryTake(out BaseEventArgs got, 0));
                 Assert.Same(now, got);
 
-                var later = new SendFeedbackResponseEvent(false, "offline");
                 Manager.Publish(later, new_task: true);
                 Assert.True(received.TryTake(out got, 5000));
                 Assert.Same(later, got);

@@ -1773,7 +1773,9 @@ namespace Server
             M051BootLoader,
             MobyLE,
             Moby_BL,
-            Moby_BL_2
+            Moby_BL_2,
+            RS232,
+            Gapper_1
         }
 
         public class DealerInfoType
@@ -2121,7 +2123,17 @@ namespace Server
             Api,
             Save_configuration_parameter,
             Read_configuration_parameter,
-            Production_procedures
+            Production_procedures,
+            If_bit_set,
+            Wait_for_bit,
+            If_bit_clear,
+            Wait_for_pass_fail,
+            QUIT_ALL,
+            GO_TO_COMMAND,
+            GO_TO_COMMAND_BASED_ON_BOOL,
+            DELAY_IN_MS,
+            ADD_LOOP,
+            BEGIN_COUNTER
         }
 
         [Serializable]
@@ -2444,7 +2456,9 @@ namespace Server
             Max_value,
             Avg_value,
             Delta,
-            Added_value
+            Added_value,
+            Larger_than_min,
+            Smaller_than_max
         }
 
         public enum TestRestAnalizeFunctions
@@ -2577,7 +2591,8 @@ namespace Server
             Serial_port,
             BLE,
             Http_client,
-            USB
+            USB,
+            Simulation
         }
 
         [Serializable]
@@ -3335,7 +3350,8 @@ namespace Server
             None,
             Robotools,
             Robotests,
-            Devtools
+            Devtools,
+            Dashboard
         }
 
         public enum SdCardCommand
@@ -3357,6 +3373,8 @@ namespace Server
             file_download = 2,
             programming = 3,
             finish = 4,
+            Isnt_Show,
+            Show,
 
         }
 
@@ -3421,14 +3439,21 @@ namespace Server
             Install_coil,
             Set_clear_dock,
             Set_clear_heater,
-            Set_clear_grass_detect
+            Set_clear_grass_detect,
+            Final_test_1,
+            CNC_Final_Test,
+            Release,
+            OPERATOR_REPEAT,
+            PRODUCE_A_TONE,
+            PRODUCE_A_TONE_OPER
         }
 
         public enum ProductionProcedureState
         {
             Init,
             Get_parameters,
-            Update_result
+            Update_result,
+            Preparing_release_candidate
         };
 
         public enum UserType
@@ -3454,7 +3479,10 @@ namespace Server
             Production = 1,
             Automation = 2,
             Alpha_US = 3,
-            SW_admin = 4
+            SW_admin = 4,
+            AvayaSwitch,
+            ICareEnvironmentChamber,
+            ICareScoopDryben
         }
 
         public enum LanguagesType

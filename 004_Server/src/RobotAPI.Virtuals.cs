@@ -62,6 +62,17 @@ namespace Server
         }
 
         /// <summary>
+        /// Telemetry replies of the robots: one 16-bit word per member of the robot type's nested
+        /// TelemetryIndex enum, whose names and indexes Telemetry_data_dictionary then holds.
+        /// </summary>
+        protected void Store_telemetry(byte[] incoming_packet, int message_id)
+        {
+            Store_packet_words(incoming_packet, message_id);
+            GlobalVariables.Telemetry_data_dictionary = System.Enum.GetValues(System.Type.GetType(GetType().FullName + "+TelemetryIndex"))
+                .Cast<object>().ToDictionary(index => index.ToString(), index => (int)index);
+        }
+
+        /// <summary>
         /// One response slot per API message id of the robot type (replies are stored at Response_info[id]).
         /// </summary>
         protected void Fill_response_info(System.Type api_message_id_enum)

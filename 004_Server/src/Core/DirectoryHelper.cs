@@ -12,15 +12,15 @@ namespace Server
     public static class DirectoryHelper
     {
         /// <summary>
-        /// Root of the local data: the ProgramDataPath setting when set, else the machine-wide
-        /// application data folder.
+        /// Root of the local data: the ProgramDataPath setting when set (a relative one counts from
+        /// the current folder), else the machine-wide application data folder.
         /// </summary>
         public static string ProgramDataPath
         {
             get
             {
                 string path = ConfigurationHelper.AppSettings["ProgramDataPath"];
-                return string.IsNullOrEmpty(path) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "RenbeLio", "Robotools") : path;
+                return string.IsNullOrEmpty(path) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "RenbeLio", "Robotools") : Path.GetFullPath(path);
             }
         }
 

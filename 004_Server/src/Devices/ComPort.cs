@@ -23,6 +23,7 @@ namespace Server
 
         protected SerialPort Serial_port;
         private Thread reader_thread;
+        private volatile int reader_generation;
         private static readonly List<string> locked_comports = new List<string>();
 
         public ComPort(AutoResetEvent incoming_byte_auto_reset_event)
@@ -37,10 +38,10 @@ namespace Server
         /// <summary>
         /// Reads the port while it is open (Mono raises no DataReceived event, so a thread reads).
         /// </summary>
-        void Reader()
+        void Reader(int generation)
         {
             var data = new byte[COM_INCOMING_BUFFER_BYTES_NUMBER_MAX];
-            while (Serial_port.IsOpen)
+            while (Serial_port.IsOpen && generation == reader_generation)
             {
                 try
                 {
@@ -77,6 +78,7 @@ namespace Server
         /// </summary>
         public override bool Open(int max_connection_retry = 5, bool send_user_message = false)
         {
+            bool was_open = Serial_port.IsOpen;
             for (int i = 0; i < max_connection_retry && !Serial_port.IsOpen; i++)
             {
                 try
@@ -99,9 +101,13 @@ namespace Server
                     Manager.Show_user_message("Open Comport", "Unable to open " + Serial_port.PortName);
                 return false;
             }
-            if (reader_thread == null || !reader_thread.IsAlive)
+            if (!was_open)
             {
-                reader_thread = new Thread(Reader) { IsBackground = true, Name = "ComPort reader " + Serial_port.PortName };
+                // The reader of an earlier opening may still be in its last read; it ends on the
+                // new generation before the new reader starts.
+                int generation = ++reader_generation;
+                reader_thread?.Join();
+                reader_thread = new Thread(() => Reader(generation)) { IsBackground = true, Name = "ComPort reader " + Serial_port.PortName };
                 reader_thread.Start();
             }
             return true;

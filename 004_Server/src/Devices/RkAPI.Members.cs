@@ -9,14 +9,14 @@ namespace Server
     /// </summary>
     public partial class RkAPI
     {
-        // Telemetry field numbers reused by the commands: the tilt state field is sent as the packet
-        // id of a BIT start, the drive left speed field (30) as the UART packet type.
+        // Named after RK telemetry fields, these are reused by the commands: TILT_STATE is sent as the
+        // packet ids of a BIT start, DRIVE_LEFT_SPEED as the UART packet type (30, as RobotAPI sends).
         private const byte API_MSG_TYPE_RK_TELEMETRY_TILT_STATE = 12;
         private const byte API_MSG_TYPE_RK_TELEMETRY_DRIVE_LEFT_SPEED = 30;
 
         public enum BitType { Normal = 1, Failure = 2, Final_test = 3 }
         public enum RobotCalibration { calibrate_wire = 1, calibrate_bumper = 2, calibrate_tilt = 3 }
-        public enum TelemetryIndex { battery_voltage, battery_state, mainboard_temperature, drive_left_speed, drive_right_speed, mow_left_speed, mow_right_speed, tilt_state }
+        public enum TelemetryIndex { battery_voltage, battery_state, mainboard_temperature, software_version_test_id, drive_left_speed, drive_right_speed, mow_left_speed, mow_right_speed, tilt_state }
         public enum FakeButtonPressType { button_ok = 1, button_stop = 2, button_stop_cancel = 3 }
         public enum ExternalDataType { current_date_and_time = 1 }
         public enum MiscellaneousEepromParameterType { eeprom_param_number = 0 }
@@ -62,10 +62,9 @@ namespace Server
             Fill_response_info(typeof(ApiMessageId));
         }
 
-        /// <summary>The telemetry reply is one 16-bit word per TelemetryIndex member.</summary>
         public override void Analyze_incoming_telemetry_message(byte[] incoming_packet, int message_size, int packet_type, int message_id, int indication_byte_1, int indication_byte_2)
         {
-            Store_packet_words(incoming_packet, message_id);
+            Store_telemetry(incoming_packet, message_id);
         }
     }
 }
