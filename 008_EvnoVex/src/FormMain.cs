@@ -429,6 +429,7 @@ namespace EvnoVex
 						else
 						{
 							MessageBox.Show("ST-LINK Utility Not Installed." + "\n" + " Please install it and try again.");
+							m_result = (byte)Programmer_result_type.PROGRAMMER_RESULT_FAIL;
 							return;
 						}
 
@@ -542,7 +543,7 @@ namespace EvnoVex
 			}
 			else
 			{
-				m_software_version_file_name.RemoveAt(0);
+				m_software_version_file_name.RemoveAt(m_software_version_file_name.Count - 1);
 			}
 
 			m_software_version_file_name.Insert(0, file_name);

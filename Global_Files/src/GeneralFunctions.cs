@@ -1,5 +1,7 @@
+using System;
 using System.Deployment.Application;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace Global_Files
 {
@@ -8,8 +10,8 @@ namespace Global_Files
         /// <summary>The running program's version as text.</summary>
         public static string Get_application_version()
         {
-            if (ApplicationDeployment.IsNetworkDeployed)
-                return ApplicationDeployment.CurrentDeployment.CurrentVersion.ToString();
+            if (IsNetworkDeployed())
+                return DeployedVersion();
             return (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Version.ToString();
         }
 
@@ -19,8 +21,26 @@ namespace Global_Files
         /// </summary>
         public static void InstallUpdateSyncWithInfo(bool show_no_update_message)
         {
-            if (!ApplicationDeployment.IsNetworkDeployed)
+            if (!IsNetworkDeployed())
                 return;
+            UpdateDeployment(show_no_update_message);
+        }
+
+        // Mono's System.Deployment holds no ApplicationDeployment: a method naming it fails to load
+        // there, and nothing runs network-deployed. So the methods that name it stand apart.
+        static bool IsNetworkDeployed()
+        {
+            try { return NetworkDeployed(); }
+            catch (TypeLoadException) { return false; }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static bool NetworkDeployed() => ApplicationDeployment.IsNetworkDeployed;
+
+        static string DeployedVersion() => ApplicationDeployment.CurrentDeployment.CurrentVersion.ToString();
+
+        static void UpdateDeployment(bool show_no_update_message)
+        {
             ApplicationDeployment deployment = ApplicationDeployment.CurrentDeployment;
             if (deployment.CheckForUpdate())
             {
