@@ -551,8 +551,11 @@ namespace EvnoVex
 			if (m_software_version_file_name.Count > 5) m_software_version_file_name.RemoveRange(5, m_software_version_file_name.Count - 5);
 
 
+			// Mono raises SelectedIndexChanged inside these sets, which would call back here without end.
+			combo_box_software_version_file_name.SelectedIndexChanged -= combo_box_software_version_file_name_SelectedIndexChanged;
 			combo_box_software_version_file_name.DataSource = null;
 			combo_box_software_version_file_name.DataSource = m_software_version_file_name;
+			combo_box_software_version_file_name.SelectedIndexChanged += combo_box_software_version_file_name_SelectedIndexChanged;
 
 			Settings.Default.software_version_file_name_1 = m_software_version_file_name[0];
 			Settings.Default.software_version_file_name_2 = m_software_version_file_name[1];
