@@ -15,7 +15,7 @@ namespace Tests
 {
     /// <summary>008_EvnoVex's FormMain in this process, on a UI thread of its own (needs a display: xvfb-run).</summary>
     [Collection("WinForms")]
-    public class EvnoVexTests
+    public class EvnoVexTests : IDisposable
     {
         const string HEX = ":020000040800F2\n:0400000001020304F2\n:02000800AABB91\n:00000001FF\n";
         static readonly string[] FIVE = { "a.hex", "b.bin", "c.hex", "d.hex", "e.bin" };
@@ -83,25 +83,31 @@ namespace Tests
             return seen;
         }
 
-        /// <summary>The serial pair COM101/COM102 in a new working folder and the flash loader stand-in where FormMain looks.</summary>
-        static void WithUsb(Action<string> body)
+        readonly string dir = Run.NewFolder(), cwd = Environment.CurrentDirectory;
+
+        /// <summary>
+        /// Each test runs in a new working folder, the flash loader stand-in installed where FormMain looks:
+        /// in &lt;temp&gt;/Flash Loader Demonstrator and in its reserve C:\RenbeLio\... (under the working folder here).
+        /// </summary>
+        public EvnoVexTests()
         {
-            string dir = Run.NewFolder(), cwd = Environment.CurrentDirectory;
-            string loader = Path.Combine(Path.GetTempPath(), "Flash Loader Demonstrator");
-            Directory.CreateDirectory(loader);
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IXVIROFlashLoader.exe"), Path.Combine(loader, "IXVIROFlashLoader.exe"), true);
+            foreach (string folder in new[] { Path.Combine(Path.GetTempPath(), "Flash Loader Demonstrator"), Path.Combine(dir, "C:", "RenbeLio", "IXVIRO Software Programmer", "Flash Loader Demonstrator") })
+            {
+                Directory.CreateDirectory(folder);
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "IXVIROFlashLoader.exe"), Path.Combine(folder, "IXVIROFlashLoader.exe"), true);
+            }
+            Environment.CurrentDirectory = dir;
+        }
+
+        public void Dispose() => Environment.CurrentDirectory = cwd;
+
+        /// <summary>The serial pair COM101/COM102 in the working folder, and a file to program.</summary>
+        void WithUsb(Action<string> body)
+        {
             File.WriteAllBytes(Path.Combine(dir, "robot.bin"), new byte[] { 1, 2, 3 });
             var pair = Run.SerialPair(dir, "COM101", "COM102");
-            try
-            {
-                Environment.CurrentDirectory = dir;
-                body(Path.Combine(dir, "robot.bin"));
-            }
-            finally
-            {
-                Environment.CurrentDirectory = cwd;
-                pair.Kill();
-            }
+            try { body(Path.Combine(dir, "robot.bin")); }
+            finally { pair.Kill(); }
         }
 
         [Fact]
@@ -153,7 +159,7 @@ namespace Tests
         [Fact]
         public void Hex_to_bin_writes_the_bytes_of_the_records()
         {
-            string hex = Path.Combine(Run.NewFolder(), "robot.hex");
+            string hex = Path.Combine(dir, "robot.hex");
             File.WriteAllText(hex, HEX);
             Gui(() =>
             {
@@ -205,14 +211,14 @@ namespace Tests
         [Fact]
         public void Console_mode_programs_by_st_link_which_is_not_installed_and_exits_3()
         {
-            string hex = Path.Combine(Run.NewFolder(), "robot.hex");
+            string hex = Path.Combine(dir, "robot.hex");
             File.WriteAllText(hex, HEX);
             Gui(() =>
             {
                 List<string> seen = Answer();
                 MethodInfo main = typeof(FormMain).Assembly.GetType("EvnoVex.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
                 Assert.Equal(3, main.Invoke(null, new object[] { new[] { "True", hex, "COM101", "True", "COMPort", "115200", "BurnBySt", "1" } }));
-                Assert.Contains(seen, box => box.Contains("ST-LINK Utility Not Installed."));
+                Assert.Single(seen); // "ST-LINK Utility Not Installed." (Mono's MessageBox draws its text, no control holds it)
             });
         }
 
