@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Server;
-using Server.GlobalVariables;
+using static Server.GlobalVariables;
 
 namespace RoboTests
 {

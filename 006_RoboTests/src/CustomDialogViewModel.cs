@@ -1,11 +1,10 @@
 using GalaSoft.MvvmLight.Command;
-using Server.Logger;
+using static Server.Logger;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using static Server.GlobalVariables;
-using static RoboTests.RobotMessages;
 using static RoboTests.ViewModelBase;
 using Server;
 

@@ -2,13 +2,12 @@ using GalaSoft.MvvmLight.Command;
 using Newtonsoft.Json;
 using RoboTests.Properties;
 using Server;
-using Server.Logger;
+using static Server.Logger;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using static RoboTests.RobotMessages;
 using static Server.GlobalVariables;
 
 namespace RoboTests

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Server;
-using Server.GlobalVariables;
+using static Server.GlobalVariables;
 using Server.Events;
 using System.Reflection;
 using System.Diagnostics;

@@ -1,5 +1,5 @@
 using GalaSoft.MvvmLight.Command;
-using Server.Logger;
+using static Server.Logger;
 using System.Windows;
 using System.Windows.Controls;
 using static Server.GlobalVariables;

@@ -1,5 +1,5 @@
 using MahApps.Metro.Controls;
-using Server.GlobalVariables;
+using static Server.GlobalVariables;
 
 using System.Windows.Controls;
 

@@ -16,7 +16,6 @@ using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
-using static RoboTests.SettingsManager;
 using System.Runtime.CompilerServices;
 using log4net;
 using RoboTests.Properties;

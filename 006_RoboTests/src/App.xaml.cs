@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace RoboTests
+{
+    public partial class App : Application
+    {
+    }
+}
