@@ -569,13 +569,13 @@ namespace RoboTests
                 Selected_sub_test_name = string.Empty;
                 Bit_selection_step = 0;
                 Save_all_bit_parameters = false;
-                Selected_next_command_pass = GlobalVariables.NextCommandType.Go_next_command;
-                Selected_next_command_fail = GlobalVariables.NextCommandType.Mark_as_fail;
+                Selected_next_command_pass = GlobalVariables.NextCommandType.Next;
+                Selected_next_command_fail = GlobalVariables.NextCommandType.End;
                 selected_result_name = "";
                 Selected_result_index = 0;
                 Selected_result_analize_function = default(GlobalVariables.ResultAnalizeFunction);
                 Selected_result_anilize_function_string = Selected_result_analize_function.ToString();
-                Selected_result_function = GlobalVariables.TestResultFunctions.Do_Mesurement;
+                Selected_result_function = GlobalVariables.TestResultFunctions.Between_Thresholds;
                 Selected_result_function_string = Selected_result_function.ToString();
                 // Calling this sets the result field defaults and their visibility for
                 // Do_Mesurement, the same as when the user picks it.
@@ -775,7 +775,7 @@ namespace RoboTests
 
                 switch (Selected_result_function)
                 {
-                    case GlobalVariables.TestResultFunctions.Do_Mesurement:
+                    case GlobalVariables.TestResultFunctions.Between_Thresholds:
                         Result_expected_values_visibility = Visibility.Collapsed;
                         Result_min_values_visibility = Visibility.Visible;
                         Result_max_values_visibility = Visibility.Visible;
@@ -809,7 +809,7 @@ namespace RoboTests
                         Result_min_required_value = "0";
                         Result_max_required_value = "0";
                         break;
-                    case GlobalVariables.TestResultFunctions.Is_expected_values:
+                    case GlobalVariables.TestResultFunctions.Equal_to_value:
                         Result_expected_values_visibility = Visibility.Visible;
                         Result_min_values_visibility = Visibility.Collapsed;
                         Result_max_values_visibility = Visibility.Collapsed;
@@ -1116,7 +1116,7 @@ namespace RoboTests
 
                     switch (param.Parameter_value_type)
                     {
-                        case GlobalVariables.ApiMessageParameterType.ParameterOptions.Text_box:
+                        case GlobalVariables.ApiMessageParameterType.ParameterOptions.Value:
 
                             stackpanel.RowDefinitions.Add(new RowDefinition());
                             TextBox text_box = new TextBox() { Name = param.Name.ToString(), Margin = new Thickness(font_size) };
@@ -1134,7 +1134,7 @@ namespace RoboTests
                             Grid.SetColumn(param_min_max, 2);
 
                             break;
-                        case GlobalVariables.ApiMessageParameterType.ParameterOptions.Combo_box:
+                        case GlobalVariables.ApiMessageParameterType.ParameterOptions.List:
                             stackpanel.RowDefinitions.Add(new RowDefinition());
                             ComboBox combo_box = new ComboBox()
                             {
@@ -1164,7 +1164,7 @@ namespace RoboTests
                             Grid.SetColumn(extend_param, 2);
 
                             break;
-                        case GlobalVariables.ApiMessageParameterType.ParameterOptions.Check_box:
+                        case GlobalVariables.ApiMessageParameterType.ParameterOptions.Bool:
                             stackpanel.RowDefinitions.Add(new RowDefinition());
                             CheckBox check_box = new CheckBox()
                             {
@@ -1186,7 +1186,7 @@ namespace RoboTests
                             Grid.SetColumnSpan(check_box, 2);
 
                             break;
-                        case GlobalVariables.ApiMessageParameterType.ParameterOptions.Multi_checkbox:
+                        case GlobalVariables.ApiMessageParameterType.ParameterOptions.Bitmap:
 
                             stackpanel.RowDefinitions.Add(new RowDefinition());
                             WrapPanel wrapPanel = new WrapPanel { Margin = new Thickness(font_size) };
@@ -1213,7 +1213,7 @@ namespace RoboTests
                             Grid.SetColumn(wrapPanel, 1);
                             Grid.SetColumnSpan(wrapPanel, 2);
                             break;
-                        case GlobalVariables.ApiMessageParameterType.ParameterOptions.Time_picker:
+                        case GlobalVariables.ApiMessageParameterType.ParameterOptions.TimeSpan:
 
                             stackpanel.RowDefinitions.Add(new RowDefinition());
                             TimePicker time_picker = new TimePicker() { Margin = new Thickness(font_size) };
@@ -1233,7 +1233,7 @@ namespace RoboTests
 
                             break;
 
-                        case GlobalVariables.ApiMessageParameterType.ParameterOptions.Data_Grid:
+                        case GlobalVariables.ApiMessageParameterType.ParameterOptions.Table:
 
                             stackpanel.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Auto) });
 
@@ -1368,7 +1368,7 @@ namespace RoboTests
             GlobalVariables.ApiMessageParameterType parameter_type = Selected_api_message.Parameters.Find(param => param.Name == check_box.Name);
             switch (parameter_type.Parameter_value_type)
             {
-                case GlobalVariables.ApiMessageParameterType.ParameterOptions.Check_box:
+                case GlobalVariables.ApiMessageParameterType.ParameterOptions.Bool:
                     if (check_box.IsChecked == true)
                     {
                         // A single checkbox only uses bit 0 of the calculated value, and other
@@ -1380,7 +1380,7 @@ namespace RoboTests
                         parameter_type.Calculated_value &= ~1;
                     }
                     break;
-                case GlobalVariables.ApiMessageParameterType.ParameterOptions.Multi_checkbox:
+                case GlobalVariables.ApiMessageParameterType.ParameterOptions.Bitmap:
                     // A multi checkbox value is a bit mask in which each option sets the bit at
                     // its position in Values. For example, the third option checked together with
                     // the first gives 0b101 = 5.
@@ -1395,11 +1395,11 @@ namespace RoboTests
                     }
 
                     break;
-                case GlobalVariables.ApiMessageParameterType.ParameterOptions.Data_Grid:
+                case GlobalVariables.ApiMessageParameterType.ParameterOptions.Table:
 
                     parameter_type.Save_only_changes = check_box.IsChecked.Value;
                     break;
-                case GlobalVariables.ApiMessageParameterType.ParameterOptions.Combo_box:
+                case GlobalVariables.ApiMessageParameterType.ParameterOptions.List:
                     parameter_type.extend_this_values = check_box.IsChecked.Value;
                     break;
                 default:
@@ -1498,13 +1498,13 @@ namespace RoboTests
 
             switch (Selected_next_command_pass)
             {
-                case GlobalVariables.NextCommandType.Go_next_command:
+                case GlobalVariables.NextCommandType.Next:
                     // Go_next_command points to the next command id, and Mark_as_fail is stored as
                     // -1. Any other choice uses the number typed in by the operator, with 0 if it
                     // does not parse.
                     test_command.Pass_next_command = test_command.Command_id + 1;
                     break;
-                case GlobalVariables.NextCommandType.Mark_as_fail:
+                case GlobalVariables.NextCommandType.End:
                     test_command.Pass_next_command = (-1);
                     break;
                 default:
@@ -1515,12 +1515,12 @@ namespace RoboTests
 
             switch (Selected_next_command_fail)
             {
-                case GlobalVariables.NextCommandType.Go_next_command:
+                case GlobalVariables.NextCommandType.Next:
                     // The fail target is stored as text, unlike the pass target. In the default
                     // case the operator's text is copied without parsing.
                     test_command.Fail_next_command = (test_command.Command_id + 1).ToString();
                     break;
-                case GlobalVariables.NextCommandType.Mark_as_fail:
+                case GlobalVariables.NextCommandType.End:
                     test_command.Fail_next_command = "-1";
                     break;
                 default:

@@ -199,7 +199,7 @@ namespace RoboTests
 
                 // Unlike Cancel and Skip, OK always reports Ok_button, whatever the caption parsed
                 // to.
-                await Bounce_dialog_button_press(DialogsUserButton.Ok_button);
+                await Bounce_dialog_button_press(DialogsUserButton.Ok);
             }
         }
 

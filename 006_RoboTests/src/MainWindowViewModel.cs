@@ -87,7 +87,7 @@ namespace RoboTests
         public void MainWindow_loaded(object sender, RoutedEventArgs e)
         {
             Init();
-            Manager.Add_new_device(DeviceType.None, ConnectionType.Serial, RobotType.RS232, null);
+            Manager.Add_new_device(DeviceType.Robot, ConnectionType.Serial_port, RobotType.RS232, null);
             Manager.Robot_enable_periodic_communication(false, 0);
             string version = "Debug";
             if (System.Deployment.Application.ApplicationDeployment.IsNetworkDeployed)
@@ -191,11 +191,11 @@ namespace RoboTests
 
         private async void Handle_New_Version_Progress_event(UpdateProgressBarEvent progress_event)
         {
-            if(progress_event.Proces_state == ProcesState.Start)
+            if(progress_event.Proces_state == ProcesState.init)
                 Open_message_dialog(GuiVariables.DialogType.Custom, "Downloading new vesion " + progress_event.Message, "New version", DialogsUserButton.Ok, DialogsUserButton.Cancel, Visibility.Visible);
-            if (progress_event.Proces_state == ProcesState.Done)
+            if (progress_event.Proces_state == ProcesState.in_process)
                 Update_message_dialog("New version found", "Downloading new vesion " + progress_event.Message, DialogsUserButton.None, DialogsUserButton.None, Visibility.Visible, Visibility.Collapsed, false, progress_event.Status_bar_percent);
-            if (progress_event.Proces_state == ProcesState.End)
+            if (progress_event.Proces_state == ProcesState.finish)
             {
                 await Close_message_dialog("Handle_New_Version_Progress_event", 262);
                 try
@@ -278,7 +278,7 @@ namespace RoboTests
         {
             foreach (var device in Selected_test.Devices)
             {
-                Manager.Release_device(device.Device_type, ConnectionType.Serial);
+                Manager.Release_device(device.Device_type, ConnectionType.Serial_port);
             }
             Process.GetCurrentProcess().Kill();
         }

@@ -320,7 +320,7 @@ namespace RoboTests
             Selected_robot_type_string = string.Empty;
             Selected_com_port = "COM1";
             Selected_device_name = string.Empty;
-            Selected_test_devices = DeviceType.None;
+            Selected_test_devices = DeviceType.Robot;
             Selected_device_type = null;
             Is_sub_test = false;
             Robot_min_software_version = "0";
@@ -352,7 +352,7 @@ namespace RoboTests
             Select_robot_type_visibility = Visibility.Collapsed;
             // Choosing None means the device is the robot itself, so the robot type picker is
             // shown; any other device can be added straight away.
-            if (Selected_test_devices == DeviceType.None)
+            if (Selected_test_devices == DeviceType.Robot)
             {
                 Select_robot_type_visibility = Visibility.Visible;
             }
@@ -424,10 +424,10 @@ namespace RoboTests
             // A device of type None stands for the robot itself and carries the selected robot
             // type; every other device gets Gapper_1, which acts as the "no robot" marker
             // throughout this class.
-            test_device.Robot_type = Selected_test_devices == DeviceType.None ? Selected_robot_type : RobotType.Gapper_1;
+            test_device.Robot_type = Selected_test_devices == DeviceType.Robot ? Selected_robot_type : RobotType.Gapper_1;
             // Rejects a robot entry whose robot type was never chosen, since Gapper_1 is also the
             // reset value set by Init_variables.
-            if (test_device.Device_type == DeviceType.None && test_device.Robot_type == RobotType.Gapper_1) return;
+            if (test_device.Device_type == DeviceType.Robot && test_device.Robot_type == RobotType.Gapper_1) return;
             Test_devices.Add(test_device);
             Save_test_visibility = Visibility.Visible;
             Test_devices_list_visibility = Visibility.Visible;
@@ -488,7 +488,7 @@ namespace RoboTests
                 Save_test_visibility = Visibility.Visible;
                 Test_devices_visibility = Visibility.Collapsed;
             }
-            else if (Selected_device_type == null || (Selected_device_type.Device_type == DeviceType.None && Selected_robot_type == RobotType.Gapper_1))
+            else if (Selected_device_type == null || (Selected_device_type.Device_type == DeviceType.Robot && Selected_robot_type == RobotType.Gapper_1))
             {
                 Test_devices_visibility = Visibility.Visible;
                 Save_test_visibility = Visibility.Collapsed;
@@ -520,7 +520,7 @@ namespace RoboTests
             {
                 // The robot entry (type None) is preferred as the device shown in the editor
                 // fields; without one the first device is used and the robot limits stay hidden.
-                int index = Selected_test.Devices.FindIndex(device => device.Device_type == DeviceType.None);
+                int index = Selected_test.Devices.FindIndex(device => device.Device_type == DeviceType.Robot);
                 if (index == -1)
                 {
                     index = 0;

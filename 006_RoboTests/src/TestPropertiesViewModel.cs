@@ -274,8 +274,8 @@ namespace RoboTests
                         DialogType.Ok,
                         "Saving Test Results", 
                         "Fail to save the test results to the sql server", 
-                        DialogsUserButton.Undefined, 
-                        DialogsUserButton.Undefined, 
+                        DialogsUserButton.None, 
+                        DialogsUserButton.None, 
                         Visibility.Collapsed);
                 }
             }
@@ -333,7 +333,7 @@ namespace RoboTests
                     TestDeviceType local_test_device = Local_test_devices.Find(d => d.Test_id == device.Test_id && d.Test_device_id == device.Test_device_id);
                     // A stored entry with connection type NONE is treated as unset: the test's own
                     // defaults are kept and the device is appended to the local list again.
-                    if (local_test_device != null && local_test_device.Connection_type != ConnectionType.NONE)
+                    if (local_test_device != null && local_test_device.Connection_type != ConnectionType.No_connection)
                     {
                         device.Default_com = local_test_device.Default_com;
                         device.Connection_type = local_test_device.Connection_type;
@@ -381,7 +381,7 @@ namespace RoboTests
             Start_test();
         }
 
-        public async void Start_test(TestMode test_mode = TestMode.Normal_test, int? start_command = null, int? loop_id = null)
+        public async void Start_test(TestMode test_mode = TestMode.Auto, int? start_command = null, int? loop_id = null)
         {
             // Runs on every start until a non-empty name is saved; the entered name is persisted
             // before the test begins.
@@ -393,7 +393,7 @@ namespace RoboTests
 
             // Only a normal test resets the result id and restarts the clock; other modes keep the
             // running times.
-            if(test_mode == TestMode.Normal_test)
+            if(test_mode == TestMode.Auto)
             {
                 Client_test_result_id = 0;
                 test_timer.Enabled = true;
@@ -444,7 +444,7 @@ namespace RoboTests
                         await Manager.Start_test(Selected_test, cancellation_token);
                     else
                     {
-                        await Open_message_dialog(DialogType.Ok, "Test", "Connect all test devices", DialogsUserButton.Undefined, DialogsUserButton.Undefined, Visibility.Collapsed);
+                        await Open_message_dialog(DialogType.Ok, "Test", "Connect all test devices", DialogsUserButton.None, DialogsUserButton.None, Visibility.Collapsed);
                     }
                 }
                 , Cancellation_token_source.Token);

@@ -206,7 +206,7 @@ namespace RoboTests
 
             // The capture device area shows only outside production projects and only when the
             // setting enables it.
-            Project_type_visibility = ViewModelBase.Project_type != RobotestsProjectType.PRODUCTION && RoboTests.Properties.Settings.Default.EnableCaptureDevice ? Visibility.Visible : Visibility.Collapsed;
+            Project_type_visibility = ViewModelBase.Project_type != RobotestsProjectType.Production && RoboTests.Properties.Settings.Default.EnableCaptureDevice ? Visibility.Visible : Visibility.Collapsed;
 
             Test_structure = new RoboTests.Designer.DesignerCanvas();
 
@@ -254,7 +254,7 @@ namespace RoboTests
             {
                 // A WAITING command keeps its operator prompt open; any other state closes the
                 // prompt before the row is updated.
-                if (update_test_result_event.Command.Command_state != TestState.WAITING)
+                if (update_test_result_event.Command.Command_state != TestState.InProgress)
                 {
                     await Close_message_dialog();
                 }
@@ -286,9 +286,9 @@ namespace RoboTests
 
                 // Only the top-level test's PASS or FAIL ends the run and colours the grid; sub
                 // test results only update their row.
-                if (!update_test_result_event.Is_subtest && update_test_result_event.Test.Test_state == TestState.FAIL)
+                if (!update_test_result_event.Is_subtest && update_test_result_event.Test.Test_state == TestState.Finish_Fail)
                     Test_end(false);
-                else if (!update_test_result_event.Is_subtest && update_test_result_event.Test.Test_state == TestState.PASS)
+                else if (!update_test_result_event.Is_subtest && update_test_result_event.Test.Test_state == TestState.Finish_Success)
                     Test_end(true);
 
                 // Assumes the grid's Items are in the same order as _test_results, which holds
@@ -302,15 +302,15 @@ namespace RoboTests
 
         private async void Handle_test_result_event(TestResultEvent diagnostic_test_result_event)
         {
-            if(diagnostic_test_result_event.Test.Test_state == TestState.WAITING)
+            if(diagnostic_test_result_event.Test.Test_state == TestState.InProgress)
             {
                 // The progress bar shows only when the prompt has no OK or Cancel button, so the
                 // operator waits instead of answering.
                 Visibility progressbar_visibility = diagnostic_test_result_event.Ok_button_text != 0 || diagnostic_test_result_event.Cancel_button_text != 0 ? Visibility.Collapsed : Visibility.Visible;
                 await Open_message_dialog(GuiVariables.DialogType.Custom, "TEST", diagnostic_test_result_event.User_message, diagnostic_test_result_event.Ok_button_text, diagnostic_test_result_event.Cancel_button_text, progressbar_visibility);
             }
-            else if (diagnostic_test_result_event.Test.Test_state == TestState.PASS || diagnostic_test_result_event.Test.Test_state == TestState.FAIL
-                || diagnostic_test_result_event.Test.Test_state == TestState.INTR)
+            else if (diagnostic_test_result_event.Test.Test_state == TestState.Finish_Success || diagnostic_test_result_event.Test.Test_state == TestState.Finish_Fail
+                || diagnostic_test_result_event.Test.Test_state == TestState.Canceled)
             {
                 // The stop time is recorded before the dialog closes, for any final state
                 // including an interrupt.
@@ -337,7 +337,7 @@ namespace RoboTests
                     // A prompt opens only at INIT and only with a non-empty message; the
                     // operator's answer is then passed back through
                     // Manager.Production_procedure_end.
-                    if (production_procedure_test_event.Production_procedure_state == ProductionProcedureState.INIT && production_procedure_test_event.User_message != null && production_procedure_test_event.User_message != string.Empty)
+                    if (production_procedure_test_event.Production_procedure_state == ProductionProcedureState.Init && production_procedure_test_event.User_message != null && production_procedure_test_event.User_message != string.Empty)
                     {
                         string result = await Open_input_dialog("TEST", production_procedure_test_event.User_message);
                         production_procedure_test_event.Result = result;
@@ -347,11 +347,11 @@ namespace RoboTests
 
                 case ProductionProceduresType.PRODUCE_A_TONE:
                 case ProductionProceduresType.PRODUCE_A_TONE_OPER:
-                    if (production_procedure_test_event.Production_procedure_state == ProductionProcedureState.INIT && production_procedure_test_event.User_message != null && production_procedure_test_event.User_message != string.Empty)
+                    if (production_procedure_test_event.Production_procedure_state == ProductionProcedureState.Init && production_procedure_test_event.User_message != null && production_procedure_test_event.User_message != string.Empty)
                     {
                         // Tone procedures show a Cancel-only dialog with a progress bar; this
                         // method does not report any result back.
-                        await Open_message_dialog(GuiVariables.DialogType.Custom, "TEST", production_procedure_test_event.User_message, DialogsUserButton.DIALOG_BUTTON_NONE, DialogsUserButton.DIALOG_BUTTON_CANCEL, Visibility.Visible);
+                        await Open_message_dialog(GuiVariables.DialogType.Custom, "TEST", production_procedure_test_event.User_message, DialogsUserButton.None, DialogsUserButton.Cancel, Visibility.Visible);
                     }
                     break;
 
@@ -364,7 +364,7 @@ namespace RoboTests
         {
             // Refreshes the open dialog with the new percentage and message rather than opening a
             // new one.
-            Update_message_dialog("TEST", update_progress_bar_event.Message, 0, DialogsUserButton.DIALOG_BUTTON_CANCEL, Visibility.Visible, Visibility.Collapsed, false, update_progress_bar_event.Status_bar_percent);
+            Update_message_dialog("TEST", update_progress_bar_event.Message, 0, DialogsUserButton.Cancel, Visibility.Visible, Visibility.Collapsed, false, update_progress_bar_event.Status_bar_percent);
         }
 
         private async void Handle_programming_response_event(ProgrammingResponseEvent programming_response_event)
@@ -394,17 +394,17 @@ namespace RoboTests
         {
             // The command id and loop id together identify the row, because the same command id
             // repeats in every loop.
-            TestPropertiesViewModel.Instance.Start_test(TestMode.SINGLE_TEST, command_id:selected_row.Command.Command_id, loop_id:selected_row.Command.Loop_id);
+            TestPropertiesViewModel.Instance.Start_test(TestMode.Single_command, start_command: selected_row.Command.Command_id, loop_id:selected_row.Command.Loop_id);
         }
 
         public void Start_from(TestResultModel selected_row)
         {
-            TestPropertiesViewModel.Instance.Start_test(TestMode.FROM_HERE, command_id: selected_row.Command.Command_id, loop_id: selected_row.Command.Loop_id);
+            TestPropertiesViewModel.Instance.Start_test(TestMode.Start_from, start_command: selected_row.Command.Command_id, loop_id: selected_row.Command.Loop_id);
         }
 
         public void Ignor_fail(TestResultModel selected_row)
         {
-            TestPropertiesViewModel.Instance.Start_test(TestMode.IGNORE_FAIL, command_id: selected_row.Command.Command_id, loop_id: selected_row.Command.Loop_id);
+            TestPropertiesViewModel.Instance.Start_test(TestMode.Ignor_fail, start_command: selected_row.Command.Command_id, loop_id: selected_row.Command.Loop_id);
         }
 
         /// <summary>
@@ -574,7 +574,7 @@ namespace RoboTests
                 if(param.Command.Command_enable == false)
                 {
                     // Any disabled command switches the test to FROM_HERE mode.
-                    TestPropertiesViewModel.Selected_test.Test_mode = TestMode.FROM_HERE;
+                    TestPropertiesViewModel.Selected_test.Test_mode = TestMode.Start_from;
                 }
             }
             
