@@ -668,7 +668,7 @@ namespace RoboTests
             Api_message_properties_visibility = Visibility.Collapsed;
             switch (selected_command_function)
             {
-                case GlobalVariables.CommandFunctions.Api_message:
+                case GlobalVariables.CommandFunctions.Api:
                     if (Selected_device_type == null)
                     {
                         MessageBox.Show("Please Select Device First.");
@@ -681,7 +681,7 @@ namespace RoboTests
                         Api_messages_list = new ObservableCollection<string>(Api_messages[Selected_device_type.Device_type, Selected_device_type.Robot_type].Select(api_message => api_message.Name));
                     }
                     break;
-                case GlobalVariables.CommandFunctions.Test:
+                case GlobalVariables.CommandFunctions.Sub_test:
                     Sub_test_visibility = Visibility.Visible;
                     List<string> test = new List<string>();
                     // A test cannot call itself as a sub test, so the current test is left out of
@@ -990,7 +990,7 @@ namespace RoboTests
                 Selected_api_message_string = Selected_api_message.Name;
                 Selected_sub_test_name = All_tests.Keys.First(sub_test => sub_test.Test_id == Selected_command.Internal_test_id).Test_name;
 
-                if (Selected_command.Command_function == GlobalVariables.CommandFunctions.Api_message)
+                if (Selected_command.Command_function == GlobalVariables.CommandFunctions.Api)
                     Selected_api_message_changed(Selected_api_message.Name);
 
                 if (Selected_command.Sub_api_message_type != 0)

@@ -1,13 +1,13 @@
 namespace RoboTests
 {
     using GalaSoft.MvvmLight.Command;
-    using GuiVariables;
+    using static RoboTests.GuiVariables;
     using log4net;
     using Newtonsoft.Json;
     using RoboTests.Properties;
     using Server;
     using Server.Events;
-    using Server.GlobalVariables;
+    using static Server.GlobalVariables;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -242,7 +242,7 @@ namespace RoboTests
                     break;
                 case ProductionProceduresType.Release:
                     break;
-                case ProductionProceduresType.Undefined:
+                case ProductionProceduresType.None:
                     break;
             }
         }

@@ -332,7 +332,7 @@ namespace RoboTests
         {
             switch (production_procedure_test_event.Production_procedures_type)
             {
-                case ProductionProceduresType.OPERATOR_INPUT:
+                case ProductionProceduresType.Input:
                 case ProductionProceduresType.OPERATOR_REPEAT:
                     // A prompt opens only at INIT and only with a non-empty message; the
                     // operator's answer is then passed back through
@@ -441,7 +441,7 @@ namespace RoboTests
 
                 switch (command.Command_function)
                 {
-                    case CommandFunctions.START_TEST:
+                    case CommandFunctions.Sub_test:
                         // START_TEST expands the called test into rows inline, tagged with this
                         // command as the parent.
                         Add_test_to_view(new Test(All_tests.First(test => test.Key.Test_id == command.Internal_test_id).Key), command.Test_id, command.Command_id);
