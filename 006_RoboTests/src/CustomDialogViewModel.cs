@@ -1,11 +1,10 @@
 using GalaSoft.MvvmLight.Command;
-using Server.Logger;
+using static Server.Logger;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using static Server.GlobalVariables;
-using static RoboTests.RobotMessages;
 using static RoboTests.ViewModelBase;
 using Server;
 
@@ -200,7 +199,7 @@ namespace RoboTests
 
                 // Unlike Cancel and Skip, OK always reports Ok_button, whatever the caption parsed
                 // to.
-                await Bounce_dialog_button_press(DialogsUserButton.Ok_button);
+                await Bounce_dialog_button_press(DialogsUserButton.Ok);
             }
         }
 
