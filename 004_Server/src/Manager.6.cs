@@ -762,12 +762,14 @@ namespace Server
         {
             try
             {
-                string base_path = Path.GetFullPath(string.IsNullOrEmpty(Application_local_folder_path) ? "." : Application_local_folder_path);
+                // The paths are written with backslashes; on a system whose separator is "/" they
+                // are turned into it first, or no path would be found inside.
+                string base_path = Path.GetFullPath(string.IsNullOrEmpty(Application_local_folder_path) ? "." : Application_local_folder_path.Replace('\\', Path.DirectorySeparatorChar));
                 // A trailing separator is added so that a sibling folder whose name only starts
                 // with the base name, such as "App2" next to "App", is not accepted.
                 if (!base_path.EndsWith(Path.DirectorySeparatorChar.ToString()))
                     base_path += Path.DirectorySeparatorChar;
-                return Path.GetFullPath(local_path).StartsWith(base_path, StringComparison.OrdinalIgnoreCase);
+                return Path.GetFullPath(local_path.Replace('\\', Path.DirectorySeparatorChar)).StartsWith(base_path, StringComparison.OrdinalIgnoreCase);
             }
             catch (Exception)
             {

@@ -826,15 +826,15 @@ namespace Server
             try
             {
                 ZipFile.ExtractToDirectory(zip_path, extract_path);
-                // Errors are only logged, so a caller cannot tell a failed extraction from a
-                // successful one. ExtractToDirectory also throws when a target file already
-                // exists.
+                // ExtractToDirectory also throws when a target file already exists.
                 Logger.Log.InfoFormat("Unzipping to {0}", zip_path + extract_path);
 
             }
             catch (Exception ex)
             {
+                // Logged, then handed on so that the caller sees the extraction failed.
                 Manager.Catch_exception(ex);
+                throw;
             }
 
         }

@@ -1,0 +1,219 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Server;
+using Xunit;
+using static Server.GlobalVariables;
+
+namespace Tests
+{
+    /// <summary>A server of this machine (Debian's Python servers, stubs/Priority) on a free port, stopped at the end.</summary>
+    sealed class LocalServer : IDisposable
+    {
+        public readonly int Port;
+        readonly Process process;
+
+        /// <summary>Runs python3 with the arguments, "{0}" standing for the port, and waits until the port answers.</summary>
+        public LocalServer(string workDir, string arguments)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            process = Process.Start(new ProcessStartInfo(File.Exists("/usr/bin/python3") ? "/usr/bin/python3" : "python3", string.Format(arguments, Port))
+            {
+                WorkingDirectory = workDir,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            });
+            process.OutputDataReceived += (s, e) => { };
+            process.ErrorDataReceived += (s, e) => { };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            for (int i = 0; i < 100; i++, Thread.Sleep(100))
+                try { using (new TcpClient("localhost", Port)) return; } catch (SocketException) { }
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited)
+                process.Kill();
+            process.WaitForExit();
+        }
+
+        public static LocalServer Ftp(string root, string user, string password) =>
+            new LocalServer(root, $"-m pyftpdlib -i localhost -p {{0}} -d \"{root}\" -u {user} -P {password}");
+
+        public static LocalServer Http(string root) =>
+            new LocalServer(root, $"-m http.server {{0}} --bind localhost --directory \"{root}\"");
+
+        public static LocalServer Priority(string dataFile) =>
+            new LocalServer(Path.GetDirectoryName(dataFile), $"\"{Path.Combine(Run.Repo, "stubs", "Priority", "priority.py")}\" {{0}} \"{dataFile}\"");
+    }
+
+    /// <summary>Server's file sync: common data listed over FTP, downloaded over HTTP, archives extracted.</summary>
+    public class ServerFilesTests
+    {
+        /// <summary>FTP serves root (CommonData), HTTP serves root too (rt/CommonData, a link to the same folder).</summary>
+        static string Common_data(out string root)
+        {
+            root = Run.NewFolder();
+            string common = Path.Combine(root, "CommonData");
+            // Every folder that Robotools takes from the server is there: listing a missing one fails the whole check.
+            foreach (string folder in new[] { "Test Images", "Software Versions", "Button Icons", "TroubleShootDocs", "Local DB" })
+                Directory.CreateDirectory(Path.Combine(common, folder));
+            Directory.CreateDirectory(Path.Combine(root, "rt"));
+            Process.Start("ln", $"-s \"{common}\" \"{Path.Combine(root, "rt", "CommonData")}\"").WaitForExit();
+            return common;
+        }
+
+        static async Task Connect(LocalServer ftp, LocalServer http, string password)
+        {
+            FTP_ROBOTOOLS_SERVER_DNS_MAIN = FTP_ROBOTOOLS_SERVER_DNS_BACKUP1 = FTP_ROBOTOOLS_SERVER_DNS_BACKUP2 = $"ftp://localhost:{ftp.Port}/CommonData/";
+            HTTP_ROBOTOOLS_SERVER_DNS_MAIN = HTTP_ROBOTOOLS_SERVER_DNS_BACKUP1 = HTTP_ROBOTOOLS_SERVER_DNS_BACKUP2 = $"http://localhost:{http.Port}";
+            FTP_ROBOTOOLS_CLIENT_USERNAME = "station";
+            FTP_ROBOTOOLS_CLIENT_PASSWORD = password;
+            Manager.Set_client_type(ClientType.Robotools);
+            await Manager.Check_network_connection();
+        }
+
+        [Fact]
+        public async Task Common_data_files_listed_over_ftp_arrive_over_http_and_the_ble_archive_unpacks()
+        {
+            string common = Common_data(out string root);
+            File.WriteAllText(Path.Combine(common, "Test Images", "arm.png"), "arm picture");
+            string ble = Path.Combine(Run.NewFolder(), "ble");
+            Directory.CreateDirectory(ble);
+            File.WriteAllText(Path.Combine(ble, "ble_firmware.bin"), "ble firmware");
+            ZipFile.CreateFromDirectory(ble, Path.Combine(common, "Robotools Ble V2.zip"));
+            foreach (string old in new[] { "Test Images/arm.png", "Robotools Ble V2.zip", "Robotools Ble/ble_firmware.bin" })
+                File.Delete(Path.Combine(DirectoryHelper.ProgramDataPath, old));
+
+            using (LocalServer ftp = LocalServer.Ftp(root, "station", "secret"), http = LocalServer.Http(root))
+            {
+                await Connect(ftp, http, "secret");
+                Assert.Equal($"http://localhost:{http.Port}/rt/CommonData/", Manager.Http_server_folder_path);
+                Manager.Network_connection = true;
+                typeof(Manager).GetMethod("Check_for_new_files_to_download", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { ClientType.Robotools });
+
+                Assert.Equal(2, Manager.Remote_server_files_to_download.Count);
+                // As the background thread's download state does, one file after the other.
+                foreach (var file in Manager.Remote_server_files_to_download)
+                    await Manager.File_download_http(file.Key, file.Value);
+            }
+            Assert.Equal("arm picture", File.ReadAllText(Path.Combine(DirectoryHelper.ProgramDataPath, "Test Images", "arm.png")));
+            Assert.True(Manager.Extract_ble_zip());
+            Assert.Equal("ble firmware", File.ReadAllText(Path.Combine(DirectoryHelper.ProgramDataPath, "Robotools Ble", "ble_firmware.bin")));
+            // A second extraction finds the files there: it fails and says so.
+            Assert.False(Manager.Extract_ble_zip());
+        }
+
+        [Fact]
+        public async Task A_refused_ftp_login_or_a_file_missing_on_the_http_server_downloads_nothing()
+        {
+            string common = Common_data(out string root);
+            using (LocalServer ftp = LocalServer.Ftp(root, "station", "secret"), http = LocalServer.Http(root))
+            {
+                await Connect(ftp, http, "wrong");
+                Assert.Equal("", Manager.Ftp_server_folder_path);
+                Assert.False(Manager.Network_connection);
+
+                // The background thread catches this and keeps the file queued.
+                await Assert.ThrowsAsync<WebException>(() => Manager.File_download_http(Manager.Http_server_folder_path + "Test Images/missing.png",
+                    Path.Combine(DirectoryHelper.ProgramDataPath, "Test Images", "missing.png")));
+            }
+        }
+    }
+}
+
+namespace Tests
+{
+    /// <summary>Server's ERP jobs against the Priority stand-in (stubs/Priority) and the data file it keeps.</summary>
+    public class ServerErpTests
+    {
+        static string Erp_data(string robots)
+        {
+            string data = Path.Combine(Run.NewFolder(), "priority.json");
+            File.WriteAllText(data, "{\"robots\": {" + robots + "}}");
+            return data;
+        }
+
+        static LocalServer Erp(string data)
+        {
+            LocalServer erp = LocalServer.Priority(data);
+            ConfigurationHelper.AppSettings["PRIORITY_SERVICE_URL"] = $"http://localhost:{erp.Port}/priority/";
+            return erp;
+        }
+
+        /// <summary>Saves a finished Trial test's results as Testing does when the test has Update_ERP set.</summary>
+        static bool Save_erp_results(string robot_serial, TestState state)
+        {
+            var test = new Test { Test_name = "Final check", Test_state = state, Test_fail_reason = "", Robot_info = new RobotInfoType { Robot_serial_number = robot_serial } };
+            typeof(Testing).GetField("Current_test", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, test);
+            Testing.Production_robot_parameters = new System.Collections.Generic.Dictionary<ProductionRobotParameters, string>();
+            foreach (ProductionRobotParameters parameter in Enum.GetValues(typeof(ProductionRobotParameters)))
+                Testing.Production_robot_parameters[parameter] = "";
+            Testing.Production_robot_parameters[ProductionRobotParameters.Software_version] = "306";
+            Testing.Priority_part_info = new System.Collections.Generic.Dictionary<Server.API.PriorityAPI.PartInfoType, string>();
+            return (bool)typeof(Testing).GetMethod("Save_erp_results", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        }
+
+        [Fact]
+        public void Erp_gives_connection_serial_type_and_stolen_flag_and_takes_mainboard_and_test_results()
+        {
+            string data = Erp_data("\"RS0007\": {\"Platform\": \"RK Robot\", \"Stolen\": true, \"SwVersion\": \"305\"}");
+            var notices = new System.Collections.Concurrent.BlockingCollection<string>();
+            EventHandler<Server.Events.BaseEventArgs> subscriber = (sender, e) => { if (e is Server.Events.UserNotificationEvent n && n.Message != "") notices.Add(n.Message); };
+            using (Erp(data))
+            {
+                Assert.True(Manager.Check_priority_connection());
+                Assert.True(Manager.Check_robot_serial_vs_priority("RS0007"));
+                // The ERP's platform wins over the letters of the serial number.
+                Assert.Equal(RobotType.RK_robot, Manager.Check_robot_type_vs_priority("RS0007"));
+
+                Software_version_table = null;
+                Manager.Robot_info.Robot_serial_number = "RS0007";
+                Server.Events.Publisher.Instance.Raise_custom_event += subscriber;
+                try
+                {
+                    Manager.Check_for_notifications();
+                    Assert.True(notices.TryTake(out string notice, 5000));
+                    Assert.StartsWith("Alert: this robot has reported as stolen.", notice);
+                }
+                finally { Server.Events.Publisher.Instance.Raise_custom_event -= subscriber; }
+
+                Assert.True(Save_erp_results("RS0007", TestState.Finish_Success));
+            }
+            var robot = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(data))["robots"]["RS0007"];
+            Assert.Equal("P", (string)robot["TestResult"]);
+            Assert.Equal("306", (string)robot["SwVersion"]);
+            Assert.Equal("Final check", (string)robot["Spare5"]);
+        }
+
+        [Fact]
+        public void An_unknown_robot_serial_is_not_in_the_erp_and_its_results_are_refused()
+        {
+            string data = Erp_data("\"RS0007\": {\"Platform\": \"RK Robot\"}");
+            using (Erp(data))
+            {
+                Assert.True(Manager.Check_priority_connection());
+                Assert.False(Manager.Check_robot_serial_vs_priority("RC0404"));
+                // Not in the ERP: the type comes from the serial number.
+                Assert.Equal(RobotType.RC_robot, Manager.Check_robot_type_vs_priority("RC0404"));
+                Assert.False(Save_erp_results("RC0404", TestState.Finish_Success));
+                var test = (Test)typeof(Testing).GetField("Current_test", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                Assert.Equal(TestState.Finish_Fail, test.Test_state);
+                Assert.Equal("Save to Priority Failed, Fail reason: No Data Found", test.Test_fail_reason);
+            }
+            // The service stopped: no connection.
+            Assert.False(Manager.Check_priority_connection());
+        }
+    }
+}
