@@ -178,23 +178,40 @@ namespace Tests
                 // The ERP's platform wins over the letters of the serial number.
                 Assert.Equal(RobotType.RK_robot, Manager.Check_robot_type_vs_priority("RS0007"));
 
-                Software_version_table = null;
-                Manager.Robot_info.Robot_serial_number = "RS0007";
+                // A connected RS robot with mainboard 4 and software 2.0, version 3.1 in the table.
+                Manager.Network_connection = true;
+                Software_version_table = new System.Collections.Generic.List<SoftwareVerions> { new SoftwareVerions {
+                    Client_id = (int)Manager.Client_type, Project_id = Manager.Project_id, Robot_type = (int)RobotType.RS_robot,
+                    Mainboard_versions = new System.Collections.Generic.List<int> { 4 }, software_version_release_id = 3, software_version_test_id = 1 } };
+                RobotInfoType robot_info = Manager.Robot_info;
+                Manager.Robot_info = new RobotInfoType { Is_connected = true, Robot_type = RobotType.RS_robot, Robot_serial_number = "RS0007",
+                    Mainboard_serial_number = "MB42", Mainboard_version = 4, Software_release_id = 2 };
                 Server.Events.Publisher.Instance.Raise_custom_event += subscriber;
                 try
                 {
                     Manager.Check_for_notifications();
                     Assert.True(notices.TryTake(out string notice, 5000));
+                    Assert.Equal("A new robot software is available", notice);
+                    Assert.True(notices.TryTake(out notice, 5000));
                     Assert.StartsWith("Alert: this robot has reported as stolen.", notice);
                 }
-                finally { Server.Events.Publisher.Instance.Raise_custom_event -= subscriber; }
+                finally
+                {
+                    Server.Events.Publisher.Instance.Raise_custom_event -= subscriber;
+                    Manager.Robot_info = robot_info;
+                    Manager.Network_connection = false;
+                }
+
+                var robot = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(data))["robots"]["RS0007"];
+                Assert.Equal("MB42", (string)robot["MainboardSN"]);
+                Assert.Equal("4", (string)robot["MainboardVersion"]);
 
                 Assert.True(Save_erp_results("RS0007", TestState.Finish_Success));
+                robot = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(data))["robots"]["RS0007"];
+                Assert.Equal("P", (string)robot["TestResult"]);
+                Assert.Equal("306", (string)robot["SwVersion"]);
+                Assert.Equal("Final check", (string)robot["Spare5"]);
             }
-            var robot = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(data))["robots"]["RS0007"];
-            Assert.Equal("P", (string)robot["TestResult"]);
-            Assert.Equal("306", (string)robot["SwVersion"]);
-            Assert.Equal("Final check", (string)robot["Spare5"]);
         }
 
         [Fact]

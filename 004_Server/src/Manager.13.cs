@@ -309,7 +309,7 @@ namespace Server
                                 // programmer tools zip.
                                 Thread.Sleep(LONG_TIME_FOR_ROBOT_RESPONSE);
 
-                                Extract_zip_file(Application_local_folder_path + "IXVIRO Software Programmer.zip", @"C:\Contoso_Tools\");
+                                Extract_zip_file(Application_local_folder_path + "IXVIRO Software Programmer.zip", @"C:\RenbeLio\");
 
                                 // Set only after a successful extraction; on failure the flag
                                 // keeps its old value, which the error log reports.

@@ -120,6 +120,7 @@ namespace Server
                     Db_tables_to_backup.Add(new DbTablesType("SW_TESTING", "BIT", Insert_bit_table_to_list));
                     Db_tables_to_backup.Add(new DbTablesType("SW_TESTING", "BITTestResult", _ => { /* dont save msg*/ }, null, false));
                     Db_tables_to_backup.Add(new DbTablesType("SW_ROBOTOOLS", "[Robot Messages]", Insert_robot_user_messages_table_to_list));
+                    Db_tables_to_backup.Add(new DbTablesType("SW_ROBOTOOLS", "[Mail Configuration]", Get_mail_configurations));
 
                     // The names starting with "@TVP_" are table-valued parameter types. They are
                     // listed separately from ordinary tables, just as the stored procedures

@@ -923,7 +923,7 @@ namespace Server
             {
                 var connection = await Check_network_connection();
 
-                if (connection)
+                if (!connection)
                 {
                     Publish(new SendFeedbackResponseEvent(false, "Please Make Sure Your PC is Connected to the network."));
                     return;

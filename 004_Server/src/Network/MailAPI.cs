@@ -6,7 +6,7 @@ using System.Net.Mail;
 namespace Server
 {
     /// <summary>
-    /// Sends HTML mail from one account through its SMTP server (SSL unless the port is 25).
+    /// Sends HTML mail from one account through its SMTP server (STARTTLS on the submission port 587).
     /// </summary>
     public class MailAPI
     {
@@ -20,7 +20,7 @@ namespace Server
             Smtp_client = new SmtpClient(smtp, port)
             {
                 Credentials = new NetworkCredential(user_name, password),
-                EnableSsl = port != 25
+                EnableSsl = port == 587
             };
         }
 
