@@ -155,20 +155,21 @@ namespace Server.Properties {
             get { return ((string)(this["SQL_SERVER_EXPRESS_INITIAL"])); }
         }
 
+        // Server joins an SQL host and SQL_SERVER_PORT with nothing between: the host carries SqlClient's "," before the port.
         [ApplicationScopedSetting()]
-        [DefaultSettingValue("localhost")]
+        [DefaultSettingValue("localhost,")]
         public string SQL_SERVER_DNS_MAIN {
             get { return ((string)(this["SQL_SERVER_DNS_MAIN"])); }
         }
 
         [ApplicationScopedSetting()]
-        [DefaultSettingValue("localhost")]
+        [DefaultSettingValue("localhost,")]
         public string SQL_SERVER_DNS_BACKUP1 {
             get { return ((string)(this["SQL_SERVER_DNS_BACKUP1"])); }
         }
 
         [ApplicationScopedSetting()]
-        [DefaultSettingValue("localhost")]
+        [DefaultSettingValue("localhost,")]
         public string SQL_SERVER_DNS_BACKUP2 {
             get { return ((string)(this["SQL_SERVER_DNS_BACKUP2"])); }
         }
