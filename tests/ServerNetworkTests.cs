@@ -19,14 +19,14 @@ namespace Tests
         public readonly int Port;
         readonly Process process;
 
-        /// <summary>Runs python3 with the arguments, "{0}" standing for the port, and waits until the port answers.</summary>
-        public LocalServer(string workDir, string arguments)
+        /// <summary>Runs the program (python3 when null) with the arguments, "{0}" standing for the port, and waits until the port answers.</summary>
+        public LocalServer(string workDir, string arguments, string program = null)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            process = Process.Start(new ProcessStartInfo(File.Exists("/usr/bin/python3") ? "/usr/bin/python3" : "python3", string.Format(arguments, Port))
+            process = Process.Start(new ProcessStartInfo(program ?? (File.Exists("/usr/bin/python3") ? "/usr/bin/python3" : "python3"), string.Format(arguments, Port))
             {
                 WorkingDirectory = workDir,
                 UseShellExecute = false,
@@ -39,6 +39,7 @@ namespace Tests
             process.BeginErrorReadLine();
             for (int i = 0; i < 100; i++, Thread.Sleep(100))
                 try { using (new TcpClient("localhost", Port)) return; } catch (SocketException) { }
+            throw new InvalidOperationException("Nothing answers on port " + Port + ": " + arguments);
         }
 
         public void Dispose()
@@ -54,6 +55,13 @@ namespace Tests
         public static LocalServer Http(string root) =>
             new LocalServer(root, $"-m http.server {{0}} --bind localhost --directory \"{root}\"");
 
+        public static LocalServer Smtp(string maildir) =>
+            new LocalServer(Path.GetDirectoryName(maildir), $"-m aiosmtpd -n -l localhost:{{0}} -c aiosmtpd.handlers.Mailbox \"{maildir}\"");
+
+        /// <summary>The SQL Server stand-in (stubs/SqlServer) with the T-SQL rows of data_file, logging in user "station", password "secret".</summary>
+        public static LocalServer Sql(string dataFile) =>
+            new LocalServer(Path.GetDirectoryName(dataFile), $"\"{Path.Combine(Run.Repo, "stubs", "SqlServer", "bin", "Debug", "net48", "SqlServer.exe")}\" {{0}} station secret db \"{dataFile}\"", "mono");
+
         public static LocalServer Priority(string dataFile) =>
             new LocalServer(Path.GetDirectoryName(dataFile), $"\"{Path.Combine(Run.Repo, "stubs", "Priority", "priority.py")}\" {{0}} \"{dataFile}\"");
     }
@@ -62,7 +70,7 @@ namespace Tests
     public class ServerFilesTests
     {
         /// <summary>FTP serves root (CommonData), HTTP serves root too (rt/CommonData, a link to the same folder).</summary>
-        static string Common_data(out string root)
+        internal static string Common_data(out string root)
         {
             root = Run.NewFolder();
             string common = Path.Combine(root, "CommonData");
@@ -74,8 +82,13 @@ namespace Tests
             return common;
         }
 
-        static async Task Connect(LocalServer ftp, LocalServer http, string password)
+        internal static async Task Connect(LocalServer ftp, LocalServer http, string password, LocalServer sql = null)
         {
+            SQL_SERVER_DNS_MAIN = SQL_SERVER_DNS_BACKUP1 = SQL_SERVER_DNS_BACKUP2 = "localhost,";
+            SQL_SERVER_PORT = sql?.Port.ToString() ?? "1";
+            SQL_CLIENT_USERNAME = "station";
+            SQL_CLIENT_PASSWORD = "secret";
+            IsWorkingWithSQLExpress = false; // no SQL Server Express LocalDB under Mono
             FTP_ROBOTOOLS_SERVER_DNS_MAIN = FTP_ROBOTOOLS_SERVER_DNS_BACKUP1 = FTP_ROBOTOOLS_SERVER_DNS_BACKUP2 = $"ftp://localhost:{ftp.Port}/CommonData/";
             HTTP_ROBOTOOLS_SERVER_DNS_MAIN = HTTP_ROBOTOOLS_SERVER_DNS_BACKUP1 = HTTP_ROBOTOOLS_SERVER_DNS_BACKUP2 = $"http://localhost:{http.Port}";
             FTP_ROBOTOOLS_CLIENT_USERNAME = "station";
@@ -138,14 +151,14 @@ namespace Tests
     /// <summary>Server's ERP jobs against the Priority stand-in (stubs/Priority) and the data file it keeps.</summary>
     public class ServerErpTests
     {
-        static string Erp_data(string robots)
+        internal static string Erp_data(string robots)
         {
             string data = Path.Combine(Run.NewFolder(), "priority.json");
             File.WriteAllText(data, "{\"robots\": {" + robots + "}}");
             return data;
         }
 
-        static LocalServer Erp(string data)
+        internal static LocalServer Erp(string data)
         {
             LocalServer erp = LocalServer.Priority(data);
             ConfigurationHelper.AppSettings["PRIORITY_SERVICE_URL"] = $"http://localhost:{erp.Port}/priority/";
@@ -231,6 +244,57 @@ namespace Tests
             }
             // The service stopped: no connection.
             Assert.False(Manager.Check_priority_connection());
+        }
+    }
+}
+
+namespace Tests
+{
+    /// <summary>Server's feedback mail, with the mail settings from SQL's [Mail Configuration] table, to the SMTP server.</summary>
+    public class ServerMailTests
+    {
+        [Fact]
+        public async Task Feedback_mail_with_the_logs_attached_reaches_the_smtp_server_named_by_sql()
+        {
+            string common = ServerFilesTests.Common_data(out string root);
+            string maildir = Path.Combine(root, "mail");
+            var responses = new System.Collections.Concurrent.BlockingCollection<Server.Events.SendFeedbackResponseEvent>();
+            EventHandler<Server.Events.BaseEventArgs> subscriber = (sender, e) => { if (e is Server.Events.SendFeedbackResponseEvent r) responses.Add(r); };
+            using (LocalServer smtp = LocalServer.Smtp(maildir))
+            {
+                string sql_data = Path.Combine(root, "sql.txt");
+                File.WriteAllText(sql_data, "INSERT INTO [SW_ROBOTOOLS].[Mail Configuration] VALUES ('Robotools', 2, 'station@robots.example', 'station', 'secret', "
+                    + smtp.Port + ", 'localhost', 'service@robots.example,quality@robots.example', 1000000);");
+                using (LocalServer sql = LocalServer.Sql(sql_data), ftp = LocalServer.Ftp(root, "station", "secret"), http = LocalServer.Http(root),
+                       erp = ServerErpTests.Erp(ServerErpTests.Erp_data("")))
+                {
+                    await ServerFilesTests.Connect(ftp, http, "secret", sql);
+                    // As Client_up names the application; the robot whose telemetry goes with the logs.
+                    typeof(Manager).GetField("App_name", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "Robotools");
+                    Manager.Add_new_device(DeviceType.Robot, ConnectionType.Serial_port, RobotType.RS_robot, "COM_NONE");
+                    Server.Events.Publisher.Instance.Raise_custom_event += subscriber;
+                    try
+                    {
+                        Manager.Send_Feedback("Robot stops", "It stops at the wire.", true, "Bug_report");
+                        Assert.True(responses.TryTake(out var response, 30000));
+                        Assert.Equal("Thank you for your feedback!", response.Message);
+                    }
+                    finally { Server.Events.Publisher.Instance.Raise_custom_event -= subscriber; }
+                }
+            }
+            string mail = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(maildir, "new"))));
+            Assert.Contains("Subject: Robot stops", mail);
+            Assert.Contains("service@robots.example", mail);
+            Assert.Contains("zip temp.zip", mail);
+            Assert.Contains("system_view.txt", mail);
+        }
+
+        [Fact]
+        public void Email_address_is_valid_only_as_a_bare_address()
+        {
+            Assert.True(Manager.Validate_Email_address("service@robots.example"));
+            Assert.False(Manager.Validate_Email_address("Service <service@robots.example>"));
+            Assert.False(Manager.Validate_Email_address("service.robots.example"));
         }
     }
 }
