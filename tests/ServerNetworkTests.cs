@@ -82,7 +82,8 @@ namespace Tests
             return common;
         }
 
-        internal static async Task Connect(LocalServer ftp, LocalServer http, string password, LocalServer sql = null)
+        /// <summary>Points Robotools at the servers and checks the network (true with SQL and the ERP there too).</summary>
+        internal static async Task<bool> Connect(LocalServer ftp, LocalServer http, string password, LocalServer sql = null)
         {
             SQL_SERVER_DNS_MAIN = SQL_SERVER_DNS_BACKUP1 = SQL_SERVER_DNS_BACKUP2 = "localhost,";
             SQL_SERVER_PORT = sql?.Port.ToString() ?? "1";
@@ -94,7 +95,7 @@ namespace Tests
             FTP_ROBOTOOLS_CLIENT_USERNAME = "station";
             FTP_ROBOTOOLS_CLIENT_PASSWORD = password;
             Manager.Set_client_type(ClientType.Robotools);
-            await Manager.Check_network_connection();
+            return await Manager.Check_network_connection();
         }
 
         [Fact]
@@ -109,11 +110,12 @@ namespace Tests
             foreach (string old in new[] { "Test Images/arm.png", "Robotools Ble V2.zip", "Robotools Ble/ble_firmware.bin" })
                 File.Delete(Path.Combine(DirectoryHelper.ProgramDataPath, old));
 
-            using (LocalServer ftp = LocalServer.Ftp(root, "station", "secret"), http = LocalServer.Http(root))
+            File.WriteAllText(Path.Combine(root, "sql.txt"), "");
+            using (LocalServer ftp = LocalServer.Ftp(root, "station", "secret"), http = LocalServer.Http(root), sql = LocalServer.Sql(Path.Combine(root, "sql.txt")),
+                   erp = ServerErpTests.Erp(ServerErpTests.Erp_data("")))
             {
-                await Connect(ftp, http, "secret");
+                Assert.True(await Connect(ftp, http, "secret", sql));
                 Assert.Equal($"http://localhost:{http.Port}/rt/CommonData/", Manager.Http_server_folder_path);
-                Manager.Network_connection = true;
                 typeof(Manager).GetMethod("Check_for_new_files_to_download", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { ClientType.Robotools });
 
                 Assert.Equal(2, Manager.Remote_server_files_to_download.Count);
@@ -268,7 +270,7 @@ namespace Tests
                 using (LocalServer sql = LocalServer.Sql(sql_data), ftp = LocalServer.Ftp(root, "station", "secret"), http = LocalServer.Http(root),
                        erp = ServerErpTests.Erp(ServerErpTests.Erp_data("")))
                 {
-                    await ServerFilesTests.Connect(ftp, http, "secret", sql);
+                    Assert.True(await ServerFilesTests.Connect(ftp, http, "secret", sql));
                     // As Client_up names the application; the robot whose telemetry goes with the logs.
                     typeof(Manager).GetField("App_name", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "Robotools");
                     Manager.Add_new_device(DeviceType.Robot, ConnectionType.Serial_port, RobotType.RS_robot, "COM_NONE");
@@ -295,6 +297,61 @@ namespace Tests
             Assert.True(Manager.Validate_Email_address("service@robots.example"));
             Assert.False(Manager.Validate_Email_address("Service <service@robots.example>"));
             Assert.False(Manager.Validate_Email_address("service.robots.example"));
+        }
+    }
+}
+
+namespace Tests
+{
+    /// <summary>Server's new versions: the robot software row and the tool's release row from SQL, the setup from HTTP.</summary>
+    public class ServerVersionTests
+    {
+        [Fact]
+        public async Task New_robot_software_is_offered_and_the_new_tool_setup_downloads_over_http()
+        {
+            string common = ServerFilesTests.Common_data(out string root);
+            File.WriteAllText(Path.Combine(common, "RobotoolsSetup.exe"), "setup of 9.1");
+            string sql_data = Path.Combine(root, "sql.txt");
+            var updates = new System.Collections.Concurrent.BlockingCollection<Server.Events.BaseEventArgs>();
+            EventHandler<Server.Events.BaseEventArgs> subscriber = (sender, e) => { if (e is Server.Events.SoftwareUpdatesEvent || e is Server.Events.UpdateProgressBarEvent) updates.Add(e); };
+            using (LocalServer ftp = LocalServer.Ftp(root, "station", "secret"), http = LocalServer.Http(root), erp = ServerErpTests.Erp(ServerErpTests.Erp_data("")))
+            {
+                File.WriteAllText(sql_data, "INSERT INTO [SW_ROBOTOOLS].[Software Version] (ClientID, ProjectID, [Robot Type], Configuration, [Mainboard Versions], [Software Version Path], [Software Version Release Id], [Software Version Test Id]) "
+                    + $"VALUES ({(int)ClientType.Robotools}, 0, {(int)RobotType.RS_robot}, 0, '4', 'Software Versions/RS_3_1.mot', 3, 1);\n"
+                    + $"INSERT INTO [SW_ROBOTOOLS].[SWReleases] VALUES ('9.1.0.0', '{Manager.User_type}', 'Robotools', 'http://localhost:{http.Port}/rt/CommonData/RobotoolsSetup.exe', 1);");
+                using (LocalServer sql = LocalServer.Sql(sql_data))
+                {
+                    Assert.True(await ServerFilesTests.Connect(ftp, http, "secret", sql));
+                    // A connected RS robot with mainboard 4 and software 2.0: version 3.1 of the table is offered.
+                    RobotInfoType robot_info = Manager.Robot_info;
+                    Manager.Robot_info = new RobotInfoType { Is_connected = true, Robot_type = RobotType.RS_robot, Robot_serial_number = "RS0007", Mainboard_serial_number = "MB42", Mainboard_version = 4, Software_release_id = 2 };
+                    Server.Events.Publisher.Instance.Raise_custom_event += subscriber;
+                    try
+                    {
+                        Manager.Project_id = 0;
+                        Manager.Check_for_software_update();
+                        Assert.True(updates.TryTake(out var update, 5000));
+                        Assert.True(((Server.Events.SoftwareUpdatesEvent)update).Have_update);
+                        Assert.Equal("3.1", ((Server.Events.SoftwareUpdatesEvent)update).Software_version_path);
+
+                        // The tool's own release, as the background check announces it to the client, which asks for it.
+                        Server.Events.NewVersionAvailableEvent release = null;
+                        Manager.EventAggregator.GetEvent<Server.Events.NewVersionAvailableEvent>().Subscribe(e => release = e);
+                        typeof(Manager).GetMethod("Check_for_new_version", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { ClientType.Robotools });
+                        Assert.Equal("9.1.0.0", release.Version);
+                        Manager.Download_and_Install_new_version(CancellationToken.None, release);
+                        Server.Events.UpdateProgressBarEvent progress;
+                        do Assert.True(updates.TryTake(out update, 10000));
+                        while ((progress = (Server.Events.UpdateProgressBarEvent)update).Proces_state != ProcesState.finish);
+                        Assert.Equal("setup of 9.1", File.ReadAllText(progress.Message.Replace('\\', '/')));
+                    }
+                    finally
+                    {
+                        Server.Events.Publisher.Instance.Raise_custom_event -= subscriber;
+                        Manager.Robot_info = robot_info;
+                    }
+                }
+            }
         }
     }
 }
