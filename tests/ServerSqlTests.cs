@@ -37,6 +37,7 @@ INSERT INTO [SW_DATA_GENERAL].[dbo].[Departure Disable Reasons] ([product family
 INSERT INTO [SW_DATA_GENERAL].[dbo].[Edge Near Wire End Reasons] ([near wire end reason id], [near wire end reason description]) VALUES (2, 'Near end');
 INSERT INTO [SW_DATA_GENERAL].[dbo].[Operation Zones Area] ([zone area id], [area square meter], [area square feet], [product family type]) VALUES (1, '100', '1076', 1);
 INSERT INTO [SW_ROBOT_OPERATION_DATA].[dbo].[OperationData_RS] ([Robot Serial Number], [Operation Date], [Param 1]) VALUES ('RS100', '2024-05-01 10:00:00', 11), ('RS100', '2024-05-02 10:00:00', 12), ('RS200', '2024-05-03 10:00:00', 13);
+INSERT INTO [SW_ROBOT_OPERATION_DATA].[dbo].[OperationData_RK] ([Operation Id], [Email ID], [Email Receive Date], [Robot Serial Number], [Operation Date], [Software Version], [Param 1]) VALUES (1, 31, '2024-05-01 11:00:00', 'RK7', '2024-05-01 10:00:00', 3, 5), (2, 32, '2024-05-02 11:00:00', 'RK7', '2024-05-02 10:00:00', 3, 6);
 INSERT INTO [SW_ROBOT_OPERATION_DATA].[dbo].[Robot Operation Data Per Robot Type] ([Robot Type], [Parameter Name], [Parameter Index]) VALUES (1, 'Blade speed', 1);
 ";
         const string USER = "robot", PASSWORD = "secret";
@@ -167,6 +168,12 @@ INSERT INTO [SW_ROBOT_OPERATION_DATA].[dbo].[Robot Operation Data Per Robot Type
             RobotHistoryEvent history = Last<RobotHistoryEvent>();
             Assert.Equal(new object[] { 12, 11 }, history.Data_history.History_parameters.Select(operation => operation["Param 1"]));
             Assert.Equal("Rain", Robot_stop_reasons.Single().Stop_reason_descripition);
+            Manager.Get_history_data("RK7", RobotType.RK_robot);
+            List<Server.Data_History.RkDataHistoryAPI.OperationInfo> operations = Last<RobotHistoryEvent>().Rk_data_history.Operation_info_list;
+            Assert.Equal(new[] { 32, 31 }, operations.Select(operation => operation.General.Email_id));
+            string report = Path.Combine(Run.NewFolder(), "history");
+            Assert.Equal("", Manager.Create_history_data_report(operations, report));
+            Assert.Equal(3, File.ReadAllLines(report + ".csv").Length);
 
             Manager.Get_robot_opreation_data_table("RS", "RS100", " WHERE [Robot Serial Number] = 'RS200'");
             Assert.Equal(13, Last<ServerSettingEvent>().Robot_operation_data_table.Rows[0]["Param 1"]);
