@@ -60,7 +60,7 @@ namespace Tests
 
         /// <summary>The SQL Server stand-in (stubs/SqlServer) with the T-SQL rows of data_file, logging in user "station", password "secret".</summary>
         public static LocalServer Sql(string dataFile) =>
-            new LocalServer(Path.GetDirectoryName(dataFile), $"\"{Path.Combine(Run.Repo, "stubs", "SqlServer", "bin", "Debug", "net48", "SqlServer.exe")}\" {{0}} station secret db \"{dataFile}\"", "mono");
+            new LocalServer(Path.GetDirectoryName(dataFile), $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SqlServer.exe")}\" {{0}} station secret db \"{dataFile}\"", "mono");
 
         public static LocalServer Priority(string dataFile) =>
             new LocalServer(Path.GetDirectoryName(dataFile), $"\"{Path.Combine(Run.Repo, "stubs", "Priority", "priority.py")}\" {{0}} \"{dataFile}\"");
