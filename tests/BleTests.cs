@@ -28,13 +28,13 @@ namespace Tests
         }
 
         [Fact]
-        public void Discovery_lists_only_Mo_devices_heard_above_minus_88_dBm()
+        public void Discovery_lists_only_Mo_devices_in_the_radio_range_of_minus_70_dBm()
         {
-            BleAPI api = Radio(Robot + ",{'name':'MoRobot-2','address':'C0:FF:EE:00:00:02','rssi':-87},"
-                + "{'name':'MoRobot-3','address':'C0:FF:EE:00:00:03','rssi':-88},{'name':'Keyboard','address':'C0:FF:EE:00:00:04','rssi':-40},"
+            BleAPI api = Radio(Robot + ",{'name':'MoRobot-2','address':'C0:FF:EE:00:00:02','rssi':-70},"
+                + "{'name':'MoRobot-3','address':'C0:FF:EE:00:00:03','rssi':-80},{'name':'Keyboard','address':'C0:FF:EE:00:00:04','rssi':-40},"
                 + "{'name':'MoMouse','address':'C0:FF:EE:00:00:05','rssi':-40}", 2);
             Thread.Sleep(1000);
-            Assert.Equal(new[] { "MoRobot-1  -60dBm", "MoRobot-2  -87dBm" }, api.GetDiscovered().Select(d => d.ToString()));
+            Assert.Equal(new[] { "MoRobot-1  -60dBm", "MoRobot-2  -70dBm" }, api.GetDiscovered().Select(d => d.ToString()));
         }
 
         [Fact]

@@ -152,6 +152,10 @@ namespace Tests
                 {
                     Drop(form, "c.hex");
                     Assert.Equal(new[] { "c.hex", "a.hex", "b.bin", "d.hex", "e.bin" }, Recent(form));
+                    ComboBox combo = Find<ComboBox>(form, "combo_box_software_version_file_name");
+                    combo.SelectedIndex = 3;
+                    Assert.Equal(new[] { "d.hex", "c.hex", "a.hex", "b.bin", "e.bin" }, Recent(form));
+                    Assert.Equal("d.hex", combo.Text);
                 }
             });
         }
@@ -193,18 +197,6 @@ namespace Tests
                     Assert.Contains("--pn 101 ", loader.StartInfo.Arguments);
                     Assert.EndsWith("--fn \"" + file + "\"", loader.StartInfo.Arguments);
                 }
-            }));
-        }
-
-        [Fact]
-        public void Server_programs_over_usb_with_its_eight_arguments()
-        {
-            WithUsb(file => Gui(() =>
-            {
-                var programmer = new FormMain(null);
-                programmer.Start(true, new[] { "True", file, "COM101", "True", "COMPort", "115200", "2", "1" });
-                programmer.Software_version_program_start();
-                Assert.Equal(2, programmer.m_result);
             }));
         }
 

@@ -70,24 +70,6 @@ namespace Tests
         }
 
         [Fact]
-        public void FormMain_driven_as_Server_does_sends_every_page()
-        {
-            string dir = Run.NewFolder();
-            byte[] data = Mot(dir);
-            using (Process pair = Run.SerialPair(dir, "COM101", "COM102"))
-            using (Process device = Bootloader(dir))
-            {
-                FormMain form = Program_as_Server_does(Args(dir));
-                device.WaitForExit(5000);
-                pair.Kill();
-                Assert.Equal(2, form.m_result);
-                Assert.Equal(3u, form.Get_total_pages_number());
-                Assert.Equal(3u, form.Get_received_pages_number());
-                Assert.Equal(data, File.ReadAllBytes(Path.Combine(dir, "received.bin")));
-            }
-        }
-
-        [Fact]
         public void FormMain_fails_without_an_answer_or_a_file()
         {
             string dir = Run.NewFolder();

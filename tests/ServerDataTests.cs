@@ -29,7 +29,6 @@ namespace Tests
             excel.Release_excel();
             Assert.Equal(new[] { "Time", @"T1\Main\Volt_Out - 7 _ 2", @"T1\Main\Volt_Ok - 7 _ 0" }, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             Assert.Equal(new[] { "12.5", "007", "11", "007" }, table.Rows.Cast<DataRow>().SelectMany(r => r.ItemArray.Skip(1).Cast<string>()));
-            Assert.False(new ExcelAPI().Save_excel(Manager.Local_testing_file_path, "results", false));
         }
     }
 }

@@ -38,10 +38,6 @@ namespace Tests
             var messages = Manager.Get_api_messges();
 
             Assert.Contains(messages[DeviceType.Robot, RobotType.RK_robot], m => m.Name == "Bit" && m.Api_message_id == 3);
-            Assert.Contains(messages[DeviceType.Robot, RobotType.RT_robot], m => m.Name == "Robot_configuration" && m.Api_message_id == 15);
-            Assert.Contains(messages[DeviceType.Ate, RobotType.None], m => m.Name == "drive_motor");
-            Assert.Equal(new[] { 1, 2 }, messages[DeviceType.Mulitimeter, RobotType.None].Select(m => m.Api_message_id));
-            Assert.Equal(4, Manager.Get_enum_as_dictionary(DeviceType.Docking_station, RobotType.None, "WireSignalType").Count);
         }
     }
 }

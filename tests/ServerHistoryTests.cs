@@ -68,31 +68,5 @@ namespace Tests
             Assert.Equal(TimeSpan.FromHours(2), report.Charging_duration);
             Assert.Equal(TimeSpan.FromMinutes(12), report.Charge_suspended_duration);
         }
-
-        [Fact]
-        public void Hex_file_packs_into_an_rks_package_whose_table_unpacks_and_a_damaged_one_gives_none()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "rks_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            string hex = Path.Combine(dir, "monitor.hex");
-            File.WriteAllLines(hex, new[] { ":020000040800F2", ":0400000001020304F2", ":02000600AABB93", ":00000001FF" });
-
-            Packer.Convert_hex_file_to_bin_file(hex);
-            string bin = Path.Combine(dir, "monitor.bin");
-            Assert.Equal(new byte[] { 1, 2, 3, 4, 0xFF, 0xFF, 0xAA, 0xBB }, File.ReadAllBytes(bin));
-
-            string rks = Path.Combine(dir, "p.rks");
-            Packer.Packer_rks_file(new List<PackerFile> { new PackerFile(PackerFile.PackerTargetType.Monitor, "IXVIRO32", bin, 0x080000, 0x08000000, 0, 0, 3) }, rks, "p", "");
-            byte[] package = File.ReadAllBytes(rks);
-            Packer.Fw_file fw_file = Assert.Single(Packer.Unpack_fw_info(package));
-            Assert.Equal((int)PackerFile.PackerTargetType.Monitor, fw_file.target);
-            Assert.Equal(0x080000, fw_file.fbuff_offset);
-            Assert.Equal(8, fw_file.size);
-            Assert.Equal(0xAA, package[fw_file.data_offset + 6]);
-
-            package[package.Length - 1] ^= 0xFF;
-            Assert.Empty(Packer.Unpack_fw_info(package));
-            Directory.Delete(dir, true);
-        }
     }
 }

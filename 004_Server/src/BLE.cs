@@ -311,7 +311,7 @@ namespace Server
             // uses 16.
             switch (device_type)
             {
-                case DeviceType.Embedded:
+                case DeviceType.Robot:
                     {
                         switch (robot_type)
                         {

@@ -2603,7 +2603,6 @@ namespace Server
             Docking_station,
             Mulitimeter,
             Gsm,
-            Embedded,
             External_Programmer,
             Unique_Programmer
         }

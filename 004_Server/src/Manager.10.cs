@@ -1,5 +1,4 @@
 using Server.API;
-using static Server.GlobalFunctions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using Server.API;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -23,7 +23,6 @@ using System.Data.OleDb;
 using System.Data;
 using System.Data.SqlClient;
 using System.Windows.Controls;
-using SW_Version_Programmer;
 using System.Security.Cryptography;
 
 namespace Server

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace Server
 {
-    using static Server.GlobalVariables;
+    using static GlobalVariables;
 
     public static partial class Manager
     {

@@ -11,7 +11,7 @@ using Server.Events;
 
 namespace Server
 {
-    using static Server.GlobalVariables;
+    using static GlobalVariables;
 
     public static partial class Manager
     {

@@ -265,8 +265,8 @@ namespace Server
         #region constructor
 
         /// <summary>
-        /// The worker threads start before the events, stopwatches and flags below are created. The
-        /// order of setup matters to anything those threads touch first.
+        /// The worker threads start last, after the events, stopwatches and flags below are created,
+        /// since those threads touch them first.
         /// </summary>
         static Manager()
         {

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.IO.Ports;
 
-using static Server.GlobalFunctions;
-using static Server.GlobalVariables;
 using static Server.GlobalVariables;
 using Server.Events;
 
@@ -448,13 +446,13 @@ namespace Server
                                                 Get_response = true;
                                             // On a failed check, Get_response remains true from
                                             // above and Programming_result stays empty.
-                                            if (Software_updates_event.Is_error == true)
+                                            if (Software_updates_event.Check_Fail == true)
                                             {
                                             }
                                             else if (Software_updates_event.Have_update == true)
                                             {
                                                 Manager.Publish(Production_procedure_test_event, false);
-                                                Programming_result = await Manager.Robot_programming(Current_test.Robot_type, "", Software_updates_event.Software_version_path, null, false);
+                                                Programming_result = await Manager.Robot_programming(Current_test.Robot_type, "", Software_updates_event.Version_name, null, false);
                                                 // The port is reopened and the robot is waited on
                                                 // for up to 60 s because programming resets the
                                                 // robot. Periodic communication is then turned off.

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Server;
-using static Server.GlobalVariables;
 
 namespace RoboTests
 {

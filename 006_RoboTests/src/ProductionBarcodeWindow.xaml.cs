@@ -1,5 +1,4 @@
 using GalaSoft.MvvmLight.Command;
-using static Server.Logger;
 using System.Windows;
 using System.Windows.Controls;
 using static Server.GlobalVariables;

@@ -1,5 +1,4 @@
 using MahApps.Metro.Controls;
-using static Server.GlobalVariables;
 
 using System.Windows.Controls;
 

@@ -551,10 +551,12 @@ namespace EvnoVex
 			if (m_software_version_file_name.Count > 5) m_software_version_file_name.RemoveRange(5, m_software_version_file_name.Count - 5);
 
 
-			// Mono raises SelectedIndexChanged inside these sets, which would call back here without end.
+			// Mono raises SelectedIndexChanged inside these sets, which would call back here without end,
+			// and keeps the old index: the chosen file, now first, is selected here.
 			combo_box_software_version_file_name.SelectedIndexChanged -= combo_box_software_version_file_name_SelectedIndexChanged;
 			combo_box_software_version_file_name.DataSource = null;
 			combo_box_software_version_file_name.DataSource = m_software_version_file_name;
+			combo_box_software_version_file_name.SelectedIndex = 0;
 			combo_box_software_version_file_name.SelectedIndexChanged += combo_box_software_version_file_name_SelectedIndexChanged;
 
 			Settings.Default.software_version_file_name_1 = m_software_version_file_name[0];

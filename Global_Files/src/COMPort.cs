@@ -24,7 +24,7 @@ namespace Global_Files
             m_enable_event = enable_event;
         }
 
-        /// <summary>Opens the port; false when it cannot be opened, unless throw_on_error asks for the exception.</summary>
+        /// <summary>Opens the port; false when it cannot be opened.</summary>
         public bool Open(bool throw_on_error)
         {
             try
@@ -33,8 +33,6 @@ namespace Global_Files
             }
             catch (Exception)
             {
-                if (throw_on_error)
-                    throw;
                 return false;
             }
 

@@ -12,7 +12,6 @@ namespace Global_Files
         public enum Message_type
         {
             MESSAGE_TYPE_ERROR,
-            ERROR = MESSAGE_TYPE_ERROR,
         }
 
         private readonly Label label_message = new Label();

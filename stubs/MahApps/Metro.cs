@@ -30,14 +30,9 @@ namespace MahApps.Metro.Controls
 
     public class TimePickerBaseSelectionChangedEventArgs<T> : RoutedEventArgs
     {
-        public TimePickerBaseSelectionChangedEventArgs(RoutedEvent routedEvent, T oldValue, T newValue) : base(routedEvent)
+        public TimePickerBaseSelectionChangedEventArgs(RoutedEvent routedEvent) : base(routedEvent)
         {
-            OldValue = oldValue;
-            NewValue = newValue;
         }
-
-        public T OldValue { get; }
-        public T NewValue { get; }
     }
 
     public class TimePicker : TextBox
@@ -50,7 +45,7 @@ namespace MahApps.Metro.Controls
             {
                 var picker = (TimePicker)d;
                 picker.Text = ((TimeSpan?)e.NewValue)?.ToString(@"hh\:mm", picker.Culture) ?? "";
-                picker.RaiseEvent(new TimePickerBaseSelectionChangedEventArgs<TimeSpan?>(SelectedTimeChangedEvent, (TimeSpan?)e.OldValue, (TimeSpan?)e.NewValue));
+                picker.RaiseEvent(new TimePickerBaseSelectionChangedEventArgs<TimeSpan?>(SelectedTimeChangedEvent));
             }));
 
         public TimePicker()

@@ -6,7 +6,6 @@ namespace WPFMediaKit.DirectShow.Controls
 {
     public class DsDevice
     {
-        public string Name { get; set; }
     }
 
     public class MultimediaUtil

@@ -11,7 +11,7 @@ using Windows.Foundation;
 
 namespace Windows.Devices.Bluetooth
 {
-    public enum BluetoothCacheMode { Cached, Uncached }
+    public enum BluetoothCacheMode { Uncached }
 
     public sealed class BluetoothLEDevice : IDisposable
     {
@@ -59,7 +59,7 @@ namespace Windows.Devices.Bluetooth
 
 namespace Windows.Devices.Bluetooth.Advertisement
 {
-    public enum BluetoothLEScanningMode { Passive, Active }
+    public enum BluetoothLEScanningMode { Active }
 
     public enum BluetoothLEAdvertisementWatcherStatus { Created, Started }
 
@@ -97,8 +97,10 @@ namespace Windows.Devices.Bluetooth.Advertisement
             Status = BluetoothLEAdvertisementWatcherStatus.Started;
             timer = new Timer(_ =>
             {
+                // Peripherals heard below the filter's in-range threshold are not reported.
                 foreach (Peripheral p in Radio.InRange() ?? new List<Peripheral>())
-                    Received?.Invoke(this, new BluetoothLEAdvertisementReceivedEventArgs(p));
+                    if (p.Rssi >= (SignalStrengthFilter.InRangeThresholdInDBm ?? short.MinValue))
+                        Received?.Invoke(this, new BluetoothLEAdvertisementReceivedEventArgs(p));
             }, null, 0, 500);
         }
     }

@@ -9,10 +9,10 @@ using Windows.Foundation;
 
 namespace Windows.Devices.Enumeration
 {
-    public enum DeviceInformationKind { Unknown, Device, AssociationEndpoint }
+    public enum DeviceInformationKind { AssociationEndpoint }
 
     [System.Flags]
-    public enum DevicePairingKinds { None = 0, ConfirmOnly = 1, ProvidePin = 4 }
+    public enum DevicePairingKinds { None = 0, ProvidePin = 4 }
 
     public enum DevicePairingResultStatus { Paired, AlreadyPaired, AuthenticationFailure }
 

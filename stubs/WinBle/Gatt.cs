@@ -10,9 +10,9 @@ using Windows.Storage.Streams;
 
 namespace Windows.Devices.Bluetooth.GenericAttributeProfile
 {
-    public enum GattCommunicationStatus { Success, Unreachable, ProtocolError, AccessDenied }
+    public enum GattCommunicationStatus { Success, Unreachable, AccessDenied }
 
-    public enum GattClientCharacteristicConfigurationDescriptorValue { None, Notify, Indicate }
+    public enum GattClientCharacteristicConfigurationDescriptorValue { None, Notify }
 
     public sealed class GattSession
     {

@@ -77,9 +77,20 @@ namespace Server.API
             Connection = null;
         }
 
+        /// <summary>
+        /// The query's rows, or null where the query fails (a timeout among others).
+        /// </summary>
         public DataTable Send_query(string query, int timeout, params object[] values)
         {
-            return Query(query, timeout, values);
+            try
+            {
+                return Query(query, timeout, values);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log.ErrorFormat("Query failed: {0}", ex.Message);
+                return null;
+            }
         }
 
         public DataTable Get_table(string table_name, List<string> column_name_for_sorting = null)

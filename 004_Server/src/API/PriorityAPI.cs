@@ -24,7 +24,7 @@ namespace Server.API
 
         public enum PartInfoType
         {
-            ErrorNumber, ErrorMsg, Gps, Gsm_region, Backup_battery, Brand_id, Software_id
+            ErrorNumber, Gps, Gsm_region, Backup_battery, Brand_id, Software_id
         }
 
         public enum PriorityUpadateParamsProcedure

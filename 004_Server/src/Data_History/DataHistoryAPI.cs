@@ -16,7 +16,6 @@ namespace Server.Data_History
         public string Operation_data_final_table_name;
         public RobotType Robot_type;
         public string Robot_serial_number;
-        public bool Robot_data_exist;
         public bool Timeout_expired;
         public List<NoDepartReason> Departure_disable_reasons = new List<NoDepartReason>();
         public List<EdgeNearWireEndReason> Near_wire_end_reasons = new List<EdgeNearWireEndReason>();
@@ -90,7 +89,6 @@ namespace Server.Data_History
         /// </summary>
         public List<Dictionary<string, object>> Get_robot_operations(int operation_count = -1)
         {
-            Robot_data_exist = false;
             string top_operation = (operation_count == -1) ? "" : "TOP (" + operation_count + ") ";
             DataTable data_table = Get_table("SELECT " + top_operation + "* FROM " + Operation_data_final_table_name + " WHERE [Robot Serial Number] = @p0 ORDER BY [Operation Id] DESC", Robot_serial_number ?? "");
             if (data_table == null) return History_parameters;
@@ -98,7 +96,6 @@ namespace Server.Data_History
             History_parameters = data_table.Rows.Cast<DataRow>()
                 .Select(row => data_table.Columns.Cast<DataColumn>().Where(column => row[column] != DBNull.Value).ToDictionary(column => column.ColumnName, column => row[column]))
                 .ToList();
-            Robot_data_exist = History_parameters.Count > 0;
             return History_parameters;
         }
     }

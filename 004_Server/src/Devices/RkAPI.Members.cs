@@ -16,7 +16,7 @@ namespace Server
 
         public enum BitType { Normal = 1, Failure = 2, Final_test = 3 }
         public enum RobotCalibration { calibrate_wire = 1, calibrate_bumper = 2, calibrate_tilt = 3 }
-        public enum TelemetryIndex { battery_voltage, battery_state, mainboard_temperature, software_version_test_id, drive_left_speed, drive_right_speed, mow_left_speed, mow_right_speed, tilt_state }
+        public enum TelemetryIndex { battery_voltage, battery_state, mainboard_temperature, software_version_test_id }
         public enum FakeButtonPressType { button_ok = 1, button_stop = 2, button_stop_cancel = 3 }
         public enum ExternalDataType { current_date_and_time = 1 }
         public enum MiscellaneousEepromParameterType { eeprom_param_number = 0 }

@@ -107,7 +107,7 @@ namespace Server
     /// </summary>
     public class MultimeterAPI : DeviceTypeAPI
     {
-        public enum ApiMessageId { Measurement_valid_ampere = 1, Measurement_valid_volt = 2 }
+        public enum ApiMessageId { Measurement_valid_ampere = 1 }
 
         // Readings at or above this are the meter's overload marker (SCPI 9.9E37).
         private const double OVERLOAD_READING = 9.9E37;

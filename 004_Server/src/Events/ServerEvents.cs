@@ -125,13 +125,13 @@ namespace Server.Events
     }
 
     /// <summary>
-    /// Result of the robot software check; Software_version_path is the version to program.
+    /// Result of the robot software check; Version_name is the version to program.
     /// </summary>
     public class SoftwareUpdatesEvent : BaseEventArgs
     {
-        public bool Is_error, Have_update;
-        public string Description, Software_version_path;
-        public SoftwareUpdatesEvent(bool is_error, bool have_update, string description, string software_version_path) { Is_error = is_error; Have_update = have_update; Description = description; Software_version_path = software_version_path; }
+        public bool Check_Fail, Have_update;
+        public string Description, Version_name;
+        public SoftwareUpdatesEvent(bool check_fail, bool have_update, string description, string version_name) { Check_Fail = check_fail; Have_update = have_update; Description = description; Version_name = version_name; }
     }
 
     public class ProgrammingResponseEvent : BaseEventArgs

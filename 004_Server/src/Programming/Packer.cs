@@ -145,7 +145,7 @@ namespace Server
         /// <summary>
         /// CRC-32 (IEEE 802.3, as zip) of count bytes from offset.
         /// </summary>
-        public static uint Crc32(byte[] data, int offset, int count)
+        private static uint Crc32(byte[] data, int offset, int count)
         {
             uint crc = 0xFFFFFFFF;
             for (int i = offset; i < offset + count; i++)

@@ -8,11 +8,7 @@ namespace Server
     {
         public enum RobotSoftwareProgrammerResultType
         {
-            Try_again = 1,
-            Success = 2,
-            Fail = 3,
-            File_missing = 7,
-            Parsing_error = 8
+            Success = 2
         }
     }
 }

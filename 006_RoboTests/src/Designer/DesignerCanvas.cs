@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -37,8 +36,6 @@ namespace RoboTests.Designer
 
         public void Select(DesignerItem item, bool report = true)
         {
-            foreach (DesignerItem other in Children.OfType<DesignerItem>())
-                other.IsSelected = other == item;
             if (report)
                 TestEditorViewModel.Instance.Selected_item_change(item);
         }

@@ -154,7 +154,7 @@ namespace SW_Version_Programmer
 				FormUserMessageType1 form = new FormUserMessageType1(Properties.Resources.V_mouse_over, Properties.Resources.V_button);
 
 				// Display the communication error message.
-				form.Show_message_box(string.Format("Exception trying communicate with the port: \r\n{0}", exc.Message), FormUserMessageType1.Message_type.ERROR, "");
+				form.Show_message_box(string.Format("Exception trying communicate with the port: \r\n{0}", exc.Message), FormUserMessageType1.Message_type.MESSAGE_TYPE_ERROR, "");
 			}
 		}
 
