@@ -332,7 +332,7 @@ namespace Tests
                         Manager.Check_for_software_update();
                         Assert.True(updates.TryTake(out var update, 5000));
                         Assert.True(((Server.Events.SoftwareUpdatesEvent)update).Have_update);
-                        Assert.Equal("3.1", ((Server.Events.SoftwareUpdatesEvent)update).Software_version_path);
+                        Assert.Equal("3.1", ((Server.Events.SoftwareUpdatesEvent)update).Version_name);
 
                         // The tool's own release, as the background check announces it to the client, which asks for it.
                         Server.Events.NewVersionAvailableEvent release = null;

@@ -202,7 +202,7 @@ INSERT INTO [SW_ROBOT_OPERATION_DATA].[dbo].[Robot Operation Data Per Robot Type
             Manager.Robot_info.Software_test_id = 4;
             Manager.Check_for_software_update();
             SoftwareUpdatesEvent update = Last<SoftwareUpdatesEvent>();
-            Assert.Equal((false, true, "12.5"), (update.Is_error, update.Have_update, update.Software_version_path));
+            Assert.Equal((false, true, "12.5"), (update.Check_Fail, update.Have_update, update.Version_name));
         }
 
         [Fact]
