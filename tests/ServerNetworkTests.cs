@@ -131,6 +131,16 @@ namespace Tests
         }
 
         [Fact]
+        public void Only_backslash_paths_inside_the_application_folder_are_downloaded()
+        {
+            // Mono keeps the backslashes in full paths unless MONO_IOMAP maps them (run this without it, too).
+            Manager.Set_client_type(ClientType.Robotools);
+            MethodInfo inside = typeof(Manager).GetMethod("Is_inside_application_folder", BindingFlags.NonPublic | BindingFlags.Static);
+            Assert.True((bool)inside.Invoke(null, new object[] { Manager.Application_local_folder_path + "Test Images\\arm.png" }));
+            Assert.False((bool)inside.Invoke(null, new object[] { Manager.Application_local_folder_path + "..\\ServerData2\\arm.png" }));
+        }
+
+        [Fact]
         public async Task A_refused_ftp_login_or_a_file_missing_on_the_http_server_downloads_nothing()
         {
             string common = Common_data(out string root);
