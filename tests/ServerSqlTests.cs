@@ -202,7 +202,7 @@ INSERT INTO [SW_ROBOT_OPERATION_DATA].[dbo].[Robot Operation Data Per Robot Type
             Manager.Robot_info.Software_test_id = 4;
             Manager.Check_for_software_update();
             SoftwareUpdatesEvent update = Last<SoftwareUpdatesEvent>();
-            Assert.Equal((false, true, "12.5"), (update.Is_error, update.Have_update, update.Software_version_path));
+            Assert.Equal((false, true, "12.5"), (update.Check_Fail, update.Have_update, update.Version_name));
         }
 
         [Fact]
@@ -212,6 +212,18 @@ INSERT INTO [SW_ROBOT_OPERATION_DATA].[dbo].[Robot Operation Data Per Robot Type
             Manager.Set_client_type(ClientType.Robotools);
             Manager.Check_network_connection().Wait();
             Assert.False(Manager.Remote_sql_server_connection);
+        }
+
+        [Fact]
+        public void A_history_query_that_fails_is_read_as_a_timeout()
+        {
+            Manager.Check_network_connection().Wait();
+            stand_in.Kill();
+            stand_in.WaitForExit();
+            Manager.Get_history_data("RK7", RobotType.RK_robot);
+            RobotHistoryEvent history = Last<RobotHistoryEvent>();
+            Assert.True(history.Rk_data_history.Timeout_expired);
+            Assert.Empty(history.Rk_data_history.Operation_info_list);
         }
     }
 }
