@@ -318,38 +318,26 @@ namespace SqlServer
         {
             public byte Type;
             public int Max_length;
-            public byte Scale;
         }
 
+        /// <summary>
+        /// The parameter types SqlClient sends for Server's values: int (INTN), string (NVARCHAR;
+        /// NTEXT for a long statement) and DataTable (table type).
+        /// </summary>
         static Type_info Read_type(byte[] m, ref int p)
         {
             Type_info t = new Type_info { Type = m[p++] };
             switch (t.Type)
             {
-                case 0x26: case 0x68: case 0x6D: case 0x6F: case 0x24: // INTN BITN FLTN DATETIMN GUID
+                case 0x26: // INTN: length
                     t.Max_length = m[p++];
                     break;
-                case 0x29: // TIMEN
-                    t.Scale = m[p++];
-                    break;
-                case 0x6A: case 0x6C: // DECIMALN NUMERICN: length, precision, scale
-                    t.Max_length = m[p];
-                    t.Scale = m[p + 2];
-                    p += 3;
-                    break;
-                case 0xE7: case 0xA7: case 0xEF: case 0xAF: // NVARCHAR VARCHAR NCHAR CHAR, with collation
+                case 0xE7: // NVARCHAR: length, collation
                     t.Max_length = BitConverter.ToUInt16(m, p);
                     p += 7;
                     break;
-                case 0xA5: case 0xAD: // VARBINARY BINARY
-                    t.Max_length = BitConverter.ToUInt16(m, p);
-                    p += 2;
-                    break;
-                case 0x63: case 0x23: // NTEXT TEXT
+                case 0x63: // NTEXT: length, collation
                     p += 9;
-                    break;
-                case 0x22: // IMAGE
-                    p += 4;
                     break;
                 case 0xF3: // table type: database, schema and type names
                     for (int i = 0; i < 3; i++)
@@ -363,69 +351,35 @@ namespace SqlServer
 
         static object Read_data(byte[] m, ref int p, Type_info t)
         {
-            byte[] bytes;
+            int length;
             switch (t.Type)
             {
                 case 0xF3:
                     return Read_table(m, ref p);
-                case 0x63: case 0x23: case 0x22:
-                    int long_length = BitConverter.ToInt32(m, p);
+                case 0x26:
+                    length = m[p++];
+                    p += length;
+                    return length == 0 ? null : length == 1 ? m[p - 1] : length == 2 ? BitConverter.ToInt16(m, p - 2) : length == 4 ? BitConverter.ToInt32(m, p - 4) : (object)BitConverter.ToInt64(m, p - 8);
+                case 0x63:
+                    length = BitConverter.ToInt32(m, p);
                     p += 4;
-                    if (long_length == -1)
-                        return null;
-                    bytes = m.Skip(p).Take(long_length).ToArray();
-                    p += long_length;
-                    break;
-                case 0xE7: case 0xA7: case 0xEF: case 0xAF: case 0xA5: case 0xAD:
-                    if (t.Max_length == 0xFFFF)
-                        bytes = Read_plp(m, ref p);
-                    else
-                    {
-                        int length = BitConverter.ToUInt16(m, p);
-                        p += 2;
-                        if (length == 0xFFFF)
-                            return null;
-                        bytes = m.Skip(p).Take(length).ToArray();
-                        p += length;
-                    }
                     break;
                 default:
-                    int size = m[p++];
-                    if (size == 0)
+                    if (t.Max_length == 0xFFFF)
+                    {
+                        byte[] bytes = Read_plp(m, ref p);
+                        return bytes == null ? null : Encoding.Unicode.GetString(bytes);
+                    }
+                    length = BitConverter.ToUInt16(m, p);
+                    p += 2;
+                    if (length == 0xFFFF)
                         return null;
-                    bytes = m.Skip(p).Take(size).ToArray();
-                    p += size;
                     break;
             }
-            if (bytes == null)
+            if (length == -1)
                 return null;
-            switch (t.Type)
-            {
-                case 0x63: case 0xE7: case 0xEF: return Encoding.Unicode.GetString(bytes);
-                case 0x23: case 0xA7: case 0xAF: return Encoding.UTF8.GetString(bytes);
-                case 0x26: return bytes.Length == 1 ? bytes[0] : bytes.Length == 2 ? BitConverter.ToInt16(bytes, 0) : bytes.Length == 4 ? BitConverter.ToInt32(bytes, 0) : BitConverter.ToInt64(bytes, 0);
-                case 0x68: return bytes[0] != 0;
-                case 0x6D: return bytes.Length == 4 ? BitConverter.ToSingle(bytes, 0) : BitConverter.ToDouble(bytes, 0);
-                case 0x6F:
-                    return bytes.Length == 4 ? new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(bytes, 0)).AddMinutes(BitConverter.ToUInt16(bytes, 2))
-                                             : new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(bytes, 0)).AddMilliseconds(BitConverter.ToUInt32(bytes, 4) * 10 / 3.0);
-                case 0x24: return new Guid(bytes);
-                case 0x29: return new TimeSpan(Little_endian(bytes, 0, bytes.Length) * (long)Math.Pow(10, 7 - t.Scale));
-                case 0x6A: case 0x6C:
-                    decimal value = 0;
-                    for (int i = bytes.Length - 1; i > 0; i--)
-                        value = value * 256 + bytes[i];
-                    return (bytes[0] == 1 ? value : -value) / (decimal)Math.Pow(10, t.Scale);
-                default: return bytes;
-            }
-        }
-
-        static long Little_endian(byte[] bytes, int start, int count)
-        {
-            long value = 0;
-            for (int i = start + count - 1; i >= start; i--)
-                value = value << 8 | bytes[i];
-            return value;
+            p += length;
+            return Encoding.Unicode.GetString(m, p - length, length);
         }
 
         /// <summary>
