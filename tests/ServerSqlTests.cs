@@ -99,6 +99,8 @@ INSERT INTO [SW_ROBOT_OPERATION_DATA].[dbo].[Robot Operation Data Per Robot Type
             Assert.Equal("Current", test.Test_commands[0].Test_param_list.Single().Result_name);
             Assert.Equal(new[] { 12, 12 }, Software_version_table.Select(v => v.software_version_release_id));
             Assert.Equal(4, Robot_stop_reasons.Single().Stop_reason_id);
+            Assert.Equal(("Battery", "Mower 20", "Lift the robot"), (BIT_table.Single().Bit_name, Robot_models_table.Single().model_name, Robot_user_messages.Single().Message));
+            Assert.Equal(1, Client_test_type_table.Single().Test_id);
         }
 
         [Fact]
