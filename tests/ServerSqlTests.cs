@@ -99,6 +99,8 @@ INSERT INTO [SW_ROBOT_OPERATION_DATA].[dbo].[Robot Operation Data Per Robot Type
             Assert.Equal("Current", test.Test_commands[0].Test_param_list.Single().Result_name);
             Assert.Equal(new[] { 12, 12 }, Software_version_table.Select(v => v.software_version_release_id));
             Assert.Equal(4, Robot_stop_reasons.Single().Stop_reason_id);
+            Assert.Equal(("Battery", "Mower 20", "Lift the robot"), (BIT_table.Single().Bit_name, Robot_models_table.Single().model_name, Robot_user_messages.Single().Message));
+            Assert.Equal(1, Client_test_type_table.Single().Test_id);
         }
 
         [Fact]
@@ -212,6 +214,18 @@ INSERT INTO [SW_ROBOT_OPERATION_DATA].[dbo].[Robot Operation Data Per Robot Type
             Manager.Set_client_type(ClientType.Robotools);
             Manager.Check_network_connection().Wait();
             Assert.False(Manager.Remote_sql_server_connection);
+        }
+
+        [Fact]
+        public void A_history_query_that_fails_is_read_as_a_timeout()
+        {
+            Manager.Check_network_connection().Wait();
+            stand_in.Kill();
+            stand_in.WaitForExit();
+            Manager.Get_history_data("RK7", RobotType.RK_robot);
+            RobotHistoryEvent history = Last<RobotHistoryEvent>();
+            Assert.True(history.Rk_data_history.Timeout_expired);
+            Assert.Empty(history.Rk_data_history.Operation_info_list);
         }
     }
 }
