@@ -90,8 +90,11 @@ namespace Tests
             SQL_CLIENT_USERNAME = "station";
             SQL_CLIENT_PASSWORD = "secret";
             IsWorkingWithSQLExpress = false; // no SQL Server Express LocalDB under Mono
-            FTP_ROBOTOOLS_SERVER_DNS_MAIN = FTP_ROBOTOOLS_SERVER_DNS_BACKUP1 = FTP_ROBOTOOLS_SERVER_DNS_BACKUP2 = $"ftp://localhost:{ftp.Port}/CommonData/";
-            HTTP_ROBOTOOLS_SERVER_DNS_MAIN = HTTP_ROBOTOOLS_SERVER_DNS_BACKUP1 = HTTP_ROBOTOOLS_SERVER_DNS_BACKUP2 = $"http://localhost:{http.Port}";
+            // The backup servers are down (nothing on port 1).
+            FTP_ROBOTOOLS_SERVER_DNS_MAIN = $"ftp://localhost:{ftp.Port}/CommonData/";
+            FTP_ROBOTOOLS_SERVER_DNS_BACKUP1 = FTP_ROBOTOOLS_SERVER_DNS_BACKUP2 = "ftp://localhost:1/CommonData/";
+            HTTP_ROBOTOOLS_SERVER_DNS_MAIN = $"http://localhost:{http.Port}";
+            HTTP_ROBOTOOLS_SERVER_DNS_BACKUP1 = HTTP_ROBOTOOLS_SERVER_DNS_BACKUP2 = "http://localhost:1";
             FTP_ROBOTOOLS_CLIENT_USERNAME = "station";
             FTP_ROBOTOOLS_CLIENT_PASSWORD = password;
             Manager.Set_client_type(ClientType.Robotools);
