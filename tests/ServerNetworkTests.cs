@@ -228,6 +228,7 @@ namespace Tests
                     Server.Events.Publisher.Instance.Raise_custom_event -= subscriber;
                     Manager.Robot_info = robot_info;
                     Manager.Network_connection = false;
+                    Software_version_table = null;
                 }
 
                 var robot = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(data))["robots"]["RS0007"];
@@ -362,6 +363,7 @@ namespace Tests
                     {
                         Server.Events.Publisher.Instance.Raise_custom_event -= subscriber;
                         Manager.Robot_info = robot_info;
+                        Software_version_table = null; // a version table makes a robot found later ask for telemetry
                     }
                 }
             }
