@@ -510,7 +510,9 @@ namespace Server
                         case RobotType.RK_robot:
                             Robot_api = new RkAPI(connection_type, com_port);
                             break;
-
+                        case RobotType.RS232:   // a robot on a serial port whose type Robot_connection_test learns
+                            Robot_api = new RsAPI(connection_type, com_port);
+                            break;
                     }
                     Devices[(int)DeviceType.Robot] = Robot_api;
                     break;
@@ -612,7 +614,7 @@ namespace Server
                     if (type != RobotType.None)
                     {
                         result = true;
-                        if ((Devices[(int)device_type] as RobotAPI).Connection_type == ConnectionType.BLE)
+                        if ((Devices[(int)device_type] as RobotAPI).Connection_type == ConnectionType.BLE || type != Robot_info.Robot_type)
                         {
                             Set_robot_type(type, port_name, false);
 

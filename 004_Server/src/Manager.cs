@@ -338,9 +338,7 @@ namespace Server
             Check_ftp_connection_timeout = 0;
 
             Api_messages = new TwoKeyDictionary<DeviceType, RobotType, List<ApiMessageCommandType>>();
-            // The array length is the largest DeviceType value, so an index equal to that value is
-            // out of range.
-            Devices = new DeviceTypeAPI[Enum.GetValues(typeof(DeviceType)).Cast<int>().Max()];
+            Devices = new DeviceTypeAPI[Enum.GetValues(typeof(DeviceType)).Cast<int>().Max() + 1];
             Robot_info = new RobotInfoType();
             Ble_selected_device = string.Empty;
             Wait_for_user_response = true;
@@ -647,6 +645,8 @@ namespace Server
                 {
                     number_of_params_to_receive = (short)Get_max_value_of_enum("EepromParameterId");
                 }
+                if (Eeprom_param_values.Count != number_of_params_to_receive + 1)
+                    Robot_api.Init_eeprom_param_values(number_of_params_to_receive);
             }
 
             int get_eeprom_params_id = Get_api_message_id("eeprom_params_get");

@@ -79,6 +79,27 @@ namespace Server
         {
             for (int i = 0; i <= System.Enum.GetValues(api_message_id_enum).Cast<int>().Max(); i++)
                 Response_info.Add(new GlobalVariables.ResponseInfoType() { api_message_id = i });
+            GlobalVariables.Eeprom_string_dictionary = Enum_dictionary("EepromStringId");
+            GlobalVariables.Analog_data_dictionary = Enum_dictionary("A2dIndex");
+            Init_eeprom_param_values(Enum_dictionary("EepromParameterId").Values.Max());
+        }
+
+        /// <summary>Names and values of the robot type's nested enum (empty when it has none).</summary>
+        public Dictionary<string, int> Enum_dictionary(string enum_name)
+        {
+            System.Type type = System.Type.GetType(GetType().FullName + "+" + enum_name);
+            return type == null ? new Dictionary<string, int>() : System.Enum.GetValues(type).Cast<object>().ToDictionary(value => value.ToString(), value => (int)value);
+        }
+
+        /// <summary>
+        /// One EEPROM parameter (and one user setting) per id 0..last_id, named by the robot type's
+        /// EepromParameterId where it names the id, else by the id.
+        /// </summary>
+        public void Init_eeprom_param_values(int last_id)
+        {
+            Dictionary<int, string> names = Enum_dictionary("EepromParameterId").ToDictionary(name => name.Value, name => name.Key);
+            GlobalVariables.Eeprom_param_values = Enumerable.Range(0, last_id + 1).Select(id => new GlobalVariables.APIEepromParameterType(names.ContainsKey(id) ? names[id] : id.ToString(), id)).ToList();
+            GlobalVariables.User_settings_dictionary = GlobalVariables.Eeprom_param_values.Select(param => new GlobalVariables.UserSettingType(param.Parameter_id, param.Parameter_name, 0)).ToList();
         }
     }
 }

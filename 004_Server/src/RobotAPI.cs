@@ -571,7 +571,7 @@ namespace Server
 
             foreach (GlobalVariables.RobotType type in Enum.GetValues(typeof(GlobalVariables.RobotType)))
             {
-                if (type != GlobalVariables.RobotType.None)
+                if (type != GlobalVariables.RobotType.None && type <= GlobalVariables.RobotType.RT_robot)   // the types Set_robot_type makes
                 {
                     try
                     {
@@ -943,7 +943,20 @@ namespace Server
         /// <param name="indication_byte_2"></param>
         public virtual void Analyze_incoming_miscellaneous_message(byte[] incoming_packet, int message_size, int packet_type, int message_id, int indication_byte_1, int indication_byte_2)
         {
+            // Reply data: the miscellaneous id (word), then its values as words (the count reply:
+            // last parameter id, number of strings), stored as parameters 0, 1, ...
+            int data_index = Data_index(incoming_packet);
+            for (int i = 0; data_index + 2 + i * 2 + 1 < message_size - 1; i++)
+                Response_info[message_id].api_parameters[i].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, data_index + 2 + i * 2);
+        }
 
+        /// <summary>
+        /// Index of a reply's data (after the packet ids): 6 in the short form, 8 in the long form
+        /// (0xAA, 1, length word, packet type, message id, packet ids, data, check sum).
+        /// </summary>
+        protected static int Data_index(byte[] incoming_packet)
+        {
+            return incoming_packet[1] == 1 ? 8 : 6;
         }
 
         /// <summary>
