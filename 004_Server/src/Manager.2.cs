@@ -226,10 +226,8 @@ namespace Server
         public static uint Get_debug_bitmap()
         {
             uint bitmap = 0;
-            // The request is issued first and then the event is reset before waiting. The wait is
-            // bounded by LONG_TIME_FOR_ROBOT_RESPONSE.
+            // The wait is bounded by LONG_TIME_FOR_ROBOT_RESPONSE.
             Get_robot_debug_misc_bitmap();
-            Robot_api.Eeprom_params_received.Reset();
 
             if (Robot_api.Eeprom_params_received.WaitOne(LONG_TIME_FOR_ROBOT_RESPONSE))
             {

@@ -42,7 +42,6 @@ namespace Server
             // The requested index is kept in a static field shared by all RobotAPI instances, so
             // only one parameter request can be tracked at a time.
             RobotAPI.Requested_eeprom_param_index = param_index;
-            ((RobotAPI)Devices[(int)device.Device_type]).Eeprom_params_received.Reset();
             return ((RobotAPI)Devices[(int)device.Device_type]).Eeprom_params_received.WaitOne(max_waiting_time);
         }
 

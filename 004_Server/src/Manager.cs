@@ -605,9 +605,6 @@ namespace Server
                     Robot_api.Robot_get_eeprom_default_param(param_index);
                 else
                     Robot_api.Robot_get_eeprom_param(param_index);
-                // The event is reset after the request is sent. A reply that arrives before the
-                // reset is lost, and the wait then burns the try.
-                Robot_api.Eeprom_params_received.Reset();
                 if (Robot_api.Eeprom_params_received.WaitOne(TIME_FOR_ROBOT_RESPONSE))
                 {
                     string parameter_name = Get_robot_eeprom_param_names().ContainsKey(param_index) ? Get_robot_eeprom_param_names()[param_index] : string.Empty;
@@ -664,7 +661,6 @@ namespace Server
                 Robot_api.Robot_get_eeprom_params(get_eeprom_params_id,
                                                   (short)(first_param_index + number_of_params_received),
                                                   last_param_sent, get_default_params, false, SHORT_TIME_FOR_ROBOT_RESPONSE);
-                Robot_api.Eeprom_params_received.Reset();
                 if (Robot_api.Eeprom_params_received.WaitOne(LONG_TIME_FOR_ROBOT_RESPONSE))
                 {
                     int len = (int)Robot_api.Response_info[get_eeprom_params_id].api_parameters[0].parameter;

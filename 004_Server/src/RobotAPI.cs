@@ -535,6 +535,10 @@ namespace Server
         public void Robot_packet_send(byte[] outgoing_packet, int priority = 5)
         {
             object transmit_data = Communication_device;
+            // The reply events are cleared before the packet goes out, so a quick reply is not lost
+            // to a reset after sending.
+            foreach (AutoResetEvent reply in new[] { Acknowledge_recived_auto_reset_event, Eeprom_params_received, Eeprom_str_recived_auto_reset_event, Fake_button_auto_reset_event, Bit_recived_auto_reset_event })
+                reply.Reset();
             Outgoing_packets_queue.Enqueue(outgoing_packet, ref Manager.Robot_api.Communication_device, priority, 1);
         }
 
@@ -806,7 +810,6 @@ namespace Server
         /// <param name="indication_byte_2"></param>
         public virtual void Analyze_incoming_eeprom_params_get_message(byte[] incoming_packet, int message_size, int packet_type, int message_id, int indication_byte_1, int indication_byte_2)
         {
-            Eeprom_params_received.Set();
             if (incoming_packet[4] == 0x5A && incoming_packet[5] == 0x5A)
             {
                 int params_index = 1;
@@ -819,6 +822,7 @@ namespace Server
                     params_index++;
                 }
             }
+            Eeprom_params_received.Set();   // once the values are stored
         }
 
         /// <summary>
@@ -1647,7 +1651,6 @@ namespace Server
 
             if (wait_for_ack)
             {
-                Eeprom_str_recived_auto_reset_event.Reset();
                 if (!Eeprom_str_recived_auto_reset_event.WaitOne(max_waiting_time))
                     return false;
                 return true;
@@ -1800,7 +1803,6 @@ namespace Server
             }
 
             Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_api_message_id("eeprom_string_set", GlobalVariables.DeviceType.Robot), 0, 0, robot_message, param_id, (byte)EepromParameterBitmap.bitmap_type_fixed_id, 30), 5);
-            Acknowledge_recived_auto_reset_event.Reset();
             if (!Acknowledge_recived_auto_reset_event.WaitOne(500))
                 return false;
             return true;
@@ -1834,7 +1836,6 @@ namespace Server
             Byte[] DELIMETER = { 0xFE };
             System.Collections.Generic.List<byte> robot_message = new System.Collections.Generic.List<byte> { button_index, DELIMETER[0] };
             Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_api_message_id("Fake_button_press", GlobalVariables.DeviceType.Robot), 0, 0, robot_message, 0, 0, 30), 5);
-            Fake_button_auto_reset_event.Reset();
             if (!Fake_button_auto_reset_event.WaitOne(max_waiting_time))
                 return false;
             return true;
@@ -2108,7 +2109,6 @@ namespace Server
         /// <returns></returns>
         public bool Wait_for_bit_acknowledge(int max_waiting_time)
         {
-            Bit_recived_auto_reset_event.Reset();
             if (!Bit_recived_auto_reset_event.WaitOne(max_waiting_time))
                 return false;
             return true;
@@ -2122,7 +2122,6 @@ namespace Server
         public virtual bool Wait_for_acknowledge(int max_waiting_time = 500)
         {
             Acknowledge_recived = false;
-            Acknowledge_recived_auto_reset_event.Reset();
             if (!Acknowledge_recived_auto_reset_event.WaitOne(max_waiting_time))
                 return false;
             Acknowledge_recived = true;

@@ -1,0 +1,153 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Ports;
+using System.Linq;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using Server;
+using Xunit;
+using static Server.GlobalVariables;
+
+namespace Tests
+{
+    /// <summary>Server's robot jobs through Manager, with the robot stand-in (stubs/Robot) on a serial pair.</summary>
+    public class ServerRobotTests
+    {
+        const string State = @"{'configuration':{'id':3,'release':512,'mainboard':2},'strings':['B-2','RK0001','MB0042'],
+            'parameters':[10,20,30,0,50,60],'defaults':[1,2,3,4,5,6],'telemetry':[1250,1,35,7],'a2d':[100,200,300],'rom':'firmware'}";
+
+        /// <summary>A serial pair in a new folder, the robot stand-in on its far end (COM102).</summary>
+        sealed class Robot : IDisposable
+        {
+            public readonly string Folder = Run.NewFolder();
+            public string Port => Path.Combine(Folder, "COM101");
+            public string State_file => Path.Combine(Folder, "state.json");
+            readonly Process pair, robot;
+
+            public Robot(string type, string state = State)
+            {
+                File.WriteAllText(State_file, JObject.Parse(state).ToString());
+                pair = Run.SerialPair(Folder, "COM101", "COM102");
+                if (type == null)
+                    return;
+                var psi = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Robot.exe")}\" COM102 {type} state.json")
+                { WorkingDirectory = Folder, UseShellExecute = false, RedirectStandardOutput = true };
+                psi.EnvironmentVariables["LD_PRELOAD"] = Run.ModemLines;
+                robot = Process.Start(psi);
+                robot.StandardOutput.ReadLine();   // it has opened its port
+            }
+
+            public JObject Now => JObject.Parse(File.ReadAllText(State_file));
+
+            public void Dispose()
+            {
+                Manager.Release_device(DeviceType.Robot, ConnectionType.Serial_port);
+                if (robot != null && !robot.HasExited) robot.Kill();
+                if (!pair.HasExited) pair.Kill();
+            }
+        }
+
+        /// <summary>As RoboTests starts: the robot registered on a serial port, then found there.</summary>
+        static void Connect(Robot robot, ConnectionType connection_type = ConnectionType.Serial_port, string port = null)
+        {
+            Manager.Add_new_device(DeviceType.Robot, connection_type, RobotType.RS232, null);
+            Manager.Robot_enable_periodic_communication(false, 0);
+            Assert.True(Manager.Robot_connection_test(DeviceType.Robot, port ?? robot.Port));
+        }
+
+        /// <summary>The last event of type T that Server publishes while the action runs.</summary>
+        static T Published<T>(Action action) where T : Server.Events.BaseEventArgs
+        {
+            T last = null;
+            EventHandler<Server.Events.BaseEventArgs> handler = (sender, e) => { if (e is T t) last = t; };
+            Server.Events.Publisher.Instance.Raise_custom_event += handler;
+            try { action(); }
+            finally { Server.Events.Publisher.Instance.Raise_custom_event -= handler; }
+            return last;
+        }
+
+        [Fact]
+        public void A_robot_registered_on_a_serial_port_is_found_with_its_type_and_released()
+        {
+            using (var robot = new Robot("RK"))
+            {
+                Connect(robot);
+                Assert.Equal(RobotType.RK_robot, Manager.Robot_info.Robot_type);
+                Assert.IsType<RkAPI>(Manager.Robot_api);
+                Assert.Same(Manager.Robot_api, Manager.Devices[(int)DeviceType.Robot]);
+                Assert.Equal("RK0001", Manager.Robot_info.Robot_serial_number);
+
+                Manager.Change_com_port(DeviceType.Robot, robot.Port);
+                Assert.True(Manager.Robot_connection_test(DeviceType.Robot, robot.Port));
+                Manager.Release_device(DeviceType.Robot, ConnectionType.Serial_port);
+                Assert.False(Manager.Robot_api.Communication_device.Is_open());
+            }
+            using (var robot = new Robot("RC"))
+            {
+                Connect(robot);
+                Assert.Equal(RobotType.RC_robot, Manager.Robot_info.Robot_type);
+            }
+        }
+
+        [Fact]
+        public void Robot_info_configuration_telemetry_and_a2d_come_from_the_robot()
+        {
+            using (var robot = new Robot("RS"))
+            {
+                Connect(robot);
+                Assert.Equal(RobotType.RS_robot, Manager.Robot_get_type(true, 500));
+                RobotInfoType info = Manager.Get_robot_info();
+                Assert.Equal(3, info.Software_configuration_id);
+                Assert.Equal(512, info.Software_release_id);
+                Assert.Equal(2, info.Mainboard_version);
+                Assert.Equal("MB0042", info.Mainboard_serial_number);
+
+                Assert.True(Manager.Get_robot_telemetry());
+                Assert.Equal(1250, Manager.Get_robot_telemetry_by_index(Telemetry_data_dictionary["battery_voltage"]));
+                Assert.Equal(7, info.Software_test_id);
+
+                var device = new TestDeviceType { Device_type = DeviceType.Robot };
+                Manager.Robot_enable_analog_data(true, 0);
+                Assert.Equal(300, Manager.Get_A2d_result(device, 2));
+
+                Manager.Robot_enable_keep_alive(true, 0);
+                Assert.True(Manager.Robot_dummy(500));
+            }
+        }
+
+        [Fact]
+        public void Eeprom_parameters_and_strings_are_read_set_saved_and_loaded()
+        {
+            using (var robot = new Robot("RK"))
+            {
+                Connect(robot);
+                Assert.True(Manager.Get_robot_eeprom_parameters());
+                Assert.Equal(new long[] { 10, 20, 30, 0, 50, 60 }, Eeprom_param_values.Select(p => p.Parameter_value));
+                Assert.True(Manager.Get_robot_eeprom_parameters(true));
+                Assert.Equal(6, Eeprom_param_values[5].Parameter_default_value);
+                Assert.Equal("API_EEPROM_PARAM_ID_ROBOT_MODEL_ID", Eeprom_param_values[1].Parameter_name);
+
+                Assert.True(Manager.Set_robot_eeprom_param(4, 77, true));
+                Assert.Equal(77, Manager.Get_robot_eeprom_parameter_value_by_index(4));
+                Assert.True(Manager.Set_robot_eeprom_string(1, "RK0777"));
+                Assert.Equal("RK0777", Manager.Get_robot_eeprom_string_value_by_id(1));
+                Assert.Equal("RK0777", (string)robot.Now["strings"][1]);
+
+                Assert.True(Manager.Get_robot_eeprom_parameters());
+                Assert.True(Manager.Save_robot_eeprom_to_file());
+                string saved = Directory.GetFiles(Path.Combine(Manager.Application_local_folder_path, "Temp"), "RK0777 - *.csv").Last();
+                Assert.Contains("4,4,5,77", File.ReadAllLines(saved));
+
+                Assert.True(Manager.Save_user_setting());
+                Assert.True(Manager.Save_robot_setting());
+                var settings = Manager.Get_robot_settings_List();
+                Assert.NotEmpty(settings);
+                Assert.True(Manager.Set_robot_eeprom_param(4, 5, true));
+                var loaded = Published<Server.Events.LoadSettingsResultEvent>(() => Manager.Load_robot_settings(settings.Last().Value));
+                Assert.True(loaded.Success);
+                Assert.Equal(77, (long)robot.Now["parameters"][4]);
+            }
+        }
+    }
+}
