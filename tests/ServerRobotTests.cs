@@ -149,5 +149,37 @@ namespace Tests
                 Assert.Equal(77, (long)robot.Now["parameters"][4]);
             }
         }
+
+        [Fact]
+        public void Robot_commands_reach_the_robot()
+        {
+            using (var robot = new Robot("RK"))
+            {
+                Connect(robot);
+                var device = new TestDeviceType { Device_type = DeviceType.Robot };
+                Assert.True(Manager.Robot_reset(false, true, 500));
+                Assert.True(Manager.Robot_api.Robot_fake_button_press(2, 500));
+                Manager.Set_robot_date_time(new DateTime(2026, 3, 4, 5, 6, 0));
+                Assert.True(Manager.Enter_sleep_mode(device, 2, true, 500));
+                Assert.True(Manager.Drive_motors_enable(device, new System.Collections.Generic.List<byte> { 1, 2, 3, 4, 0 }, true, 500));
+                Assert.True(Manager.Mow_motors_enable(device, new System.Collections.Generic.List<byte> { 100, 0, 1, 50, 0, 0, 1 }, true, 500));
+                Assert.True(Manager.Robot_set_ble_name(0));
+                Assert.Equal(49114, Published<Server.Events.GeneralEvent>(Manager.Robot_get_rom_crc).Rom_crc);   // CRC-16 of "firmware"
+                Manager.Set_signal_type(SignalTypes.B);
+                Assert.True(Manager.Set_robot_eeprom_param(0, 99, true));
+                Assert.True(Manager.Factory_defualt(device, (int)RobotAPI.FactoryDefaultType.Factory_default_software, true, 500));
+
+                JObject state = robot.Now;
+                Assert.Equal(2, (int)state["last_button"]);
+                Assert.Equal("2026-03-04 05:06", (string)state["date_time"]);
+                Assert.Equal(2, (int)state["sleep"]);
+                Assert.Equal(new[] { 1, 2, 3, 4, 0 }, state["drive_motor"].Select(b => (int)b));
+                Assert.Equal(9, state["mow_motor"].Count());
+                Assert.Equal("MoRK0001", (string)state["ble_name"]);
+                Assert.Equal("MB0042", (string)state["ble_serial"]);
+                Assert.Equal(1, (long)state["parameters"][0]);
+                Assert.Equal(new[] { 1, 60 }, state["misc_9"].Select(b => (int)b));
+            }
+        }
     }
 }

@@ -34,8 +34,8 @@ namespace Robot
     ///   data = the characters; parameters get (25, default 30, 32): packet ids 0x5A 0x5A, the longs of
     ///   ids first..last (request data: first, last words) that exist.
     /// - miscellaneous (22): request data = misc id (word), data; reply data = misc id (word), then:
-    ///   1 parameter count: last parameter id (word), string count (word); 2 keep-alive, 3 reset sleep
-    ///   counter: the request data; 6 BLE name, 7 BLE serial: the name now set ("Mo" and the robot
+    ///   1 parameter count: last parameter id (word), string count (word); others (2 keep-alive, 3 reset
+    ///   sleep counter, 9 wire signal type, ...): the request data, kept in the state as "misc_<id>"; 6 BLE name, 7 BLE serial: the name now set ("Mo" and the robot
     ///   serial; the mainboard serial); 66 debug: on/off byte;
     ///   8 SD card (request: command, file name, 0; files are those in the state's "sd_folder"):
     ///   1 names: one reply per file (1, size long, name), then (1) alone;
@@ -227,7 +227,9 @@ namespace Robot
                 case MISC_SD_CARD:
                     Sd_card(id_1, id_2, data);
                     return;
-                default:
+                default:   // kept in the state as "misc_<id>"
+                    State["misc_" + misc_id] = new JArray(data.Select(b => (int)b));
+                    Save();
                     reply.AddRange(data);
                     break;
             }

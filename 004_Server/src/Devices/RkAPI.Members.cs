@@ -23,7 +23,7 @@ namespace Server
         public enum MiscellaneousType
         {
             eeprom_param_id_number = 1, connector_communication_keep_alive = 2, reset_sleep_counter = 3, final_test_beep = 4, audio_test = 5,
-            bluetooth_device_name = 6, bluetooth_mainboard_serial_number = 7, sd_card_manage = 8,
+            bluetooth_device_name = 6, bluetooth_mainboard_serial_number = 7, sd_card_manage = 8, coprocessor_set_wire_signal_type = 9,
         }
         public enum EepromStringId { API_EEPROM_STRING_ID_BOARD_VERSION = 0, API_EEPROM_STRING_ID_ROBOT_SERIAL_NUMBER = 1, API_EEPROM_STRING_ID_MAINBOARD_SERIAL_NUMBER = 2 }
         /// <summary>The logs are ten consecutive ids from each *_LOG_* base (twenty for RUN_TIME_LOG_DAYS_COUNTER).</summary>

@@ -15,7 +15,7 @@ namespace Server
         public enum MenuButtonsIndex { button_ok = 1, button_cancel = 2 }
         public enum EepromParameterId { API_EEPROM_PARAM_ID_SOFTWARE_VERSION = 0, API_EEPROM_PARAM_ID_ROBOT_MODEL_ID = 1, API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP = 2, API_EEPROM_PARAM_ID_ENABLE_GSM = 3 }
         public enum EepromStringId { API_EEPROM_STRING_ID_BOARD_VERSION = 0, API_EEPROM_STRING_ID_ROBOT_SERIAL_NUMBER = 1, API_EEPROM_STRING_ID_MAINBOARD_SERIAL_NUMBER = 2 }
-        public enum MiscellaneousType { eeprom_param_id_number = 1, connector_communication_keep_alive = 2, reset_sleep_counter = 3, final_test_beep = 4, audio_test = 5, bluetooth_device_name = 6, bluetooth_mainboard_serial_number = 7 }
+        public enum MiscellaneousType { eeprom_param_id_number = 1, connector_communication_keep_alive = 2, reset_sleep_counter = 3, final_test_beep = 4, audio_test = 5, bluetooth_device_name = 6, bluetooth_mainboard_serial_number = 7, coprocessor_set_wire_signal_type = 9 }
         public enum MiscellaneousEepromParameterType { eeprom_param_number = 0 }
         public enum ExternalDataType { current_date_and_time = 1 }
 
@@ -38,7 +38,7 @@ namespace Server
         public enum FakeButtonPressType { button_ok = 1, button_stop = 2, button_stop_cancel = 3 }
         public enum EepromParameterId { API_EEPROM_PARAM_ID_SOFTWARE_VERSION = 0, API_EEPROM_PARAM_ID_ROBOT_MODEL_ID = 1, API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP = 2, API_EEPROM_PARAM_ID_ENABLE_GSM = 3 }
         public enum EepromStringId { API_EEPROM_STRING_ID_BOARD_VERSION = 0, API_EEPROM_STRING_ID_ROBOT_SERIAL_NUMBER = 1, API_EEPROM_STRING_ID_MAINBOARD_SERIAL_NUMBER = 2 }
-        public enum MiscellaneousType { eeprom_param_id_number = 1, connector_communication_keep_alive = 2, reset_sleep_counter = 3, final_test_beep = 4, audio_test = 5, bluetooth_device_name = 6, bluetooth_mainboard_serial_number = 7 }
+        public enum MiscellaneousType { eeprom_param_id_number = 1, connector_communication_keep_alive = 2, reset_sleep_counter = 3, final_test_beep = 4, audio_test = 5, bluetooth_device_name = 6, bluetooth_mainboard_serial_number = 7, coprocessor_set_wire_signal_type = 9 }
         public enum MiscellaneousEepromParameterType { eeprom_param_number = 0 }
         public enum ExternalDataType { current_date_and_time = 1 }
 
@@ -61,7 +61,7 @@ namespace Server
         public enum FakeButtonPressType { button_ok = 1, button_stop = 2, button_stop_cancel = 3 }
         public enum EepromParameterId { API_EEPROM_PARAM_ID_SOFTWARE_VERSION = 0, API_EEPROM_PARAM_ID_ROBOT_MODEL_ID = 1, API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP = 2, API_EEPROM_PARAM_ID_ENABLE_GSM = 3 }
         public enum EepromStringId { API_EEPROM_STRING_ID_BOARD_VERSION = 0, API_EEPROM_STRING_ID_ROBOT_SERIAL_NUMBER = 1, API_EEPROM_STRING_ID_MAINBOARD_SERIAL_NUMBER = 2 }
-        public enum MiscellaneousType { eeprom_param_id_number = 1, connector_communication_keep_alive = 2, reset_sleep_counter = 3, final_test_beep = 4, audio_test = 5, bluetooth_device_name = 6, bluetooth_mainboard_serial_number = 7 }
+        public enum MiscellaneousType { eeprom_param_id_number = 1, connector_communication_keep_alive = 2, reset_sleep_counter = 3, final_test_beep = 4, audio_test = 5, bluetooth_device_name = 6, bluetooth_mainboard_serial_number = 7, coprocessor_set_wire_signal_type = 9 }
         public enum MiscellaneousEepromParameterType { eeprom_param_number = 0 }
         public enum ExternalDataType { current_date_and_time = 1 }
 
@@ -86,7 +86,7 @@ namespace Server
         public new enum FakeButtonPressType { button_ok = 1, button_stop = 2, button_stop_cancel = 3 }
         public new enum EepromParameterId { API_EEPROM_PARAM_ID_SOFTWARE_VERSION = 0, API_EEPROM_PARAM_ID_ROBOT_MODEL_ID = 1, API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP = 2, API_EEPROM_PARAM_ID_ENABLE_GSM = 3 }
         public new enum EepromStringId { API_EEPROM_STRING_ID_BOARD_VERSION = 0, API_EEPROM_STRING_ID_ROBOT_SERIAL_NUMBER = 1, API_EEPROM_STRING_ID_MAINBOARD_SERIAL_NUMBER = 2 }
-        public new enum MiscellaneousType { eeprom_param_id_number = 1, connector_communication_keep_alive = 2, reset_sleep_counter = 3, final_test_beep = 4, audio_test = 5, bluetooth_device_name = 6, bluetooth_mainboard_serial_number = 7 }
+        public new enum MiscellaneousType { eeprom_param_id_number = 1, connector_communication_keep_alive = 2, reset_sleep_counter = 3, final_test_beep = 4, audio_test = 5, bluetooth_device_name = 6, bluetooth_mainboard_serial_number = 7, coprocessor_set_wire_signal_type = 9 }
         public new enum MiscellaneousEepromParameterType { eeprom_param_number = 0 }
         public new enum ExternalDataType { current_date_and_time = 1 }
         public new enum BitNormalType { none = 0, test_drive = 1, test_mow = 2, test_wire = 3, test_bumper = 4, test_tilt = 5, test_charge = 6, test_ui = 7, test_gsm = 8 }
