@@ -15,7 +15,8 @@ namespace Tests
     public class ServerRobotTests
     {
         const string State = @"{'configuration':{'id':3,'release':512,'mainboard':2},'strings':['B-2','RK0001','MB0042'],
-            'parameters':[10,20,30,0,50,60],'defaults':[1,2,3,4,5,6],'telemetry':[1250,1,35,7],'a2d':[100,200,300],'rom':'firmware'}";
+            'parameters':[10,20,30,0,50,60],'defaults':[1,2,3,4,5,6],'telemetry':[1250,1,35,7],'a2d':[100,200,300],'rom':'firmware',
+            'debug':['hello robot',[100,3,1,20,30]]}";
 
         /// <summary>A serial pair in a new folder, the robot stand-in on its far end (COM102).</summary>
         sealed class Robot : IDisposable
@@ -179,6 +180,44 @@ namespace Tests
                 Assert.Equal("MB0042", (string)state["ble_serial"]);
                 Assert.Equal(1, (long)state["parameters"][0]);
                 Assert.Equal(new[] { 1, 60 }, state["misc_9"].Select(b => (int)b));
+            }
+        }
+
+        [Fact]
+        public void Debug_lines_are_filtered_and_saved_to_text_and_excel_files()
+        {
+            using (var robot = new Robot("RK"))
+            {
+                Connect(robot);
+                Manager.Clear_debug_filter();
+                Manager.Add_debug_filter(3, 1, 3);
+                Manager.Debug_set_show_header_filter(false);
+                Manager.Enable_debug_excel_file(true);
+                Manager.Init_debug_excel_param();
+                string rows = "";
+                EventHandler<Server.Events.BaseEventArgs> handler = (sender, e) => { if (e is Server.Events.DebugEvent d) rows += d.Selection_debugs; };
+                Server.Events.Publisher.Instance.Raise_custom_event += handler;
+                Manager.Robot_debug_enable(true);
+                Thread.Sleep(1000);
+                Server.Events.Publisher.Instance.Raise_custom_event -= handler;
+                Assert.Contains("20", rows);
+                Assert.DoesNotContain("hello", rows);
+
+                var line = new DebugInfoType { Debug_name = "Drive", Debug_row_number = 1, Time_stamp = "10:00:00:00",
+                    Debug_data = new System.Collections.Generic.List<DebugInfoType.DebugParametersType> { new DebugInfoType.DebugParametersType { Name = "speed", Value = "20", Show_param = true } } };
+                Manager.Add_new_debug_line_to_excel_file(line);
+                Assert.Same(line, Manager.Debug_selection_data_to_save.Single());
+                Manager.Add_debug_row_to_excel(Manager.Debug_selection_data_to_save[0]);   // as the background thread does
+                Manager.Debug_selection_data_to_save.Clear();
+
+                Manager.Save_debug_file(robot.Folder, "debug", true);
+                Assert.False(Manager.Get_robot_debug_enable());
+                Assert.Contains("hello robot", File.ReadAllText(Path.Combine(robot.Folder, "debug.txt")));
+                string filtered = File.ReadAllText(Path.Combine(robot.Folder, "Filtered_debug.txt"));
+                Assert.Contains("20 ", filtered);
+                Assert.DoesNotContain("hello", filtered);
+                var sheet = new ExcelAPI().Get_sheet_data_to_data_table(Path.Combine(robot.Folder, "debug.xlsx"), "Drive_1");
+                Assert.Equal("20", sheet.Rows[0]["speed"]);
             }
         }
     }

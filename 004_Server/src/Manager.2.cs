@@ -260,6 +260,16 @@ namespace Server
         {
             try
             {
+                // A new workbook: its first sheet takes the user selection table, each debug row
+                // type gets a sheet of its own (Add_debug_row_to_excel).
+                Debug_selection_data_to_save = new List<DebugInfoType>();
+                Debug_user_selection_table = new DataTable();
+                Debug_user_selection_table.Columns.Add("Time Stamp");
+                Debug_excel = new ExcelAPI();
+                Debug_excel.Create_excel_application("User Selection");
+                Sheets_name = new Dictionary<string, int> { { "User Selection", 1 } };
+                Excel_file_empty = true;
+
                 // Removes both temp files of this session so that a new capture starts empty.
                 // Errors are reported rather than thrown.
                 if (File.Exists(Application_local_folder_path + "Temp\\" + Start_application_date_time + ".txt"))
@@ -329,7 +339,7 @@ namespace Server
                 /*Move Text File From Temp To Desired Location And Name On User Computer*/
                 if (File.Exists(Application_local_folder_path + "Temp\\" + Start_application_date_time + ".txt"))
                 {
-                    Move_File(Application_local_folder_path + "Temp\\" + Start_application_date_time + ".txt", file_path + " \\" + file_name + ".txt", true);
+                    Move_File(Application_local_folder_path + "Temp\\" + Start_application_date_time + ".txt", file_path + "\\" + file_name + ".txt", true);
                     res += "Text File Saved" + Environment.NewLine;
                 }
                 else
@@ -350,7 +360,7 @@ namespace Server
                     }
                     File.AppendAllText(Application_local_folder_path + "Temp\\unfiltered_" + Start_application_date_time + ".txt", filter_params_data);
                     /*Move Text File From Temp To Desired Location And Name On User Computer*/
-                    Move_File(Application_local_folder_path + "Temp\\unfiltered_" + Start_application_date_time + ".txt", file_path + " \\" + "Filtered_" + file_name + ".txt", true);
+                    Move_File(Application_local_folder_path + "Temp\\unfiltered_" + Start_application_date_time + ".txt", file_path + "\\" + "Filtered_" + file_name + ".txt", true);
                     res += "Unfiltered text File Saved";
                 }
                 else
