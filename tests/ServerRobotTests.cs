@@ -220,5 +220,50 @@ namespace Tests
                 Assert.Equal("20", sheet.Rows[0]["speed"]);
             }
         }
+
+        [Fact]
+        public void Sd_card_files_logs_and_lawn_options_come_from_the_robot()
+        {
+            var parameters = Enumerable.Repeat(-1L, 130).ToArray();
+            parameters[10] = 9497; parameters[20] = 5; parameters[30] = 2; parameters[40] = 120; parameters[50] = 24; parameters[60] = 1; parameters[70] = 0;
+            parameters[80] = 9497; parameters[90] = 3; parameters[100] = 30; parameters[110] = 25; parameters[120] = 60;
+            JObject state = JObject.Parse(State);
+            state["parameters"] = new JArray(parameters);
+            state["sd_folder"] = "sd";
+            using (var robot = new Robot("RK", state.ToString()))
+            {
+                Directory.CreateDirectory(Path.Combine(robot.Folder, "sd"));
+                string log = string.Concat(Enumerable.Range(0, 60).Select(i => "line " + i + "\n"));   // over one frame: the long form
+                File.WriteAllText(Path.Combine(robot.Folder, "sd", "a.log"), log);
+                File.WriteAllText(Path.Combine(robot.Folder, "sd", "b.log"), "b");
+                Connect(robot);
+
+                Manager.Get_sd_card_files_name();
+                for (int i = 0; i < 50 && !((RkAPI)Manager.Robot_api).Sd_card_proccess_end; i++)
+                    Thread.Sleep(50);
+                Assert.Equal(new[] { "a.log", "b.log" }, Sd_files.Select(f => f.Name));
+                Assert.Equal(log.Length, Sd_files[0].Size);
+                Manager.Get_sd_card_files_content("a.log");
+                Assert.Equal(log, Sd_files[0].Content);
+                Manager.Delete_sd_card_files(new System.Collections.Generic.List<string> { "b.log" });
+                Assert.Equal(new[] { "a.log" }, Sd_files.Select(f => f.Name));
+                Assert.False(File.Exists(Path.Combine(robot.Folder, "sd", "b.log")));
+
+                Assert.True(Manager.Get_robot_eeprom_parameters());
+                var logs = Published<Server.Events.OperationLogResponseEvent>(Manager.Get_operation_log_data);
+                Assert.Equal("01/01/2026", logs.Operation_events_log_table.Rows[0]["date"]);
+                Assert.Equal("24", logs.Operation_events_log_table.Rows[0]["battery_base_voltage"]);
+                Assert.Equal("25", logs.Battery_run_time_log_table.Rows[0]["battery_voltage"]);
+                logs = Published<Server.Events.OperationLogResponseEvent>(Manager.Erase_operation_log_data);
+                Assert.Equal("Not Set", logs.Operation_events_log_table.Rows[0]["date"]);
+                Assert.Equal(-1, (long)robot.Now["parameters"][10]);
+                logs = Published<Server.Events.OperationLogResponseEvent>(Manager.Erase_battery_run_time_log_data);
+                Assert.Equal("Not Set", logs.Battery_run_time_log_table.Rows[0]["date"]);
+
+                var lawn = Published<Server.Events.LawnOptionsResponseEvent>(Manager.Get_lawn_options_data);
+                Assert.NotNull(lawn.Lawn_options_alternative_info);
+                Assert.True(Manager.Send_lawn_options_data(lawn.Lawn_options_alternative_info));
+            }
+        }
     }
 }

@@ -706,9 +706,8 @@ namespace Server
                 UTF8Encoding encoding = new UTF8Encoding();
                 packet_payload.AddRange(encoding.GetBytes(file_name));
                 packet_payload.Add(0x00);
-                Robot_send_miscellaneous((int)MiscellaneousType.sd_card_manage, packet_payload, false, 500);
-
                 Sd_card_auto_reset_event.Reset();
+                Robot_send_miscellaneous((int)MiscellaneousType.sd_card_manage, packet_payload, false, 500);
                 Sd_card_auto_reset_event.WaitOne(4000);
             }
         }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Text;
 
 namespace Server
 {
@@ -60,6 +61,56 @@ namespace Server
             : base(connection_type, GlobalVariables.DeviceType.Robot, GlobalVariables.RobotType.RK_robot, com_port)
         {
             Fill_response_info(typeof(ApiMessageId));
+        }
+
+        /// <summary>Columns of the tables Get_operation_events_log_table fills (index, then one per log field).</summary>
+        public override string[] Operation_events_log_table_columns
+        {
+            get { return new[] { "index", "date", "days_counter", "mowing_deck_level", "operation_time", "battery_base_voltage", "stop_reason", "zone" }; }
+        }
+
+        public override string[] Battery_run_time_log_table_columns
+        {
+            get { return System.Enum.GetNames(typeof(BatteryRunTimeLogColumns)); }
+        }
+
+        /// <summary>
+        /// Miscellaneous replies; those of the SD card (sd_card_manage) carry, after the misc id,
+        /// the command and: for Get_files_name one file each (size long, name), then the command
+        /// alone at the end of the list; for Get_file_content a flag (1 more follows, 0 last) and
+        /// up to 400 bytes of the file (long form); for Delete_file / Delete_all_files 1 when done.
+        /// </summary>
+        public override void Analyze_incoming_miscellaneous_message(byte[] incoming_packet, int message_size, int packet_type, int message_id, int indication_byte_1, int indication_byte_2)
+        {
+            base.Analyze_incoming_miscellaneous_message(incoming_packet, message_size, packet_type, message_id, indication_byte_1, indication_byte_2);
+            int data = Data_index(incoming_packet) + 2, end = message_size - 1;
+            if (GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, data - 2) != (int)MiscellaneousType.sd_card_manage || data >= end)
+                return;
+            switch ((GlobalVariables.SdCardCommand)incoming_packet[data])
+            {
+                case GlobalVariables.SdCardCommand.Get_files_name:
+                    if (data + 5 < end)
+                        GlobalVariables.Sd_files.Add(new GlobalVariables.SdFileType() { Id = GlobalVariables.Sd_files.Count, Size = GlobalFunctions.Convert_byte_array_to_ulong_value(incoming_packet, data + 1), Name = Encoding.UTF8.GetString(incoming_packet, data + 5, end - data - 5) });
+                    else
+                        Sd_card_proccess_end = true;
+                    break;
+                case GlobalVariables.SdCardCommand.Get_file_content:
+                    GlobalVariables.SdFileType file = GlobalVariables.Sd_files.Find(f => f.Name == Selected_file_name);
+                    if (file == null)
+                        GlobalVariables.Sd_files.Add(file = new GlobalVariables.SdFileType() { Id = GlobalVariables.Sd_files.Count, Name = Selected_file_name, Content = "" });
+                    if (file.Is_read || file.Content == null)
+                        file.Content = "";
+                    file.Content += Encoding.UTF8.GetString(incoming_packet, data + 2, end - data - 2);
+                    file.Is_read = Sd_card_proccess_end = incoming_packet[data + 1] == 0;
+                    break;
+                case GlobalVariables.SdCardCommand.Delete_file:
+                case GlobalVariables.SdCardCommand.Delete_all_files:
+                    if (incoming_packet[data + 1] == 1)
+                        GlobalVariables.Sd_files.RemoveAll(f => f.Name == Selected_file_name || incoming_packet[data] == (byte)GlobalVariables.SdCardCommand.Delete_all_files);
+                    Sd_card_proccess_end = true;
+                    break;
+            }
+            Sd_card_auto_reset_event.Set();
         }
 
         public override void Analyze_incoming_telemetry_message(byte[] incoming_packet, int message_size, int packet_type, int message_id, int indication_byte_1, int indication_byte_2)
