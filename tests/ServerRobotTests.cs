@@ -41,6 +41,16 @@ namespace Tests
 
             public JObject Now => JObject.Parse(File.ReadAllText(State_file));
 
+            /// <summary>Stops the stand-in and opens the far end of the pair in its place.</summary>
+            public SerialPort Take_over()
+            {
+                robot.Kill();
+                robot.WaitForExit();
+                var port = new SerialPort(Path.Combine(Folder, "COM102"), 115200) { ReadTimeout = 2000 };
+                port.Open();
+                return port;
+            }
+
             public void Dispose()
             {
                 Manager.Release_device(DeviceType.Robot, ConnectionType.Serial_port);
@@ -264,6 +274,86 @@ namespace Tests
                 Assert.NotNull(lawn.Lawn_options_alternative_info);
                 Assert.True(Manager.Send_lawn_options_data(lawn.Lawn_options_alternative_info));
             }
+        }
+
+        /// <summary>A frame in RobotAPI's layout: short form, or long form (length as a word after the 1).</summary>
+        static byte[] Frame(bool long_form, params byte[] body)
+        {
+            var frame = new System.Collections.Generic.List<byte> { 0xAA };
+            int length = body.Length + (long_form ? 5 : 3);
+            frame.AddRange(long_form ? new byte[] { 1, (byte)length, (byte)(length >> 8) } : new[] { (byte)length });
+            frame.AddRange(body);
+            frame.Add((byte)~(byte)frame.Sum(b => b));
+            return frame.ToArray();
+        }
+
+        /// <summary>Reads the next request (short form) on the robot's end; returns it whole.</summary>
+        static byte[] Request(SerialPort port)
+        {
+            while (port.ReadByte() != 0xAA) { }
+            int length = port.ReadByte();
+            var frame = new byte[length];
+            frame[0] = 0xAA; frame[1] = (byte)length;
+            for (int read = 2; read < length; )
+                read += port.Read(frame, read, length - read);
+            return frame;
+        }
+
+        [Fact]
+        public void An_acknowledge_counts_only_with_the_packet_ids_of_the_request()
+        {
+            using (var robot = new Robot("RK"))
+            {
+                Connect(robot);
+                using (SerialPort port = robot.Take_over())
+                {
+                    var dummy = System.Threading.Tasks.Task.Run(() => Manager.Robot_dummy(1000));
+                    byte[] request = Request(port);
+                    port.Write(Frame(false, 30, 4, (byte)(request[4] + 1), request[5]), 0, 7);
+                    Assert.False(dummy.Result);
+
+                    dummy = System.Threading.Tasks.Task.Run(() => Manager.Robot_dummy(1000));
+                    request = Request(port);
+                    Assert.Equal(5, request[3]);
+                    port.Write(Frame(false, 30, 4, request[4], request[5]), 0, 7);
+                    Assert.True(dummy.Result);
+                }
+            }
+        }
+
+        [Fact]
+        public void A_frame_with_a_bad_check_sum_is_dropped_and_the_long_form_is_read()
+        {
+            using (var robot = new Robot("RK"))
+            {
+                Connect(robot);
+                using (SerialPort port = robot.Take_over())
+                {
+                    var telemetry = System.Threading.Tasks.Task.Run(() => Manager.Get_robot_telemetry());
+                    byte[] request = Request(port);
+                    byte[] reply = Frame(false, 30, 2, request[4], request[5], 0x10, 0x05);
+                    reply[reply.Length - 1]++;
+                    port.Write(reply, 0, reply.Length);
+                    Assert.False(telemetry.Result);
+
+                    var type = System.Threading.Tasks.Task.Run(() => Manager.Robot_get_type(true, 1000));
+                    request = Request(port);
+                    Assert.Equal(15, request[3]);
+                    reply = Frame(true, 30, 15, request[4], request[5], (byte)RobotType.RX_robot, 9, 0x10, 0x05, 4);
+                    port.Write(reply, 0, reply.Length);
+                    Assert.Equal(RobotType.RX_robot, type.Result);
+                    Assert.Equal(9, Manager.Robot_info.Software_configuration_id);
+                    Assert.Equal(0x0510, Manager.Robot_info.Software_release_id);
+                }
+            }
+        }
+
+        [Fact]
+        public void A_port_that_cannot_be_opened_finds_no_robot()
+        {
+            Manager.Add_new_device(DeviceType.Robot, ConnectionType.Serial_port, RobotType.RS232, null);
+            Manager.Robot_enable_periodic_communication(false, 0);
+            Assert.False(Manager.Robot_connection_test(DeviceType.Robot, Path.Combine(Run.NewFolder(), "COM404")));
         }
     }
 }
