@@ -355,5 +355,43 @@ namespace Tests
             Manager.Robot_enable_periodic_communication(false, 0);
             Assert.False(Manager.Robot_connection_test(DeviceType.Robot, Path.Combine(Run.NewFolder(), "COM404")));
         }
+
+        [Fact]
+        public void A_robot_is_found_over_ble_and_over_a_usb_serial_port()
+        {
+            using (var robot = new Robot("RT"))
+            {
+                string ble = Path.Combine(robot.Folder, "ble.json");
+                File.WriteAllText(ble, "[{'name':'MoRobot-7','address':'C0:FF:EE:00:00:07','rssi':-60,'port':'" + robot.Port + "'}]");
+                Environment.SetEnvironmentVariable("BLE_DATA", ble);
+                Manager.Add_new_device(DeviceType.Robot, ConnectionType.BLE, RobotType.RS232, null);
+                Manager.Robot_enable_periodic_communication(false, 0);
+                for (int i = 0; i < 50 && !Manager.Robot_api.Communication_device.Get_available_port_names().Contains("MoRobot-7"); i++)
+                    Thread.Sleep(100);
+                Assert.True(Manager.Robot_connection_test(DeviceType.Robot, "MoRobot-7"));
+                Assert.Equal(RobotType.RT_robot, Manager.Robot_info.Robot_type);
+                Assert.Equal(ConnectionType.BLE, Manager.Get_connection_type());
+                Assert.True(Manager.Get_robot_telemetry());
+                Assert.Equal(1250, Manager.Get_robot_telemetry_by_index(0));
+                Manager.Release_device(DeviceType.Robot, ConnectionType.BLE);
+                Environment.SetEnvironmentVariable("BLE_DATA", null);
+
+                string wmi = Path.Combine(robot.Folder, "wmi.json");
+                File.WriteAllText(wmi, "{'Win32_PnPEntity':[{'Caption':'STMicroelectronics Virtual COM Port (COM101)','ClassGuid':'{4d36e978-e325-11ce-bfc1-08002be10318}'}]}");
+                Environment.SetEnvironmentVariable("WMI_DATA", wmi);
+                string folder = Environment.CurrentDirectory;
+                Environment.CurrentDirectory = robot.Folder;   // the port name is a path
+                try
+                {
+                    Manager.Add_new_device(DeviceType.Robot, ConnectionType.USB, RobotType.RS232, null);
+                    Manager.Get_all_ports();
+                    Assert.Equal(new[] { "COM101" }, Manager.Robot_api.Communication_device.Get_ports_name());
+                    Assert.True(Manager.Robot_connection_test(DeviceType.Robot, "COM101"));
+                    Assert.Equal(ConnectionType.USB, Manager.Get_connection_type());
+                    Assert.Equal(RobotType.RT_robot, Manager.Robot_get_type(true, 500));
+                }
+                finally { Environment.CurrentDirectory = folder; }
+            }
+        }
     }
 }

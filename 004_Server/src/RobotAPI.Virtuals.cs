@@ -79,6 +79,8 @@ namespace Server
         {
             for (int i = 0; i <= System.Enum.GetValues(api_message_id_enum).Cast<int>().Max(); i++)
                 Response_info.Add(new GlobalVariables.ResponseInfoType() { api_message_id = i });
+            if (Device_type != GlobalVariables.DeviceType.Robot)
+                return;
             GlobalVariables.Eeprom_string_dictionary = Enum_dictionary("EepromStringId");
             GlobalVariables.Analog_data_dictionary = Enum_dictionary("A2dIndex");
             Init_eeprom_param_values(Enum_dictionary("EepromParameterId").Values.Max());

@@ -25,11 +25,13 @@ namespace Server
         /// </summary>
         private static ManagementEventWatcher arrival;
         private static ManagementEventWatcher removal;
+        private static Usb current;   // the watchers (made once) report to the newest Usb
         public Usb(AutoResetEvent incoming_byte_auto_reset_event) : base(incoming_byte_auto_reset_event)
         {
             Incoming_byte_auto_reset_event = incoming_byte_auto_reset_event;
             Robot_get_configuration_wait_time = ROBOT_GET_CONFIGURATION_WAIT_TIME;
             Incomming_buffer = new byte[COM_INCOMING_BUFFER_BYTES_NUMBER_MAX];
+            current = this;
 
             // Construct port device list
             Get_available_port_names();
@@ -61,8 +63,8 @@ namespace Server
                     arrival.EventArrived -= (o, args) => RaisePortsChangedIfNecessary(EventType.Insertion, args);
                     removal.EventArrived -= (sender, eventArgs) => RaisePortsChangedIfNecessary(EventType.Removal, eventArgs);
 
-                    arrival.EventArrived += (o, args) => RaisePortsChangedIfNecessary(EventType.Insertion, args);
-                    removal.EventArrived += (sender, eventArgs) => RaisePortsChangedIfNecessary(EventType.Removal, eventArgs);
+                    arrival.EventArrived += (o, args) => current.RaisePortsChangedIfNecessary(EventType.Insertion, args);
+                    removal.EventArrived += (sender, eventArgs) => current.RaisePortsChangedIfNecessary(EventType.Removal, eventArgs);
 
                     arrival.Start();
                     removal.Start();

@@ -1,6 +1,9 @@
 // Stand-in for Windows.Devices.Bluetooth.GenericAttributeProfile: the robot service of a BLE_DATA
-// peripheral (see Radio.cs), whose TX characteristic echoes each write as an RX notification.
+// peripheral (see Radio.cs), whose TX characteristic echoes each write as an RX notification, or
+// writes it to the peripheral's serial port and notifies what that port answers.
 using System;
+using System.Threading;
+using System.IO.Ports;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -62,12 +65,29 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
         private readonly Peripheral peripheral;
         private readonly List<GattCharacteristic> characteristics;
 
+        private readonly SerialPort port;
+
         internal GattDeviceService(Peripheral p)
         {
             peripheral = p;
             Session = new GattSession { MaxPduSize = p.Mtu };
             var rx = new GattCharacteristic(p, Radio.Rx, null);
-            characteristics = new List<GattCharacteristic> { new GattCharacteristic(p, Radio.Auth, null), new GattCharacteristic(p, Radio.Tx, rx), rx };
+            var tx = new GattCharacteristic(p, Radio.Tx, rx);
+            characteristics = new List<GattCharacteristic> { new GattCharacteristic(p, Radio.Auth, null), tx, rx };
+            if (p.Port == null)
+                return;
+            tx.Port = port = new SerialPort(p.Port, 115200) { ReadTimeout = 200 };
+            port.Open();
+            new Thread(() =>
+            {
+                var bytes = new byte[512];
+                while (port.IsOpen)
+                {
+                    try { rx.Notify(bytes.Take(port.Read(bytes, 0, bytes.Length)).ToArray()); }
+                    catch (TimeoutException) { }
+                    catch (Exception) when (!port.IsOpen) { }
+                }
+            }) { IsBackground = true }.Start();
         }
 
         public Guid Uuid => Radio.Service;
@@ -76,7 +96,7 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
         public Task<GattCharacteristicsResult> GetCharacteristicsForUuidAsync(Guid characteristicUuid, BluetoothCacheMode cacheMode) =>
             Task.FromResult(new GattCharacteristicsResult(Radio.Status(peripheral), characteristics.Where(c => c.Uuid == characteristicUuid).ToList()));
 
-        public void Dispose() { }
+        public void Dispose() { port?.Close(); }
     }
 
     public sealed class GattCharacteristic
@@ -103,13 +123,28 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
             return Task.FromResult(status);
         }
 
-        /// <summary>A write to TX is notified on RX, before the write's answer, while RX notifications are on.</summary>
+        internal SerialPort Port;   // TX of a peripheral joined to a serial port
+
+        /// <summary>
+        /// A write to TX goes to the peripheral's serial port; without one it is notified on RX, before
+        /// the write's answer.
+        /// </summary>
         public Task<GattWriteResult> WriteValueWithResultAsync(IBuffer value)
         {
             GattCommunicationStatus status = Radio.Status(peripheral);
-            if (status == GattCommunicationStatus.Success && echo != null && echo.configuration != GattClientCharacteristicConfigurationDescriptorValue.None)
-                echo.ValueChanged?.Invoke(echo, new GattValueChangedEventArgs(new ByteBuffer(((ByteBuffer)value).Bytes)));
+            byte[] bytes = ((ByteBuffer)value).Bytes;
+            if (status == GattCommunicationStatus.Success && Port != null)
+                Port.Write(bytes, 0, bytes.Length);
+            else if (status == GattCommunicationStatus.Success && echo != null)
+                echo.Notify(bytes);
             return Task.FromResult(new GattWriteResult(status));
+        }
+
+        /// <summary>Notifies a value on this characteristic while its notifications are on.</summary>
+        internal void Notify(byte[] bytes)
+        {
+            if (configuration != GattClientCharacteristicConfigurationDescriptorValue.None)
+                ValueChanged?.Invoke(this, new GattValueChangedEventArgs(new ByteBuffer(bytes)));
         }
     }
 }

@@ -5,7 +5,9 @@
 // "pin" (the PIN the peripheral asks for when pairing) defaults to "0", "mtu" (GattSession.MaxPduSize)
 // to 23. Each peripheral offers the robot service ff00a501-... with the AUTH (a502), TX (a503) and
 // RX (a506) characteristics; a value written to TX comes back as a notification on RX while RX
-// notifications are on (loopback). The advertisement signal-strength filter is kept, not applied:
+// notifications are on (loopback). A peripheral with "port" (a serial port, e.g. the near end of a
+// serial pair whose far end is the robot stand-in) writes TX values to that port instead, and the
+// bytes read from it come back as RX notifications. The advertisement signal-strength filter is kept, not applied:
 // every listed peripheral is heard, with the rssi of the file.
 using System;
 using System.Collections.Generic;
@@ -28,6 +30,7 @@ namespace Windows.Devices.Bluetooth
         public short Rssi;
         public string Pin;
         public ushort Mtu;
+        public string Port;
 
         public string Id => "BluetoothLE#BluetoothLE" + Radio.Adapter + "-" + Radio.Mac(Address);
     }
@@ -59,6 +62,7 @@ namespace Windows.Devices.Bluetooth
                     Rssi = (short)d["rssi"],
                     Pin = (string)d["pin"] ?? "0",
                     Mtu = (ushort?)d["mtu"] ?? 23,
+                    Port = (string)d["port"],
                 }).ToList();
             }
             catch (Exception)
