@@ -124,6 +124,7 @@ namespace Tests
 
                 Manager.Robot_enable_keep_alive(true, 0);
                 Assert.True(Manager.Robot_dummy(500));
+                Assert.True(Manager.Robot_api.Robot_start_bit(1, "test_drive", null, true, 1000));
             }
         }
 
@@ -164,10 +165,18 @@ namespace Tests
         [Fact]
         public void Robot_commands_reach_the_robot()
         {
-            using (var robot = new Robot("RK"))
+            JObject with_bit = JObject.Parse(State);
+            with_bit["bit"] = JObject.Parse("{'4':3}");
+            using (var robot = new Robot("RK", with_bit.ToString()))
             {
                 Connect(robot);
                 var device = new TestDeviceType { Device_type = DeviceType.Robot };
+                BIT_table = new System.Collections.Generic.List<BIT> { new BIT { Robot_type = RobotType.RK_robot, Bit_number = 4 } };
+                Assert.True(Manager.Bit_send(device, 1, 4, null, true, 1000));
+                for (int i = 0; i < 20 && ((RkAPI)Manager.Robot_api).Last_bit_state != 3; i++)
+                    Thread.Sleep(50);
+                BIT_table = null;
+                Assert.Equal(3, ((RkAPI)Manager.Robot_api).Last_bit_state);
                 Assert.True(Manager.Robot_reset(false, true, 500));
                 Assert.True(Manager.Robot_api.Robot_fake_button_press(2, 500));
                 Manager.Set_robot_date_time(new DateTime(2026, 3, 4, 5, 6, 0));

@@ -433,7 +433,7 @@ namespace Server
                 }
             }
 
-            Robot_packet_send(Robot_prepare_packet_to_send((int)ApiMessageId.Bit, API_MSG_TYPE_RK_TELEMETRY_TILT_STATE, API_MSG_TYPE_RK_TELEMETRY_TILT_STATE, packet_payload, 0, 0, API_MSG_TYPE_RK_TELEMETRY_DRIVE_LEFT_SPEED),5);
+            Robot_packet_send(Robot_prepare_packet_to_send((int)ApiMessageId.Bit, BIT_PACKET_ID, BIT_PACKET_ID, packet_payload, 0, 0, API_MSG_TYPE_RK_TELEMETRY_DRIVE_LEFT_SPEED),5);
 
             bool success = false;
             // Without waiting for an acknowledge, the call always reports success once the packet

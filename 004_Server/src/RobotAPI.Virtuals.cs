@@ -14,14 +14,23 @@ namespace Server
             return new Dictionary<int, bool>();
         }
 
+        /// <summary>The packet ids of a BIT start; the robot echoes them in its ack (80, 80).</summary>
+        public const byte BIT_PACKET_ID = 80;
+
         public virtual bool Robot_start_bit(byte bit_type, string bit_name, Dictionary<int, string> params_to_change = null, bool wait_for_ack = false, int max_waiting_time = 1000, int max_retry = 3)
         {
-            return false;
+            return Robot_start_bit(bit_type, Enum_dictionary("BitNormalType")[bit_name], params_to_change, wait_for_ack, max_waiting_time, max_retry);
         }
 
+        /// <summary>
+        /// Starts a BIT: payload start (0), test type, test id; the reply (Bit) is the result, read by
+        /// the robot class into Current_bit.
+        /// </summary>
         public virtual bool Robot_start_bit(byte bit_type, int bit_id, Dictionary<int, string> params_to_change = null, bool wait_for_ack = false, int max_waiting_time = 1000, int max_retry = 10)
         {
-            return false;
+            Current_bit = GlobalVariables.BIT_table?.Find(bit => bit.Robot_type == Robot_type && bit.Bit_number == bit_id && (int)bit.Bit_type == bit_type) ?? new GlobalVariables.BIT() { Robot_type = Robot_type, Bit_number = bit_id };
+            Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_api_message_id("Bit", Device_type), BIT_PACKET_ID, BIT_PACKET_ID, new List<byte> { 0, bit_type, (byte)bit_id }), 5);
+            return !wait_for_ack || Wait_for_bit_acknowledge(max_waiting_time);
         }
 
         public virtual void Get_sd_card_files_name() { }

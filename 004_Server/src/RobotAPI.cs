@@ -11,7 +11,13 @@ using static Server.GlobalFunctions;
 namespace Server
 {
     /// <summary>
-    /// Base class for Robot API
+    /// Base class for Robot API.
+    /// Frames: 0xAA, length, packet type (30 API message, 9/10 debug), message id, packet ids, data,
+    /// check sum; the long form has 1 for the length, then the length as a word. Replies echo the
+    /// request's packet ids (the acknowledge, ID 4, is only those). Where this code leaves the layout
+    /// open: miscellaneous replies (22) carry the misc id (word) and then their values as words (the
+    /// parameter count reply: last parameter id, number of strings); SD-card and BIT replies are read
+    /// by RkAPI (RkAPI.Members.cs). stubs/Robot answers in this layout.
     /// </summary>
     public abstract partial class RobotAPI : DeviceTypeAPI, Interfaces.IRobotAPI
     {

@@ -10,9 +10,8 @@ namespace Server
     /// </summary>
     public partial class RkAPI
     {
-        // Named after RK telemetry fields, these are reused by the commands: TILT_STATE is sent as the
-        // packet ids of a BIT start, DRIVE_LEFT_SPEED as the UART packet type (30, as RobotAPI sends).
-        private const byte API_MSG_TYPE_RK_TELEMETRY_TILT_STATE = 12;
+        // DRIVE_LEFT_SPEED, named after an RK telemetry field, is reused by the commands as the UART
+        // packet type (30, as RobotAPI sends).
         private const byte API_MSG_TYPE_RK_TELEMETRY_DRIVE_LEFT_SPEED = 30;
 
         public enum BitType { Normal = 1, Failure = 2, Final_test = 3 }
@@ -61,6 +60,21 @@ namespace Server
             : base(connection_type, GlobalVariables.DeviceType.Robot, GlobalVariables.RobotType.RK_robot, com_port)
         {
             Fill_response_info(typeof(ApiMessageId));
+        }
+
+        /// <summary>
+        /// A BIT result: state word (0 passed), user message word; kept in Response_info[Bit] and
+        /// handed to Manager.Test_result_handler as the current BIT.
+        /// </summary>
+        public override void Analyze_incoming_bit_message(byte[] incoming_packet, int message_size, int packet_type, int message_id, int indication_byte_1, int indication_byte_2)
+        {
+            Store_packet_words(incoming_packet, message_id);
+            Last_bit_state = (int)Response_info[message_id].api_parameters[0].parameter;
+            Last_bit_user_message = (int)Response_info[message_id].api_parameters[1].parameter;
+            Bit_result_recive_counter--;
+            Current_bit.Test_pass = Last_bit_state == 0;
+            if (GlobalVariables.BIT_table != null)
+                Manager.Test_result_handler(Current_bit);
         }
 
         /// <summary>Columns of the tables Get_operation_events_log_table fills (index, then one per log field).</summary>
