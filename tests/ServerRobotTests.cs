@@ -29,6 +29,9 @@ namespace Tests
             public Robot(string type, string state = State)
             {
                 File.WriteAllText(State_file, JObject.Parse(state).ToString());
+                Directory.CreateDirectory(Path.Combine(Folder, "Temp"));   // Server's local folder: temp files, user settings
+                Directory.CreateDirectory(Path.Combine(Folder, "User Settings"));
+                Manager.Application_local_folder_path = Folder + Path.DirectorySeparatorChar;
                 pair = Run.SerialPair(Folder, "COM101", "COM102");
                 if (type == null)
                     return;
@@ -98,6 +101,14 @@ namespace Tests
             {
                 Connect(robot);
                 Assert.Equal(RobotType.RC_robot, Manager.Robot_info.Robot_type);
+
+                Manager.Find_robot(true, robot.Port);   // the connection thread searches the port
+                for (int i = 0; i < 50 && !Manager.Robot_info.Is_connected; i++)
+                    Thread.Sleep(100);
+                Manager.Robot_enable_periodic_communication(false, 0);
+                Thread.Sleep(1000);   // the thread ends its round (Start_robot_communication) and pauses
+                Assert.True(Manager.Robot_info.Is_connected);
+                Assert.Equal(RobotType.RC_robot, Manager.Robot_info.Robot_type);
             }
         }
 
@@ -124,6 +135,7 @@ namespace Tests
 
                 Manager.Robot_enable_keep_alive(true, 0);
                 Assert.True(Manager.Robot_dummy(500));
+                Assert.Equal(new[] { 60 }, robot.Now["misc_2"].Select(b => (int)b));
                 Assert.True(Manager.Robot_api.Robot_start_bit(1, "test_drive", null, true, 1000));
             }
         }

@@ -1553,7 +1553,7 @@ namespace Server
         public virtual void Robot_connector_keep_alive(int parameter_id = 0)
         {
             System.Collections.Generic.List<byte> current_outgoing_packet = new System.Collections.Generic.List<byte> { (byte)60 };
-            Robot_send_miscellaneous(parameter_id, current_outgoing_packet, false);
+            Robot_send_miscellaneous(parameter_id != 0 ? parameter_id : Enum_dictionary("MiscellaneousType")["connector_communication_keep_alive"], current_outgoing_packet, false);
         }
 
         /// <summary>
