@@ -57,6 +57,7 @@ namespace Tests
             public void Dispose()
             {
                 Manager.Release_device(DeviceType.Robot, ConnectionType.Serial_port);
+                Manager.Robot_info = new RobotInfoType();   // no robot left for the next test
                 if (robot != null && !robot.HasExited) robot.Kill();
                 if (!pair.HasExited) pair.Kill();
             }
@@ -108,6 +109,12 @@ namespace Tests
                 Manager.Robot_enable_periodic_communication(false, 0);
                 Thread.Sleep(1000);   // the thread ends its round (Start_robot_communication) and pauses
                 Assert.True(Manager.Robot_info.Is_connected);
+                // What Start_robot_communication turned on goes off again for the next tests.
+                Manager.Robot_enable_telemetry(false);
+                Manager.Robot_check_connection(false);
+                Manager.Robot_enable_keep_alive(false);
+                Manager.Robot_reset_sleep_counter(false);
+                Manager.Robot_get_user_messages_enable(false);
                 Assert.Equal(RobotType.RC_robot, Manager.Robot_info.Robot_type);
             }
         }
