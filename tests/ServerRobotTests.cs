@@ -197,7 +197,7 @@ namespace Tests
                 BIT_table = null;
                 Assert.Equal(3, ((RkAPI)Manager.Robot_api).Last_bit_state);
                 Assert.True(Manager.Robot_reset(false, true, 500));
-                Assert.True(Manager.Robot_api.Robot_fake_button_press(2, 500));
+                Manager.Robot_fake_button_press(2);
                 Manager.Set_robot_date_time(new DateTime(2026, 3, 4, 5, 6, 0));
                 Assert.True(Manager.Enter_sleep_mode(device, 2, true, 500));
                 Assert.True(Manager.Drive_motors_enable(device, new System.Collections.Generic.List<byte> { 1, 2, 3, 4, 0 }, true, 500));

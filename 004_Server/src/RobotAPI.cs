@@ -152,6 +152,7 @@ namespace Server
         public List<GlobalVariables.DebugGraphParameterType> Debug_graph_parameters;  // All debug requested graph parameters
         public bool Add_timestamp;                                                    // Adding for log file the time stamp
         private int fail = 0;
+        private readonly object packet_lock = new object();   // a reply is read whole before a new request clears the events
         public bool Debug_selection_enable, Debug_graph_enable;
 
         public const String DEBUG_FILE_TIMESTAMP_SEPERATOR = " T*";
@@ -420,7 +421,8 @@ namespace Server
                                             incomming_packet_length = 0;
                                             if (incomming_packet[packet_type - 1] == GlobalFunctions.Check_sum(incomming_packet, packet_type))           // end of packet - check packet
                                             {
-                                                Analyze_incoming_communication_packet(incomming_packet, packet_type, message_id, first_data_byte, indication_byte_1, indication_byte_2); // in case that checksum success, try analyze packet
+                                                lock (packet_lock)
+                                                    Analyze_incoming_communication_packet(incomming_packet, packet_type, message_id, first_data_byte, indication_byte_1, indication_byte_2); // in case that checksum success, try analyze packet
                                             }
 
                                             Communication_device.Incoming_byte_auto_reset_event.Reset();
@@ -542,9 +544,10 @@ namespace Server
         {
             object transmit_data = Communication_device;
             // The reply events are cleared before the packet goes out, so a quick reply is not lost
-            // to a reset after sending.
-            foreach (AutoResetEvent reply in new[] { Acknowledge_recived_auto_reset_event, Eeprom_params_received, Eeprom_str_recived_auto_reset_event, Fake_button_auto_reset_event, Bit_recived_auto_reset_event })
-                reply.Reset();
+            // to a reset after sending; not while a reply is being read, whose events come after.
+            lock (packet_lock)
+                foreach (AutoResetEvent reply in new[] { Acknowledge_recived_auto_reset_event, Eeprom_params_received, Eeprom_str_recived_auto_reset_event, Fake_button_auto_reset_event, Bit_recived_auto_reset_event, Api_params_returned })
+                    reply.Reset();
             Outgoing_packets_queue.Enqueue(outgoing_packet, ref Manager.Robot_api.Communication_device, priority, 1);
         }
 
