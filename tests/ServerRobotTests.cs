@@ -33,8 +33,6 @@ namespace Tests
                 Directory.CreateDirectory(Path.Combine(Folder, "User Settings"));
                 Manager.Application_local_folder_path = Folder + Path.DirectorySeparatorChar;
                 pair = Run.SerialPair(Folder, "COM101", "COM102");
-                if (type == null)
-                    return;
                 var psi = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Robot.exe")}\" COM102 {type} state.json")
                 { WorkingDirectory = Folder, UseShellExecute = false, RedirectStandardOutput = true };
                 psi.EnvironmentVariables["LD_PRELOAD"] = Run.ModemLines;
@@ -58,17 +56,17 @@ namespace Tests
             {
                 Manager.Release_device(DeviceType.Robot, ConnectionType.Serial_port);
                 Manager.Robot_info = new RobotInfoType();   // no robot left for the next test
-                if (robot != null && !robot.HasExited) robot.Kill();
+                if (!robot.HasExited) robot.Kill();
                 if (!pair.HasExited) pair.Kill();
             }
         }
 
         /// <summary>As RoboTests starts: the robot registered on a serial port, then found there.</summary>
-        static void Connect(Robot robot, ConnectionType connection_type = ConnectionType.Serial_port, string port = null)
+        static void Connect(Robot robot)
         {
-            Manager.Add_new_device(DeviceType.Robot, connection_type, RobotType.RS232, null);
+            Manager.Add_new_device(DeviceType.Robot, ConnectionType.Serial_port, RobotType.RS232, null);
             Manager.Robot_enable_periodic_communication(false, 0);
-            Assert.True(Manager.Robot_connection_test(DeviceType.Robot, port ?? robot.Port));
+            Assert.True(Manager.Robot_connection_test(DeviceType.Robot, robot.Port));
         }
 
         /// <summary>

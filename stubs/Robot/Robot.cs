@@ -49,7 +49,7 @@ namespace Robot
             CONFIGURATION = 15, SLEEP = 16, MOW_MOTOR = 19, MISCELLANEOUS = 22, EEPROM_STRING_SET = 23, DRIVE_MOTOR = 24,
             EEPROM_PARAMS_GET = 25, USER_MESSAGE = 27, EXTERNAL_DATA = 29, EEPROM_DEFAULT_PARAMS_GET = 30,
             EEPROM_PARAMS_SET = 31, EEPROM_PARAMS_GET_1 = 32, ROM_CRC = 34;
-        public const int MISC_PARAMETER_COUNT = 1, MISC_KEEP_ALIVE = 2, MISC_RESET_SLEEP_COUNTER = 3, MISC_BLE_NAME = 6,
+        public const int MISC_PARAMETER_COUNT = 1, MISC_BLE_NAME = 6,
             MISC_BLE_SERIAL = 7, MISC_SD_CARD = 8, MISC_DEBUG = 66;
         public const int SD_NAMES = 1, SD_CONTENT = 2, SD_DELETE = 3, SD_DELETE_ALL = 4;
         static readonly string[] TYPES = { "", "RS", "RC", "RX", "RK", "RT" };   // GlobalVariables.RobotType numbers
