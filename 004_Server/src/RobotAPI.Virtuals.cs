@@ -61,13 +61,15 @@ namespace Server
         }
 
         /// <summary>
-        /// Stores the 16-bit data words of a reply (from byte 6 up to the checksum) as the parameters
-        /// of Response_info[message_id], for devices whose replies are plain lists of values.
+        /// Stores the 16-bit data words of a reply (after the packet ids, up to the checksum; short or
+        /// long form) as the parameters of Response_info[message_id], for devices whose replies are
+        /// plain lists of values.
         /// </summary>
         protected void Store_packet_words(byte[] incoming_packet, int message_id)
         {
-            for (int i = 0; 6 + i * 2 + 1 < incoming_packet[1] - 1; i++)
-                Response_info[message_id].api_parameters[i].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 6 + i * 2);
+            int data = Data_index(incoming_packet), end = (data == 6 ? incoming_packet[1] : GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 2)) - 1;
+            for (int i = 0; data + i * 2 + 1 < end; i++)
+                Response_info[message_id].api_parameters[i].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, data + i * 2);
         }
 
         /// <summary>
