@@ -217,6 +217,9 @@ namespace Server
                     Robot_api = new RsAPI(Devices[(int)DeviceType.Robot].Connection_type, port_name);
                     break;
             }
+            // A remote robot's new link resumes the session that Remote_access saved.
+            if (Devices[(int)DeviceType.Robot].Connection_type == ConnectionType.Http_client)
+                Robot_api.Communication_device.Update_port_parameters(Settings.Default.Remote_access_robot_serial_number, Settings.Default.Remote_access_staion_name, Settings.Default.Remote_access_session_id, true);
             if (robot_type != Robot_info.Robot_type)
             {
                 robot_type_change = true;

@@ -27,6 +27,7 @@ namespace Server
         private int session_id;
         private bool is_open;
         private Timer pull_timer;
+        private readonly Queue<byte> received = new Queue<byte>();
 
         public HttpClientDevice(AutoResetEvent incoming_byte_auto_reset_event)
         {
@@ -52,9 +53,9 @@ namespace Server
             string server;
             switch (http_server_type)
             {
-                case HttpServerType.Backup1: server = Properties.Settings.Default.HTTP_ROBOTOOLS_SERVER_DNS_BACKUP1; break;
-                case HttpServerType.Backup2: server = Properties.Settings.Default.HTTP_ROBOTOOLS_SERVER_DNS_BACKUP2; break;
-                default: server = Properties.Settings.Default.HTTP_ROBOTOOLS_SERVER_DNS_MAIN; break;
+                case HttpServerType.Backup1: server = HTTP_ROBOTOOLS_SERVER_DNS_BACKUP1; break;
+                case HttpServerType.Backup2: server = HTTP_ROBOTOOLS_SERVER_DNS_BACKUP2; break;
+                default: server = HTTP_ROBOTOOLS_SERVER_DNS_MAIN; break;
             }
             return string.Format("{0}/remote_access/{1}?robot={2}&station={3}&session={4}", server.TrimEnd('/'), action,
                 Uri.EscapeDataString(robot_serial), Uri.EscapeDataString(station_name), session_id);
@@ -97,7 +98,14 @@ namespace Server
             try
             {
                 foreach (byte incoming_byte in http_client.GetByteArrayAsync(Session_url("read")).Result)
+                {
+                    lock (received)
+                    {
+                        received.Enqueue(incoming_byte);
+                        if (received.Count > COM_INCOMING_BUFFER_BYTES_NUMBER_MAX) received.Dequeue();
+                    }
                     Store_incoming_byte(incoming_byte);
+                }
             }
             catch (Exception ex)
             {
@@ -144,10 +152,10 @@ namespace Server
         public override List<string> Get_available_port_names(List<string> ports = null) { return Ports_name; }
         public override bool Update_port_parameters(string port_name, DeviceType device_type, RobotType robot_type) { robot_serial = port_name; return true; }
         public override void Update_port_baudrate(int baudrate) { }
-        // Bytes are delivered only through the cyclic buffer; there is no separate read queue.
-        public override byte[] Read_all() { return new byte[0]; }
-        public override byte Read_byte() { throw new InvalidOperationException("No queued bytes on the remote access link"); }
-        public override void Discard_in_buffer() { }
-        public override int Bytes_to_read() { return 0; }
+        // The pulled bytes go to the cyclic buffer and to a read queue (the last 1024), as a serial port's do.
+        public override byte[] Read_all() { lock (received) { byte[] data = received.ToArray(); received.Clear(); return data; } }
+        public override byte Read_byte() { lock (received) return received.Dequeue(); }
+        public override void Discard_in_buffer() { lock (received) received.Clear(); }
+        public override int Bytes_to_read() { lock (received) return received.Count; }
     }
 }
