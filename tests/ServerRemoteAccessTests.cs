@@ -49,8 +49,8 @@ namespace Tests
         public void Remote_robot_is_found_and_answers_through_the_relay()
         {
             string folder = Run.NewFolder();
-            File.WriteAllText(Path.Combine(folder, "robot.json"), "{'configuration':{'id':7,'release':12,'mainboard':3},'strings':['B3','RK0042','MB0042'],'telemetry':[25100,2,31,5]}");
-            Process[] processes = Start_relay(folder, "RK0042", "Lab");
+            File.WriteAllText(Path.Combine(folder, "robot.json"), "{'configuration':{'id':7,'release':12,'mainboard':3},'strings':['B3','RK7001','MB0042'],'telemetry':[25100,2,31,5]}");
+            Process[] processes = Start_relay(folder, "RK7001", "Lab");
             Process robot = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Robot.exe")}\" COM102 RK robot.json")
             {
                 WorkingDirectory = folder,
@@ -62,12 +62,12 @@ namespace Tests
             {
                 Manager.Add_new_device(DeviceType.Robot, ConnectionType.Serial_port, RobotType.RS232);
                 Manager.Find_robot(false);
-                Assert.True(Remote_access("RK0042", "Lab").Is_connected);
+                Assert.True(Remote_access("RK7001", "Lab").Is_connected);
 
                 // The connection thread finds the robot over HTTP, sets its type (a new link on the same session) and reads its strings.
-                for (int i = 0; i < 100 && Manager.Robot_info.Robot_serial_number != "RK0042"; i++)
+                for (int i = 0; i < 100 && Manager.Robot_info.Robot_serial_number != "RK7001"; i++)
                     System.Threading.Thread.Sleep(100);
-                Assert.Equal("RK0042", Manager.Robot_info.Robot_serial_number);
+                Assert.Equal("RK7001", Manager.Robot_info.Robot_serial_number);
                 Assert.Equal(RobotType.RK_robot, Manager.Robot_info.Robot_type);
                 Assert.IsType<HttpClientDevice>(Manager.Robot_api.Communication_device);
                 Assert.Equal(7, Manager.Robot_info.Software_configuration_id);
@@ -84,7 +84,7 @@ namespace Tests
         [Fact]
         public void Remote_access_to_a_robot_the_relay_does_not_join_is_refused_and_the_robot_link_returns_to_serial()
         {
-            Process[] processes = Start_relay(Run.NewFolder(), "RK0042", "Lab");
+            Process[] processes = Start_relay(Run.NewFolder(), "RK7001", "Lab");
             try
             {
                 Manager.Add_new_device(DeviceType.Robot, ConnectionType.Serial_port, RobotType.RK_robot, "COM99");
