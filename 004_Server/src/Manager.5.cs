@@ -217,6 +217,9 @@ namespace Server
                     Robot_api = new RsAPI(Devices[(int)DeviceType.Robot].Connection_type, port_name);
                     break;
             }
+            // A remote robot's new link resumes the session that Remote_access saved.
+            if (Devices[(int)DeviceType.Robot].Connection_type == ConnectionType.Http_client)
+                Robot_api.Communication_device.Update_port_parameters(Settings.Default.Remote_access_robot_serial_number, Settings.Default.Remote_access_staion_name, Settings.Default.Remote_access_session_id, true);
             if (robot_type != Robot_info.Robot_type)
             {
                 robot_type_change = true;
@@ -510,7 +513,9 @@ namespace Server
                         case RobotType.RK_robot:
                             Robot_api = new RkAPI(connection_type, com_port);
                             break;
-
+                        case RobotType.RS232:   // a robot on a serial port whose type Robot_connection_test learns
+                            Robot_api = new RsAPI(connection_type, com_port);
+                            break;
                     }
                     Devices[(int)DeviceType.Robot] = Robot_api;
                     break;
@@ -612,7 +617,7 @@ namespace Server
                     if (type != RobotType.None)
                     {
                         result = true;
-                        if ((Devices[(int)device_type] as RobotAPI).Connection_type == ConnectionType.BLE)
+                        if ((Devices[(int)device_type] as RobotAPI).Connection_type == ConnectionType.BLE || type != Robot_info.Robot_type)
                         {
                             Set_robot_type(type, port_name, false);
 

@@ -338,9 +338,7 @@ namespace Server
             Check_ftp_connection_timeout = 0;
 
             Api_messages = new TwoKeyDictionary<DeviceType, RobotType, List<ApiMessageCommandType>>();
-            // The array length is the largest DeviceType value, so an index equal to that value is
-            // out of range.
-            Devices = new DeviceTypeAPI[Enum.GetValues(typeof(DeviceType)).Cast<int>().Max()];
+            Devices = new DeviceTypeAPI[Enum.GetValues(typeof(DeviceType)).Cast<int>().Max() + 1];
             Robot_info = new RobotInfoType();
             Ble_selected_device = string.Empty;
             Wait_for_user_response = true;
@@ -607,9 +605,6 @@ namespace Server
                     Robot_api.Robot_get_eeprom_default_param(param_index);
                 else
                     Robot_api.Robot_get_eeprom_param(param_index);
-                // The event is reset after the request is sent. A reply that arrives before the
-                // reset is lost, and the wait then burns the try.
-                Robot_api.Eeprom_params_received.Reset();
                 if (Robot_api.Eeprom_params_received.WaitOne(TIME_FOR_ROBOT_RESPONSE))
                 {
                     string parameter_name = Get_robot_eeprom_param_names().ContainsKey(param_index) ? Get_robot_eeprom_param_names()[param_index] : string.Empty;
@@ -647,6 +642,8 @@ namespace Server
                 {
                     number_of_params_to_receive = (short)Get_max_value_of_enum("EepromParameterId");
                 }
+                if (Eeprom_param_values.Count != number_of_params_to_receive + 1)
+                    Robot_api.Init_eeprom_param_values(number_of_params_to_receive);
             }
 
             int get_eeprom_params_id = Get_api_message_id("eeprom_params_get");
@@ -664,7 +661,6 @@ namespace Server
                 Robot_api.Robot_get_eeprom_params(get_eeprom_params_id,
                                                   (short)(first_param_index + number_of_params_received),
                                                   last_param_sent, get_default_params, false, SHORT_TIME_FOR_ROBOT_RESPONSE);
-                Robot_api.Eeprom_params_received.Reset();
                 if (Robot_api.Eeprom_params_received.WaitOne(LONG_TIME_FOR_ROBOT_RESPONSE))
                 {
                     int len = (int)Robot_api.Response_info[get_eeprom_params_id].api_parameters[0].parameter;

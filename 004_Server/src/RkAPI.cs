@@ -433,7 +433,7 @@ namespace Server
                 }
             }
 
-            Robot_packet_send(Robot_prepare_packet_to_send((int)ApiMessageId.Bit, API_MSG_TYPE_RK_TELEMETRY_TILT_STATE, API_MSG_TYPE_RK_TELEMETRY_TILT_STATE, packet_payload, 0, 0, API_MSG_TYPE_RK_TELEMETRY_DRIVE_LEFT_SPEED),5);
+            Robot_packet_send(Robot_prepare_packet_to_send((int)ApiMessageId.Bit, BIT_PACKET_ID, BIT_PACKET_ID, packet_payload, 0, 0, API_MSG_TYPE_RK_TELEMETRY_DRIVE_LEFT_SPEED),5);
 
             bool success = false;
             // Without waiting for an acknowledge, the call always reports success once the packet
@@ -706,9 +706,8 @@ namespace Server
                 UTF8Encoding encoding = new UTF8Encoding();
                 packet_payload.AddRange(encoding.GetBytes(file_name));
                 packet_payload.Add(0x00);
-                Robot_send_miscellaneous((int)MiscellaneousType.sd_card_manage, packet_payload, false, 500);
-
                 Sd_card_auto_reset_event.Reset();
+                Robot_send_miscellaneous((int)MiscellaneousType.sd_card_manage, packet_payload, false, 500);
                 Sd_card_auto_reset_event.WaitOne(4000);
             }
         }

@@ -11,7 +11,13 @@ using static Server.GlobalFunctions;
 namespace Server
 {
     /// <summary>
-    /// Base class for Robot API
+    /// Base class for Robot API.
+    /// Frames: 0xAA, length, packet type (30 API message, 9/10 debug), message id, packet ids, data,
+    /// check sum; the long form has 1 for the length, then the length as a word. Replies echo the
+    /// request's packet ids (the acknowledge, ID 4, is only those). Where this code leaves the layout
+    /// open: miscellaneous replies (22) carry the misc id (word) and then their values as words (the
+    /// parameter count reply: last parameter id, number of strings); SD-card and BIT replies are read
+    /// by RkAPI (RkAPI.Members.cs). stubs/Robot answers in this layout.
     /// </summary>
     public abstract partial class RobotAPI : DeviceTypeAPI, Interfaces.IRobotAPI
     {
@@ -146,6 +152,7 @@ namespace Server
         public List<GlobalVariables.DebugGraphParameterType> Debug_graph_parameters;  // All debug requested graph parameters
         public bool Add_timestamp;                                                    // Adding for log file the time stamp
         private int fail = 0;
+        private readonly object packet_lock = new object();   // a reply is read whole before a new request clears the events
         public bool Debug_selection_enable, Debug_graph_enable;
 
         public const String DEBUG_FILE_TIMESTAMP_SEPERATOR = " T*";
@@ -414,7 +421,8 @@ namespace Server
                                             incomming_packet_length = 0;
                                             if (incomming_packet[packet_type - 1] == GlobalFunctions.Check_sum(incomming_packet, packet_type))           // end of packet - check packet
                                             {
-                                                Analyze_incoming_communication_packet(incomming_packet, packet_type, message_id, first_data_byte, indication_byte_1, indication_byte_2); // in case that checksum success, try analyze packet
+                                                lock (packet_lock)
+                                                    Analyze_incoming_communication_packet(incomming_packet, packet_type, message_id, first_data_byte, indication_byte_1, indication_byte_2); // in case that checksum success, try analyze packet
                                             }
 
                                             Communication_device.Incoming_byte_auto_reset_event.Reset();
@@ -535,6 +543,11 @@ namespace Server
         public void Robot_packet_send(byte[] outgoing_packet, int priority = 5)
         {
             object transmit_data = Communication_device;
+            // The reply events are cleared before the packet goes out, so a quick reply is not lost
+            // to a reset after sending; not while a reply is being read, whose events come after.
+            lock (packet_lock)
+                foreach (AutoResetEvent reply in new[] { Acknowledge_recived_auto_reset_event, Eeprom_params_received, Eeprom_str_recived_auto_reset_event, Fake_button_auto_reset_event, Bit_recived_auto_reset_event, Api_params_returned })
+                    reply.Reset();
             Outgoing_packets_queue.Enqueue(outgoing_packet, ref Manager.Robot_api.Communication_device, priority, 1);
         }
 
@@ -571,7 +584,7 @@ namespace Server
 
             foreach (GlobalVariables.RobotType type in Enum.GetValues(typeof(GlobalVariables.RobotType)))
             {
-                if (type != GlobalVariables.RobotType.None)
+                if (type != GlobalVariables.RobotType.None && type <= GlobalVariables.RobotType.RT_robot)   // the types Set_robot_type makes
                 {
                     try
                     {
@@ -806,7 +819,6 @@ namespace Server
         /// <param name="indication_byte_2"></param>
         public virtual void Analyze_incoming_eeprom_params_get_message(byte[] incoming_packet, int message_size, int packet_type, int message_id, int indication_byte_1, int indication_byte_2)
         {
-            Eeprom_params_received.Set();
             if (incoming_packet[4] == 0x5A && incoming_packet[5] == 0x5A)
             {
                 int params_index = 1;
@@ -819,6 +831,7 @@ namespace Server
                     params_index++;
                 }
             }
+            Eeprom_params_received.Set();   // once the values are stored
         }
 
         /// <summary>
@@ -943,7 +956,20 @@ namespace Server
         /// <param name="indication_byte_2"></param>
         public virtual void Analyze_incoming_miscellaneous_message(byte[] incoming_packet, int message_size, int packet_type, int message_id, int indication_byte_1, int indication_byte_2)
         {
+            // Reply data: the miscellaneous id (word), then its values as words (the count reply:
+            // last parameter id, number of strings), stored as parameters 0, 1, ...
+            int data_index = Data_index(incoming_packet);
+            for (int i = 0; data_index + 2 + i * 2 + 1 < message_size - 1; i++)
+                Response_info[message_id].api_parameters[i].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, data_index + 2 + i * 2);
+        }
 
+        /// <summary>
+        /// Index of a reply's data (after the packet ids): 6 in the short form, 8 in the long form
+        /// (0xAA, 1, length word, packet type, message id, packet ids, data, check sum).
+        /// </summary>
+        protected static int Data_index(byte[] incoming_packet)
+        {
+            return incoming_packet[1] == 1 ? 8 : 6;
         }
 
         /// <summary>
@@ -1530,7 +1556,7 @@ namespace Server
         public virtual void Robot_connector_keep_alive(int parameter_id = 0)
         {
             System.Collections.Generic.List<byte> current_outgoing_packet = new System.Collections.Generic.List<byte> { (byte)60 };
-            Robot_send_miscellaneous(parameter_id, current_outgoing_packet, false);
+            Robot_send_miscellaneous(parameter_id != 0 ? parameter_id : Enum_dictionary("MiscellaneousType")["connector_communication_keep_alive"], current_outgoing_packet, false);
         }
 
         /// <summary>
@@ -1634,7 +1660,6 @@ namespace Server
 
             if (wait_for_ack)
             {
-                Eeprom_str_recived_auto_reset_event.Reset();
                 if (!Eeprom_str_recived_auto_reset_event.WaitOne(max_waiting_time))
                     return false;
                 return true;
@@ -1787,7 +1812,6 @@ namespace Server
             }
 
             Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_api_message_id("eeprom_string_set", GlobalVariables.DeviceType.Robot), 0, 0, robot_message, param_id, (byte)EepromParameterBitmap.bitmap_type_fixed_id, 30), 5);
-            Acknowledge_recived_auto_reset_event.Reset();
             if (!Acknowledge_recived_auto_reset_event.WaitOne(500))
                 return false;
             return true;
@@ -1821,7 +1845,6 @@ namespace Server
             Byte[] DELIMETER = { 0xFE };
             System.Collections.Generic.List<byte> robot_message = new System.Collections.Generic.List<byte> { button_index, DELIMETER[0] };
             Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_api_message_id("Fake_button_press", GlobalVariables.DeviceType.Robot), 0, 0, robot_message, 0, 0, 30), 5);
-            Fake_button_auto_reset_event.Reset();
             if (!Fake_button_auto_reset_event.WaitOne(max_waiting_time))
                 return false;
             return true;
@@ -2095,7 +2118,6 @@ namespace Server
         /// <returns></returns>
         public bool Wait_for_bit_acknowledge(int max_waiting_time)
         {
-            Bit_recived_auto_reset_event.Reset();
             if (!Bit_recived_auto_reset_event.WaitOne(max_waiting_time))
                 return false;
             return true;
@@ -2109,7 +2131,6 @@ namespace Server
         public virtual bool Wait_for_acknowledge(int max_waiting_time = 500)
         {
             Acknowledge_recived = false;
-            Acknowledge_recived_auto_reset_event.Reset();
             if (!Acknowledge_recived_auto_reset_event.WaitOne(max_waiting_time))
                 return false;
             Acknowledge_recived = true;
