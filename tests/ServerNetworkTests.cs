@@ -261,6 +261,45 @@ namespace Tests
             // The service stopped: no connection.
             Assert.False(Manager.Check_priority_connection());
         }
+
+        [Fact]
+        public async Task Mainboard_replacement_of_a_robot_unknown_to_the_erp_stops_before_the_robot_is_written()
+        {
+            // The RS robot stand-in (stubs/Robot) on a serial pair, its strings: board version, serial, mainboard serial.
+            string folder = Run.NewFolder(), state = Path.Combine(folder, "state.json");
+            File.WriteAllText(state, "{\"configuration\":{\"id\":3,\"release\":512,\"mainboard\":2},\"strings\":[\"B-2\",\"RS0404\",\"MB0042\"],\"parameters\":[10,20,30],\"defaults\":[1,2,3],\"telemetry\":[1250,1,35,7]}");
+            Process pair = Run.SerialPair(folder, "COM101", "COM102");
+            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Robot.exe")}\" COM102 RS state.json")
+            { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true };
+            start.EnvironmentVariables["LD_PRELOAD"] = Run.ModemLines;
+            Process robot = Process.Start(start);
+            robot.StandardOutput.ReadLine();
+            string message = null, before = null;
+            EventHandler<Server.Events.BaseEventArgs> subscriber = (sender, e) => { if (e is Server.Events.MainboardReplecementEvent m) message = m.Message; };
+            try
+            {
+                using (Erp(Erp_data("\"RS0007\": {\"Platform\": \"RS Robot\", \"SwVersion\": \"305\"}")))
+                {
+                    await Manager.Check_network_connection();
+                    Manager.Add_new_device(DeviceType.Robot, ConnectionType.Serial_port, RobotType.RS232, null);
+                    Manager.Robot_enable_periodic_communication(false, 0);
+                    Assert.True(Manager.Robot_connection_test(DeviceType.Robot, Path.Combine(folder, "COM101")));
+                    Server.Events.Publisher.Instance.Raise_custom_event += subscriber;
+                    before = File.ReadAllText(state);
+                    Manager.Robot_mainboard_replacement("RS0404");
+                }
+            }
+            finally
+            {
+                Server.Events.Publisher.Instance.Raise_custom_event -= subscriber;
+                Manager.Release_device(DeviceType.Robot, ConnectionType.Serial_port);
+                Manager.Robot_info = new RobotInfoType(); // nothing of this robot left for later checks
+                robot.Kill();
+                pair.Kill();
+            }
+            Assert.Equal("Replacement procedure was: Unsuccessful, No Data Found", message);
+            Assert.Equal(before, File.ReadAllText(state));
+        }
     }
 }
 
