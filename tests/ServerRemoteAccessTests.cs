@@ -60,8 +60,11 @@ namespace Tests
             robot.StandardOutput.ReadLine();
             try
             {
+                Manager.Robot_info = new RobotInfoType();   // no robot from an earlier test
                 Manager.Add_new_device(DeviceType.Robot, ConnectionType.Serial_port, RobotType.RS232);
                 Manager.Find_robot(false);
+                Manager.Robot_enable_periodic_communication(true);   // as 006 runs it, whatever an earlier test left
+                Manager.Robot_check_connection(true);
                 Assert.True(Remote_access("RK7001", "Lab").Is_connected);
 
                 // The connection thread finds the robot over HTTP, sets its type (a new link on the same session) and reads its strings.
