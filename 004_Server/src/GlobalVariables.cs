@@ -948,13 +948,7 @@ namespace Server
                 }
             }
 
-            /// <summary>
-            /// This list is static, so every OutgoingPacketsQueue instance shares one list. Each
-            /// constructor call replaces the list and discards packets queued through any earlier
-            /// instance. The mutex, however, is per instance, so two instances would not exclude
-            /// each other.
-            /// </summary>
-            public static volatile List<OutgoingPacketsQueueItem> m_items;
+            public volatile List<OutgoingPacketsQueueItem> m_items;
 
             public AutoResetEvent m_outgoing_communication_auto_reset_event;
 
@@ -984,10 +978,6 @@ namespace Server
                     end_time = DateTime.Now.AddSeconds(new_timeout);
                 }
 
-                // The event is set before the duplicate check, so the sender thread is woken even
-                // when this packet turns out to be a duplicate and is dropped.
-                m_outgoing_communication_auto_reset_event.Set();
-
                 // Packet_exist takes and releases the mutex itself. The check and the Add below
                 // are two separate locked sections, so two threads enqueuing the same bytes at the
                 // same moment can both pass the check.
@@ -1003,6 +993,7 @@ namespace Server
                 mutex.WaitOne();
                 m_items.Add(item);
                 mutex.ReleaseMutex();
+                m_outgoing_communication_auto_reset_event.Set();
             }
 
             /// <summary>

@@ -619,9 +619,13 @@ namespace Server
                         }
                         else
                         {
-                            Robot_info.Is_connected = true;
-                            Robot_api = Devices[(int)device_type] as RobotAPI;
-                            Robot_api.Communication_device.Try_open();
+                            // A rig that answers stays a rig; only the robot becomes Robot_api.
+                            if (device_type == DeviceType.Robot)
+                            {
+                                Robot_info.Is_connected = true;
+                                Robot_api = Devices[(int)device_type] as RobotAPI;
+                            }
+                            (Devices[(int)device_type] as RobotAPI).Communication_device.Try_open();
                         }
                         if (device_type == DeviceType.Robot)
                         {

@@ -907,11 +907,17 @@ namespace Server
         {
             // The enum is found by the device class's nested ApiMessageId type. An unknown name
             // throws from Enum.Parse.
-            return (int)Enum.Parse(Type.GetType(Devices[device_type.GetHashCode()].GetType().FullName + "+ApiMessageId"), name);
+            return (int)Enum.Parse(Api_message_id_type(device_type), name);
         }
         public static string Get_api_message_id(int value, DeviceType device_type = DeviceType.Robot)
         {
-            return Enum.GetName(Type.GetType(Devices[device_type.GetHashCode()].GetType().FullName + "+ApiMessageId"), value);
+            return Enum.GetName(Api_message_id_type(device_type), value);
+        }
+        // All 0xAA-framed devices number their messages alike, so before a robot is registered the
+        // rigs' RobotAPI code reads the ids of the first such device.
+        static Type Api_message_id_type(DeviceType device_type)
+        {
+            return Type.GetType((Devices[(int)device_type] ?? Devices.First(d => d is RobotAPI)).GetType().FullName + "+ApiMessageId");
 
         }
         public static Dictionary<int, string> Get_robot_eeprom_param_names()

@@ -465,11 +465,11 @@ namespace Server
                     {
                         int index;
                         GlobalVariables.OutgoingPacketsQueue.OutgoingPacketsQueueItem outgoingPacketsQueueItem;
-                        if (Manager.Robot_api.Get_robot_connection_type() == GlobalVariables.ConnectionType.BLE)
+                        if (Get_robot_connection_type() == GlobalVariables.ConnectionType.BLE)
                         {
                             try
                             {
-                                if (!((BLE)Manager.Robot_api.Communication_device).Is_Connect())
+                                if (!((BLE)Communication_device).Is_Connect())
                                 {
                                     Manager.Robot_enable_periodic_communication(true, 0);
                                     break;
@@ -535,7 +535,7 @@ namespace Server
         public void Robot_packet_send(byte[] outgoing_packet, int priority = 5)
         {
             object transmit_data = Communication_device;
-            Outgoing_packets_queue.Enqueue(outgoing_packet, ref Manager.Robot_api.Communication_device, priority, 1);
+            Outgoing_packets_queue.Enqueue(outgoing_packet, ref Communication_device, priority, 1);
         }
 
         /// <summary>
@@ -579,7 +579,7 @@ namespace Server
                         {
                             case GlobalVariables.ConnectionType.Serial_port:
                                 bool Opened = true;
-                                bool did_update = Communication_device.Update_port_parameters(port, GlobalVariables.DeviceType.Robot, type);
+                                bool did_update = Communication_device.Update_port_parameters(port, Device_type, type);
                                 Opened = Communication_device.Open(5);
                                 stopWatch.Restart();
                                 Find_robot_auto_reset_event.Reset();
