@@ -796,6 +796,9 @@ namespace Server
         {
             Is_bit_test = false;
             TestState testState = await Testing.Start_test(test, cancellation_token);
+            // The rows written after each command of a None_saved run go to Test Results under the local folder.
+            if (test.Test_mode == TestMode.None_saved && test.Save_to_file)
+                Save_local_testing_file(test.Test_name + "_" + DateTime.Now.ToString("yyyyMMdd_HHmmss"));
             if (testState == TestState.Finish_Success)
                 Proccess_update(ProcessType.Test, true, test.Test_name + " - " + testState.ToString());
             else

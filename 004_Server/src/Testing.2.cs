@@ -426,6 +426,15 @@ namespace Server
                                             await Waiting_for_production_procedure_result();
                                             Get_response = true;
                                             break;
+                                        case ProductionProceduresType.Input:
+                                            // The client asks the operator at Init and hands the answer back
+                                            // through Manager.Production_procedure_end.
+                                            Production_procedure_test_event.Production_procedure_state = ProductionProcedureState.Init;
+                                            Manager.Wait_for_production_procedure_result = true;
+                                            Manager.Publish(Production_procedure_test_event, false);
+                                            await Waiting_for_production_procedure_result();
+                                            Get_response = true;
+                                            break;
                                         case ProductionProceduresType.Set_date_time:
                                             Get_response = Manager.Set_date_time(command.Device_type, false, 500);
                                             break;

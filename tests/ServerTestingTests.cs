@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Server;
+using Server.Events;
+using Xunit;
+using static Server.GlobalVariables;
+
+namespace Tests
+{
+    /// <summary>
+    /// The test sequencer (Testing) run through Manager on the rigs' stand-ins and the robot, with an
+    /// operator answering the dialogs from the published events as 006 does.
+    /// </summary>
+    public class ServerTestingTests : IDisposable
+    {
+        readonly string dir = Run.NewFolder();
+        readonly Process[] stand_ins;
+        DialogsUserButton answer = DialogsUserButton.Yes;
+        string typed = "RK0042";
+
+        public ServerTestingTests()
+        {
+            Manager.Database_api = new Server.API.SqlAPI(false);
+            Manager.Application_local_folder_path = dir + Path.DirectorySeparatorChar;
+            stand_ins = ServerRigsTests.Start_rigs(dir);
+            Manager.Add_new_device(DeviceType.Robot, ConnectionType.Serial_port, RobotType.RS_robot, Path.Combine(dir, "COM207"));
+            Manager.Robot_info.Is_connected = false;
+            Manager.Insert_tests_type_table_to_list(new System.Data.DataTable());
+            Publisher.Instance.Raise_custom_event += Operator;
+        }
+
+        public void Dispose()
+        {
+            Publisher.Instance.Raise_custom_event -= Operator;
+            ServerRigsTests.Stop(stand_ins);
+        }
+
+        // The operator answers a dialog a little after it is shown; an input prompt with the text typed.
+        void Operator(object sender, BaseEventArgs e)
+        {
+            if (e is TestResultEvent message && message.Ok_button_text != DialogsUserButton.None && answer != DialogsUserButton.None)
+                Task.Run(async () => { await Task.Delay(100); Manager.User_response_ready(answer); });
+            if (e is ProductionProcedureTestEvent procedure && procedure.Production_procedure_state == ProductionProcedureState.Init)
+                Task.Run(async () => { await Task.Delay(100); procedure.Result = typed; Manager.Production_procedure_end(procedure); });
+        }
+
+        static TestCommand Command(int id, DeviceType device, CommandFunctions function, int api_message_id, int next, params TestCommandParam[] results) =>
+            new TestCommand { Command_id = id, Command_name = "C" + id, Device_type = new TestDeviceType { Device_type = device }, Command_function = function,
+                Api_message_id = api_message_id, Pass_next_command = next, Test_param_list = results.Length > 0 ? results.ToList() : new List<TestCommandParam> { new TestCommandParam() } };
+
+        static TestCommandParam Current(double min, double max, ResultAnalizeFunction function = ResultAnalizeFunction.Recived_value) =>
+            new TestCommandParam { Result_name = "Current", Min_expected_value = min, Max_expected_value = max, Analize_function = function, Sampling_number = 3 };
+
+        // Garden on the ATE, the multimeter's current, an operator question and a typed serial number.
+        static Test Station_test(int id, TestMode mode, double max_current = 0.2)
+        {
+            var garden = Command(1, DeviceType.Ate, CommandFunctions.Api, 22, 2);
+            garden.Api_message_type = (int)AteAPI.MiscellaneousType.Ate_config_garden;
+            garden.Parameters = "{0-2:1,2,1}";
+            var current = Command(2, DeviceType.Mulitimeter, CommandFunctions.Api, 1, 3, Current(0.1, max_current, ResultAnalizeFunction.Avg_value));
+            var question = Command(3, DeviceType.Robot, CommandFunctions.User_question, 0, 4);
+            question.User_message = "Is the garden lit?";
+            question.Ok_button_text = DialogsUserButton.Yes;
+            question.Cancel_button_text = DialogsUserButton.No;
+            question.Is_cancel_button_stop_test = true;
+            var serial = Command(4, DeviceType.Robot, CommandFunctions.Production_procedures, (int)ProductionProceduresType.Input, -1, new TestCommandParam { Result_name = "Serial", Input_mask = @"^RK\d{4}$" });
+            serial.User_message = "Robot serial number?";
+            return new Test { Test_id = id, Test_name = "Station" + id, Test_mode = mode, Save_to_db = false, Test_commands = new List<TestCommand> { garden, current, question, serial } };
+        }
+
+        static Test Run_test(Test test, CancellationToken token = default)
+        {
+            Manager.Add_temp_test(test);
+            Task run = Manager.Start_test(test, token);
+            Assert.True(run.Wait(30000));
+            return test;
+        }
+
+        [Fact]
+        public void A_test_on_the_rigs_and_the_robot_passes_each_command_and_writes_the_local_file()
+        {
+            Test test = Station_test(901, TestMode.None_saved);
+            test.Save_to_file = true;
+            Run_test(test);
+            Assert.Equal(TestState.Finish_Success, test.Test_state);
+            Assert.Equal(new[] { TestState.Pass, TestState.Pass, TestState.Pass, TestState.Finish_Success }, test.Test_commands.Select(c => c.Command_state).ToArray());
+            Assert.Equal(0.125, (double)test.Test_commands[1].Test_param_list[0].Result_values);
+            Assert.Equal("RK0042", (string)test.Test_commands[3].Test_param_list[0].Result_values);
+            Assert.True(Manager.Get_ate_parameter());
+            Assert.Equal(new long[] { 1, 2, 1 }, Enumerable.Range(0, 3).Select(i => Manager.Get_telemetry_result(DeviceType.Ate, i)).ToArray());
+            string file = Assert.Single(Directory.GetFiles(Path.Combine(dir, "Test Results"), "Station901_*.xlsx"));
+            var excel = new ExcelAPI();
+            System.Data.DataTable rows = excel.Get_sheet_data_to_data_table(file, "sheet1");
+            excel.Release_excel();
+            Assert.Equal(new[] { "0.125", "RK0042" }, new[] { rows.Rows[1][2], rows.Rows[3][4] });
+        }
+    }
+}
