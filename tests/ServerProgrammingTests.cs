@@ -17,11 +17,15 @@ namespace Tests
         // The database API that Server's start (Check_network_connection) makes; no SQL server is reached.
         public ServerProgrammingTests() => Manager.Database_api = new Server.API.SqlAPI(false);
 
-        static Process Stand_in(string dir, string exe, string args)
+        // Starts the stand-in; with ready, waits for the first line it prints (its port is open).
+        static Process Stand_in(string dir, string exe, string args, bool ready = false)
         {
-            var psi = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe)}\" {args}") { WorkingDirectory = dir, UseShellExecute = false };
+            var psi = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe)}\" {args}") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = ready };
             psi.EnvironmentVariables["LD_PRELOAD"] = Run.ModemLines;
-            return Process.Start(psi);
+            Process process = Process.Start(psi);
+            if (ready)
+                process.StandardOutput.ReadLine();
+            return process;
         }
 
         [Fact]
@@ -65,6 +69,49 @@ namespace Tests
             {
                 pair.Kill();
                 Environment.CurrentDirectory = cwd;
+            }
+        }
+    
+        // An RK robot stand-in on COM331 (its end COM332) whose telemetry word 35, the battery, is battery_mv.
+        Process Rk_robot(Process pair, int battery_mv)
+        {
+            File.WriteAllText(Path.Combine(dir, "rk.json"), "{'telemetry':[" + string.Join(",", Enumerable.Repeat(0, 35)) + "," + battery_mv + "],'strings':['B1','RK0042','MB7']}");
+            Process robot = Stand_in(dir, "Robot.exe", "COM332 RK rk.json", true);
+            Manager.User_type = UserType.Dealer;
+            Manager.Add_new_device(DeviceType.Robot, ConnectionType.Serial_port, RobotType.RK_robot, Path.Combine(dir, "COM331"));
+            Assert.True(Manager.Robot_connection_test(DeviceType.Robot, Path.Combine(dir, "COM331")));
+            Assert.True(Manager.Get_robot_telemetry());
+            return robot;
+        }
+
+        [Fact]
+        public void An_RK_robot_is_programmed_through_RkSoftwareProgrammer_and_keeps_the_image()
+        {
+            byte[] image = Enumerable.Range(0, 300).Select(i => (byte)(i * 3)).ToArray();
+            File.WriteAllBytes(Path.Combine(dir, "controller.bin"), image);
+            using (Process pair = Run.SerialPair(dir, "COM331", "COM332"))
+            using (Process robot = Rk_robot(pair, 24000))
+            {
+                Dictionary<int, int> result = Manager.Robot_programming(RobotType.RK_robot, "115200", Path.Combine(dir, "controller.bin"), Path.Combine(dir, "COM331")).Result;
+                robot.Kill();
+                pair.Kill();
+                Assert.Equal((int)RkSoftwareProgrammer.RkSoftwareProgrammerResultType.Success, result[(int)PackerFile.PackerTargetType.Controller]);
+                Assert.Equal(image, File.ReadAllBytes(Path.Combine(dir, "flash_0.bin")));
+            }
+        }
+
+        [Fact]
+        public void RK_programming_refuses_a_robot_whose_battery_is_low()
+        {
+            File.WriteAllBytes(Path.Combine(dir, "controller.bin"), new byte[] { 1, 2, 3 });
+            using (Process pair = Run.SerialPair(dir, "COM331", "COM332"))
+            using (Process robot = Rk_robot(pair, 17000))
+            {
+                Dictionary<int, int> result = Manager.Robot_programming(RobotType.RK_robot, "115200", Path.Combine(dir, "controller.bin"), Path.Combine(dir, "COM331")).Result;
+                robot.Kill();
+                pair.Kill();
+                Assert.Equal(3, result[0]);
+                Assert.False(File.Exists(Path.Combine(dir, "flash_0.bin")));
             }
         }
     }

@@ -100,6 +100,8 @@ namespace Robot
         public void Handle(byte[] frame)
         {
             int body = Body(frame);
+            if (Programming(frame, body))
+                return;
             if (frame[body] != UART || frame.Length < body + 5)
                 return;
             int message_id = frame[body + 1];

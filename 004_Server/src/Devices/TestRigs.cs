@@ -20,17 +20,21 @@ namespace Server
             Fill_response_info(api_message_id_enum);
         }
 
+        private readonly AutoResetEvent telemetry_received = new AutoResetEvent(false);
+
         /// <summary>Requests the telemetry reply; its values land in Response_info[Telemetry].</summary>
         protected bool Get_parameters()
         {
-            Api_params_returned.Reset();
+            // Waits for the telemetry reply itself: an acknowledge still on its way must not end the wait.
+            telemetry_received.Reset();
             Robot_get_telemetry();
-            return Api_params_returned.WaitOne(Manager.LONG_TIME_FOR_ROBOT_RESPONSE);
+            return telemetry_received.WaitOne(Manager.LONG_TIME_FOR_ROBOT_RESPONSE);
         }
 
         public override void Analyze_incoming_telemetry_message(byte[] incoming_packet, int message_size, int packet_type, int message_id, int indication_byte_1, int indication_byte_2)
         {
             Store_packet_words(incoming_packet, message_id);
+            telemetry_received.Set();
         }
     }
 
