@@ -17,15 +17,11 @@ namespace Tests
         // The database API that Server's start (Check_network_connection) makes; no SQL server is reached.
         public ServerProgrammingTests() => Manager.Database_api = new Server.API.SqlAPI(false);
 
-        // Starts the stand-in; with ready, waits for the first line it prints (its port is open).
-        static Process Stand_in(string dir, string exe, string args, bool ready = false)
+        static Process Bootloader(string dir)
         {
-            var psi = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe)}\" {args}") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = ready };
+            var psi = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Bootloader.exe")}\" COM302 115200 received.bin") { WorkingDirectory = dir, UseShellExecute = false };
             psi.EnvironmentVariables["LD_PRELOAD"] = Run.ModemLines;
-            Process process = Process.Start(psi);
-            if (ready)
-                process.StandardOutput.ReadLine();
-            return process;
+            return Process.Start(psi);
         }
 
         [Fact]
@@ -34,7 +30,7 @@ namespace Tests
             string mot = Path.Combine(dir, "image.mot");
             File.WriteAllLines(mot, new[] { "S00600004844521B", "S1130100000102030405060708090A0B0C0D0E0F73", "S10701101020304047", "S9030100FB" });
             using (Process pair = Run.SerialPair(dir, "COM301", "COM302"))
-            using (Process bootloader = Stand_in(dir, "Bootloader.exe", "COM302 115200 received.bin"))
+            using (Process bootloader = Bootloader(dir))
             {
                 Manager.Add_new_device(DeviceType.Robot, ConnectionType.Serial_port, RobotType.RS_robot, Path.Combine(dir, "COM301"));
                 Dictionary<int, int> result = Manager.Robot_programming(RobotType.RS_robot, "115200", mot, Path.Combine(dir, "COM301")).Result;
@@ -76,7 +72,7 @@ namespace Tests
         Process Rk_robot(Process pair, int battery_mv)
         {
             File.WriteAllText(Path.Combine(dir, "rk.json"), "{'telemetry':[" + string.Join(",", Enumerable.Repeat(0, 35)) + "," + battery_mv + "],'strings':['B1','RK0042','MB7']}");
-            Process robot = Stand_in(dir, "Robot.exe", "COM332 RK rk.json", true);
+            Process robot = ServerRigsTests.Stand_in(dir, "Robot.exe", "COM332 RK rk.json");
             Manager.User_type = UserType.Dealer;
             Manager.Add_new_device(DeviceType.Robot, ConnectionType.Serial_port, RobotType.RK_robot, Path.Combine(dir, "COM331"));
             Assert.True(Manager.Robot_connection_test(DeviceType.Robot, Path.Combine(dir, "COM331")));

@@ -11,9 +11,12 @@ namespace Tests
     /// <summary>Server's test rigs (stubs/Rigs), each on its own serial pair, registered before the robot.</summary>
     public class ServerRigsTests
     {
-        public static Process Rig(string dir, string kind, string port, string current = "")
+        public static Process Rig(string dir, string kind, string port, string current = "") => Stand_in(dir, "Rigs.exe", $"{kind} {port} {current}");
+
+        /// <summary>Starts a stand-in program and waits for the first line it prints (its port is open).</summary>
+        public static Process Stand_in(string dir, string exe, string args)
         {
-            var psi = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Rigs.exe")}\" {kind} {port} {current}")
+            var psi = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe)}\" {args}")
             { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true };
             psi.EnvironmentVariables["LD_PRELOAD"] = Run.ModemLines;
             Process rig = Process.Start(psi);

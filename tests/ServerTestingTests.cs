@@ -27,9 +27,11 @@ namespace Tests
         {
             Manager.Database_api = new Server.API.SqlAPI(false);
             Manager.Application_local_folder_path = dir + Path.DirectorySeparatorChar;
-            stand_ins = ServerRigsTests.Start_rigs(dir);
+            File.WriteAllText(Path.Combine(dir, "rs.json"), "{'telemetry':[24100,1,30,0],'strings':['B1','RS0007','MB7']}");
+            stand_ins = ServerRigsTests.Start_rigs(dir).Concat(new[] { Run.SerialPair(dir, "COM207", "COM208"),
+                ServerRigsTests.Stand_in(dir, "Robot.exe", Path.Combine(dir, "COM208") + " RS rs.json") }).ToArray();
             Manager.Add_new_device(DeviceType.Robot, ConnectionType.Serial_port, RobotType.RS_robot, Path.Combine(dir, "COM207"));
-            Manager.Robot_info.Is_connected = false;
+            Assert.True(Manager.Robot_connection_test(DeviceType.Robot, Path.Combine(dir, "COM207")));
             Manager.Insert_tests_type_table_to_list(new System.Data.DataTable());
             Publisher.Instance.Raise_custom_event += Operator;
         }
@@ -40,11 +42,14 @@ namespace Tests
             ServerRigsTests.Stop(stand_ins);
         }
 
-        // The operator answers a dialog a little after it is shown; an input prompt with the text typed.
+        readonly CancellationTokenSource cancel = new CancellationTokenSource();
+
+        // The operator answers a dialog a little after it is shown (no answer: the run is cancelled
+        // through its token instead); an input prompt with the text typed.
         void Operator(object sender, BaseEventArgs e)
         {
-            if (e is TestResultEvent message && message.Ok_button_text != DialogsUserButton.None && answer != DialogsUserButton.None)
-                Task.Run(async () => { await Task.Delay(100); Manager.User_response_ready(answer); });
+            if (e is TestResultEvent message && message.Ok_button_text != DialogsUserButton.None)
+                Task.Run(async () => { await Task.Delay(100); if (answer == DialogsUserButton.None) cancel.Cancel(); else Manager.User_response_ready(answer); });
             if (e is ProductionProcedureTestEvent procedure && procedure.Production_procedure_state == ProductionProcedureState.Init)
                 Task.Run(async () => { await Task.Delay(100); procedure.Result = typed; Manager.Production_procedure_end(procedure); });
         }
@@ -56,9 +61,12 @@ namespace Tests
         static TestCommandParam Current(double min, double max, ResultAnalizeFunction function = ResultAnalizeFunction.Recived_value) =>
             new TestCommandParam { Result_name = "Current", Min_expected_value = min, Max_expected_value = max, Analize_function = function, Sampling_number = 3 };
 
-        // Garden on the ATE, the multimeter's current, an operator question and a typed serial number.
+        // Garden on the ATE, the multimeter's current, an operator question, a typed serial number and
+        // the robot's battery voltage (telemetry word 0) averaged over three readings.
         static Test Station_test(int id, TestMode mode, double max_current = 0.2)
         {
+            var battery = Command(5, DeviceType.Robot, CommandFunctions.Api, 2, -1, new TestCommandParam { Result_name = "Battery", Result_index = 0,
+                Min_expected_value = 24000, Max_expected_value = 25000, Analize_function = ResultAnalizeFunction.Avg_value, Sampling_number = 3 });
             var garden = Command(1, DeviceType.Ate, CommandFunctions.Api, 22, 2);
             garden.Api_message_type = (int)AteAPI.MiscellaneousType.Ate_config_garden;
             garden.Parameters = "{0-2:1,2,1}";
@@ -68,9 +76,9 @@ namespace Tests
             question.Ok_button_text = DialogsUserButton.Yes;
             question.Cancel_button_text = DialogsUserButton.No;
             question.Is_cancel_button_stop_test = true;
-            var serial = Command(4, DeviceType.Robot, CommandFunctions.Production_procedures, (int)ProductionProceduresType.Input, -1, new TestCommandParam { Result_name = "Serial", Input_mask = @"^RK\d{4}$" });
+            var serial = Command(4, DeviceType.Robot, CommandFunctions.Production_procedures, (int)ProductionProceduresType.Input, 5, new TestCommandParam { Result_name = "Serial", Input_mask = @"^RK\d{4}$" });
             serial.User_message = "Robot serial number?";
-            return new Test { Test_id = id, Test_name = "Station" + id, Test_mode = mode, Save_to_db = false, Test_commands = new List<TestCommand> { garden, current, question, serial } };
+            return new Test { Test_id = id, Test_name = "Station" + id, Test_mode = mode, Save_to_db = false, Test_commands = new List<TestCommand> { garden, current, question, serial, battery } };
         }
 
         static Test Run_test(Test test, CancellationToken token = default)
@@ -88,7 +96,8 @@ namespace Tests
             test.Save_to_file = true;
             Run_test(test);
             Assert.Equal(TestState.Finish_Success, test.Test_state);
-            Assert.Equal(new[] { TestState.Pass, TestState.Pass, TestState.Pass, TestState.Finish_Success }, test.Test_commands.Select(c => c.Command_state).ToArray());
+            Assert.Equal(new[] { TestState.Pass, TestState.Pass, TestState.Pass, TestState.Pass, TestState.Finish_Success }, States(test));
+            Assert.Equal(24100.0, (double)test.Test_commands[4].Test_param_list[0].Result_values);
             Assert.Equal(0.125, (double)test.Test_commands[1].Test_param_list[0].Result_values);
             Assert.Equal("RK0042", (string)test.Test_commands[3].Test_param_list[0].Result_values);
             Assert.True(Manager.Get_ate_parameter());
@@ -98,6 +107,52 @@ namespace Tests
             System.Data.DataTable rows = excel.Get_sheet_data_to_data_table(file, "sheet1");
             excel.Release_excel();
             Assert.Equal(new[] { "0.125", "RK0042" }, new[] { rows.Rows[1][2], rows.Rows[3][4] });
+        }
+    
+        static TestState[] States(Test test) => test.Test_commands.Select(c => c.Command_state).ToArray();
+
+        [Fact]
+        public void A_failed_command_stops_the_run_and_Ignor_fail_goes_on()
+        {
+            Test test = Run_test(Station_test(902, TestMode.Auto, max_current: 0.1));
+            Assert.Equal(TestState.Finish_Fail, test.Test_state);
+            Assert.Equal(new[] { TestState.Pass, TestState.Fail, TestState.Init, TestState.Init, TestState.Init }, States(test));
+
+            test = Run_test(Station_test(903, TestMode.Ignor_fail, max_current: 0.1));
+            Assert.Equal(TestState.Finish_Success, test.Test_state);
+            Assert.Equal(new[] { TestState.Pass, TestState.Fail, TestState.Pass, TestState.Pass, TestState.Finish_Success }, States(test));
+        }
+
+        [Fact]
+        public void Start_from_and_Single_command_run_from_the_chosen_command()
+        {
+            Test test = Station_test(904, TestMode.Start_from);
+            test.Start_command = 3;
+            Run_test(test);
+            Assert.Equal(TestState.Finish_Success, test.Test_state);
+            Assert.Equal(new[] { TestState.Init, TestState.Init, TestState.Pass, TestState.Pass, TestState.Finish_Success }, States(test));
+
+            test = Station_test(905, TestMode.Single_command);
+            test.Start_command = 2;
+            Run_test(test);
+            Assert.Equal(new[] { TestState.Init, TestState.Pass, TestState.Init, TestState.Init, TestState.Init }, States(test));
+        }
+
+        [Fact]
+        public void A_cancel_ends_the_run_at_the_operator_question()
+        {
+            answer = DialogsUserButton.None;
+            Test test = Run_test(Station_test(906, TestMode.Auto), cancel.Token);
+            Assert.NotEqual(TestState.Finish_Success, test.Test_state);
+            Assert.Equal(new[] { TestState.Init, TestState.Init }, States(test).Skip(3).ToArray());
+
+            // The operator's Cancel stops a command that allows it.
+            answer = DialogsUserButton.Cancel;
+            test = Station_test(907, TestMode.Auto);
+            test.Test_commands[2].Cancel_button_text = DialogsUserButton.Cancel;
+            Run_test(test);
+            Assert.Equal(TestState.Canceled, test.Test_state);
+            Assert.Equal(TestState.Canceled, test.Test_commands[2].Command_state);
         }
     }
 }
