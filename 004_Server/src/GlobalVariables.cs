@@ -934,8 +934,7 @@ namespace Server
             }
 
             /// <summary>
-            /// Returns 0 while the shared list is still null, that is, before the first instance is
-            /// constructed.
+            /// Returns 0 while the list is null.
             /// </summary>
             public int Count
             {
@@ -948,6 +947,9 @@ namespace Server
                 }
             }
 
+            /// <summary>
+            /// Each queue (each RobotAPI) has its own list, guarded by its own mutex.
+            /// </summary>
             public volatile List<OutgoingPacketsQueueItem> m_items;
 
             public AutoResetEvent m_outgoing_communication_auto_reset_event;
@@ -993,6 +995,7 @@ namespace Server
                 mutex.WaitOne();
                 m_items.Add(item);
                 mutex.ReleaseMutex();
+                // The sender is woken once the packet is in the list.
                 m_outgoing_communication_auto_reset_event.Set();
             }
 
