@@ -2597,7 +2597,6 @@ namespace Server
             Docking_station,
             Mulitimeter,
             Gsm,
-            Embedded,
             External_Programmer,
             Unique_Programmer
         }
