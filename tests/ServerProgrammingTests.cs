@@ -75,8 +75,8 @@ namespace Tests
             Process robot = ServerRigsTests.Stand_in(dir, "Robot.exe", "COM332 RK rk.json");
             Manager.User_type = UserType.Dealer;
             Manager.Add_new_device(DeviceType.Robot, ConnectionType.Serial_port, RobotType.RK_robot, Path.Combine(dir, "COM331"));
-            Assert.True(Manager.Robot_connection_test(DeviceType.Robot, Path.Combine(dir, "COM331")));
-            Assert.True(Manager.Get_robot_telemetry());
+            Assert.True(Manager.Robot_connection_test(DeviceType.Robot, Path.Combine(dir, "COM331")), "found");
+            Assert.True(Manager.Get_robot_telemetry(), "telemetry");
             return robot;
         }
 

@@ -62,10 +62,12 @@ namespace Tests
             new TestCommandParam { Result_name = "Current", Min_expected_value = min, Max_expected_value = max, Analize_function = function, Sampling_number = 3 };
 
         // Garden on the ATE, the multimeter's current, an operator question, a typed serial number and
-        // the robot's battery voltage (telemetry word 0) averaged over three readings.
+        // the robot's battery voltage (telemetry word 0) averaged over three readings, the docking station's wire signal.
         static Test Station_test(int id, TestMode mode, double max_current = 0.2)
         {
-            var battery = Command(5, DeviceType.Robot, CommandFunctions.Api, 2, -1, new TestCommandParam { Result_name = "Battery", Result_index = 0,
+            var signal = Command(6, DeviceType.Docking_station, CommandFunctions.Api, 22, -1);
+            signal.Parameters = "{0:2}";
+            var battery = Command(5, DeviceType.Robot, CommandFunctions.Api, 2, 6, new TestCommandParam { Result_name = "Battery", Result_index = 0,
                 Min_expected_value = 24000, Max_expected_value = 25000, Analize_function = ResultAnalizeFunction.Avg_value, Sampling_number = 3 });
             var garden = Command(1, DeviceType.Ate, CommandFunctions.Api, 22, 2);
             garden.Api_message_type = (int)AteAPI.MiscellaneousType.Ate_config_garden;
@@ -78,7 +80,7 @@ namespace Tests
             question.Is_cancel_button_stop_test = true;
             var serial = Command(4, DeviceType.Robot, CommandFunctions.Production_procedures, (int)ProductionProceduresType.Input, 5, new TestCommandParam { Result_name = "Serial", Input_mask = @"^RK\d{4}$" });
             serial.User_message = "Robot serial number?";
-            return new Test { Test_id = id, Test_name = "Station" + id, Test_mode = mode, Save_to_db = false, Test_commands = new List<TestCommand> { garden, current, question, serial, battery } };
+            return new Test { Test_id = id, Test_name = "Station" + id, Test_mode = mode, Save_to_db = false, Test_commands = new List<TestCommand> { garden, current, question, serial, battery, signal } };
         }
 
         static Test Run_test(Test test, CancellationToken token = default)
@@ -96,12 +98,14 @@ namespace Tests
             test.Save_to_file = true;
             Run_test(test);
             Assert.Equal(TestState.Finish_Success, test.Test_state);
-            Assert.Equal(new[] { TestState.Pass, TestState.Pass, TestState.Pass, TestState.Pass, TestState.Finish_Success }, States(test));
+            Assert.Equal(new[] { TestState.Pass, TestState.Pass, TestState.Pass, TestState.Pass, TestState.Pass, TestState.Finish_Success }, States(test));
             Assert.Equal(24100.0, (double)test.Test_commands[4].Test_param_list[0].Result_values);
             Assert.Equal(0.125, (double)test.Test_commands[1].Test_param_list[0].Result_values);
             Assert.Equal("RK0042", (string)test.Test_commands[3].Test_param_list[0].Result_values);
             Assert.True(Manager.Get_ate_parameter());
             Assert.Equal(new long[] { 1, 2, 1 }, Enumerable.Range(0, 3).Select(i => Manager.Get_telemetry_result(DeviceType.Ate, i)).ToArray());
+            Assert.True(Manager.Get_docking_station_parameters());
+            Assert.Equal((long)DockingStationAPI.WireSignalType.Zone_a, Manager.Get_telemetry_result(DeviceType.Docking_station, 0));
             string file = Assert.Single(Directory.GetFiles(Path.Combine(dir, "Test Results"), "Station901_*.xlsx"));
             var excel = new ExcelAPI();
             System.Data.DataTable rows = excel.Get_sheet_data_to_data_table(file, "sheet1");
@@ -116,11 +120,11 @@ namespace Tests
         {
             Test test = Run_test(Station_test(902, TestMode.Auto, max_current: 0.1));
             Assert.Equal(TestState.Finish_Fail, test.Test_state);
-            Assert.Equal(new[] { TestState.Pass, TestState.Fail, TestState.Init, TestState.Init, TestState.Init }, States(test));
+            Assert.Equal(new[] { TestState.Pass, TestState.Fail, TestState.Init, TestState.Init, TestState.Init, TestState.Init }, States(test));
 
             test = Run_test(Station_test(903, TestMode.Ignor_fail, max_current: 0.1));
             Assert.Equal(TestState.Finish_Success, test.Test_state);
-            Assert.Equal(new[] { TestState.Pass, TestState.Fail, TestState.Pass, TestState.Pass, TestState.Finish_Success }, States(test));
+            Assert.Equal(new[] { TestState.Pass, TestState.Fail, TestState.Pass, TestState.Pass, TestState.Pass, TestState.Finish_Success }, States(test));
         }
 
         [Fact]
@@ -130,12 +134,12 @@ namespace Tests
             test.Start_command = 3;
             Run_test(test);
             Assert.Equal(TestState.Finish_Success, test.Test_state);
-            Assert.Equal(new[] { TestState.Init, TestState.Init, TestState.Pass, TestState.Pass, TestState.Finish_Success }, States(test));
+            Assert.Equal(new[] { TestState.Init, TestState.Init, TestState.Pass, TestState.Pass, TestState.Pass, TestState.Finish_Success }, States(test));
 
             test = Station_test(905, TestMode.Single_command);
             test.Start_command = 2;
             Run_test(test);
-            Assert.Equal(new[] { TestState.Init, TestState.Pass, TestState.Init, TestState.Init, TestState.Init }, States(test));
+            Assert.Equal(new[] { TestState.Init, TestState.Pass, TestState.Init, TestState.Init, TestState.Init, TestState.Init }, States(test));
         }
 
         [Fact]
@@ -144,7 +148,7 @@ namespace Tests
             answer = DialogsUserButton.None;
             Test test = Run_test(Station_test(906, TestMode.Auto), cancel.Token);
             Assert.NotEqual(TestState.Finish_Success, test.Test_state);
-            Assert.Equal(new[] { TestState.Init, TestState.Init }, States(test).Skip(3).ToArray());
+            Assert.Equal(new[] { TestState.Init, TestState.Init, TestState.Init }, States(test).Skip(3).ToArray());
 
             // The operator's Cancel stops a command that allows it.
             answer = DialogsUserButton.Cancel;

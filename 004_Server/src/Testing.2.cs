@@ -637,6 +637,14 @@ namespace Server
                             }
                             break;
                         case DeviceType.Docking_station:
+                            // Miscellaneous sets the wire signal type given by the first parameter byte; any
+                            // other message reads the station's parameters.
+                            await Check_for_internal_command(command);
+                            if (Manager.Get_api_message_id(command.Api_message_id, command.Device_type.Device_type) == "Miscellaneous")
+                                Get_response = Manager.Docking_station_Set_signal_type((DockingStationAPI.WireSignalType)GlobalFunctions.Convert_db_complex_string_to_list(command.Parameters)[0].range2[0]);
+                            else
+                                Get_response = Manager.Get_docking_station_parameters();
+                            break;
                         case DeviceType.Gsm:
                             break;
                         default:
