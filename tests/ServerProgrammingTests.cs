@@ -10,12 +10,14 @@ using static Server.GlobalVariables;
 namespace Tests
 {
     /// <summary>Manager.Robot_programming for each robot family, with the stand-ins on a serial pair.</summary>
-    public class ServerProgrammingTests
+    public class ServerProgrammingTests : IDisposable
     {
         readonly string dir = Run.NewFolder();
 
         // The database API that Server's start (Check_network_connection) makes; no SQL server is reached.
         public ServerProgrammingTests() => Manager.Database_api = new Server.API.SqlAPI(false);
+
+        public void Dispose() => Manager.Robot_enable_periodic_communication(false, 0);
 
         static Process Bootloader(string dir)
         {
@@ -77,6 +79,9 @@ namespace Tests
             Manager.Add_new_device(DeviceType.Robot, ConnectionType.Serial_port, RobotType.RK_robot, Path.Combine(dir, "COM331"));
             Assert.True(Manager.Robot_connection_test(DeviceType.Robot, Path.Combine(dir, "COM331")), "found");
             Assert.True(Manager.Get_robot_telemetry(), "telemetry");
+            // The station's periodic communication with the robot runs, as after a robot is found.
+            Manager.Start_robot_communication();
+            Manager.Robot_enable_periodic_communication(true);
             return robot;
         }
 
@@ -88,11 +93,14 @@ namespace Tests
             using (Process pair = Run.SerialPair(dir, "COM331", "COM332"))
             using (Process robot = Rk_robot(pair, 24000))
             {
+                RobotAPI found = Manager.Robot_api;
                 Dictionary<int, int> result = Manager.Robot_programming(RobotType.RK_robot, "115200", Path.Combine(dir, "controller.bin"), Path.Combine(dir, "COM331")).Result;
                 robot.Kill();
                 pair.Kill();
                 Assert.Equal((int)RkSoftwareProgrammer.RkSoftwareProgrammerResultType.Success, result[(int)PackerFile.PackerTargetType.Controller]);
                 Assert.Equal(image, File.ReadAllBytes(Path.Combine(dir, "flash_0.bin")));
+                // The periodic communication waited: the robot was not taken for lost while its port was closed.
+                Assert.Same(found, Manager.Robot_api);
             }
         }
 

@@ -25,6 +25,8 @@ namespace Tests
 
         public ServerTestingTests()
         {
+            // As 006 starts: the tests drive the robot, the periodic communication waits.
+            Manager.Robot_enable_periodic_communication(false, 0);
             Manager.Database_api = new Server.API.SqlAPI(false);
             Manager.Application_local_folder_path = dir + Path.DirectorySeparatorChar;
             File.WriteAllText(Path.Combine(dir, "rs.json"), "{'telemetry':[24100,1,30,0],'strings':['B1','RS0007','MB7']}");

@@ -118,7 +118,7 @@ namespace Server
                         }
                     }
                 }
-                else    //Connected to robot
+                else if (!Programming_mode)    //Connected to robot; paused while a robot is programmed
                 {
                     if (Robot_telemetry_enable && (telemetry_connection_stopwatch.ElapsedMilliseconds >= Robot_telemetry_time))
                     {
