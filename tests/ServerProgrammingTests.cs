@@ -17,7 +17,11 @@ namespace Tests
         // The database API that Server's start (Check_network_connection) makes; no SQL server is reached.
         public ServerProgrammingTests() => Manager.Database_api = new Server.API.SqlAPI(false);
 
-        public void Dispose() => Manager.Robot_enable_periodic_communication(false, 0);
+        public void Dispose()
+        {
+            Manager.Robot_enable_periodic_communication(false, 0);
+            Manager.Robot_check_connection(false);
+        }
 
         static Process Bootloader(string dir)
         {
@@ -79,8 +83,8 @@ namespace Tests
             Manager.Add_new_device(DeviceType.Robot, ConnectionType.Serial_port, RobotType.RK_robot, Path.Combine(dir, "COM331"));
             Assert.True(Manager.Robot_connection_test(DeviceType.Robot, Path.Combine(dir, "COM331")), "found");
             Assert.True(Manager.Get_robot_telemetry(), "telemetry");
-            // The station's periodic communication with the robot runs, as after a robot is found.
-            Manager.Start_robot_communication();
+            // The station's periodic connection check runs, as after a robot is found.
+            Manager.Robot_check_connection(true);
             Manager.Robot_enable_periodic_communication(true);
             return robot;
         }
