@@ -29,6 +29,9 @@ namespace Tests
             public Robot(string type, string state = State)
             {
                 File.WriteAllText(State_file, JObject.Parse(state).ToString());
+                Directory.CreateDirectory(Path.Combine(Folder, "Temp"));   // Server's local folder: temp files, user settings
+                Directory.CreateDirectory(Path.Combine(Folder, "User Settings"));
+                Manager.Application_local_folder_path = Folder + Path.DirectorySeparatorChar;
                 pair = Run.SerialPair(Folder, "COM101", "COM102");
                 if (type == null)
                     return;
@@ -40,6 +43,16 @@ namespace Tests
             }
 
             public JObject Now => JObject.Parse(File.ReadAllText(State_file));
+
+            /// <summary>Stops the stand-in and opens the far end of the pair in its place.</summary>
+            public SerialPort Take_over()
+            {
+                robot.Kill();
+                robot.WaitForExit();
+                var port = new SerialPort(Path.Combine(Folder, "COM102"), 115200) { ReadTimeout = 2000 };
+                port.Open();
+                return port;
+            }
 
             public void Dispose()
             {
@@ -88,6 +101,14 @@ namespace Tests
             {
                 Connect(robot);
                 Assert.Equal(RobotType.RC_robot, Manager.Robot_info.Robot_type);
+
+                Manager.Find_robot(true, robot.Port);   // the connection thread searches the port
+                for (int i = 0; i < 50 && !Manager.Robot_info.Is_connected; i++)
+                    Thread.Sleep(100);
+                Manager.Robot_enable_periodic_communication(false, 0);
+                Thread.Sleep(1000);   // the thread ends its round (Start_robot_communication) and pauses
+                Assert.True(Manager.Robot_info.Is_connected);
+                Assert.Equal(RobotType.RC_robot, Manager.Robot_info.Robot_type);
             }
         }
 
@@ -114,6 +135,8 @@ namespace Tests
 
                 Manager.Robot_enable_keep_alive(true, 0);
                 Assert.True(Manager.Robot_dummy(500));
+                Assert.Equal(new[] { 60 }, robot.Now["misc_2"].Select(b => (int)b));
+                Assert.True(Manager.Robot_api.Robot_start_bit(1, "test_drive", null, true, 1000));
             }
         }
 
@@ -154,10 +177,18 @@ namespace Tests
         [Fact]
         public void Robot_commands_reach_the_robot()
         {
-            using (var robot = new Robot("RK"))
+            JObject with_bit = JObject.Parse(State);
+            with_bit["bit"] = JObject.Parse("{'4':3}");
+            using (var robot = new Robot("RK", with_bit.ToString()))
             {
                 Connect(robot);
                 var device = new TestDeviceType { Device_type = DeviceType.Robot };
+                BIT_table = new System.Collections.Generic.List<BIT> { new BIT { Robot_type = RobotType.RK_robot, Bit_number = 4 } };
+                Assert.True(Manager.Bit_send(device, 1, 4, null, true, 1000));
+                for (int i = 0; i < 20 && ((RkAPI)Manager.Robot_api).Last_bit_state != 3; i++)
+                    Thread.Sleep(50);
+                BIT_table = null;
+                Assert.Equal(3, ((RkAPI)Manager.Robot_api).Last_bit_state);
                 Assert.True(Manager.Robot_reset(false, true, 500));
                 Assert.True(Manager.Robot_api.Robot_fake_button_press(2, 500));
                 Manager.Set_robot_date_time(new DateTime(2026, 3, 4, 5, 6, 0));
@@ -263,6 +294,124 @@ namespace Tests
                 var lawn = Published<Server.Events.LawnOptionsResponseEvent>(Manager.Get_lawn_options_data);
                 Assert.NotNull(lawn.Lawn_options_alternative_info);
                 Assert.True(Manager.Send_lawn_options_data(lawn.Lawn_options_alternative_info));
+            }
+        }
+
+        /// <summary>A frame in RobotAPI's layout: short form, or long form (length as a word after the 1).</summary>
+        static byte[] Frame(bool long_form, params byte[] body)
+        {
+            var frame = new System.Collections.Generic.List<byte> { 0xAA };
+            int length = body.Length + (long_form ? 5 : 3);
+            frame.AddRange(long_form ? new byte[] { 1, (byte)length, (byte)(length >> 8) } : new[] { (byte)length });
+            frame.AddRange(body);
+            frame.Add((byte)~(byte)frame.Sum(b => b));
+            return frame.ToArray();
+        }
+
+        /// <summary>Reads the next request (short form) on the robot's end; returns it whole.</summary>
+        static byte[] Request(SerialPort port)
+        {
+            while (port.ReadByte() != 0xAA) { }
+            int length = port.ReadByte();
+            var frame = new byte[length];
+            frame[0] = 0xAA; frame[1] = (byte)length;
+            for (int read = 2; read < length; )
+                read += port.Read(frame, read, length - read);
+            return frame;
+        }
+
+        [Fact]
+        public void An_acknowledge_counts_only_with_the_packet_ids_of_the_request()
+        {
+            using (var robot = new Robot("RK"))
+            {
+                Connect(robot);
+                using (SerialPort port = robot.Take_over())
+                {
+                    var dummy = System.Threading.Tasks.Task.Run(() => Manager.Robot_dummy(1000));
+                    byte[] request = Request(port);
+                    port.Write(Frame(false, 30, 4, (byte)(request[4] + 1), request[5]), 0, 7);
+                    Assert.False(dummy.Result);
+
+                    dummy = System.Threading.Tasks.Task.Run(() => Manager.Robot_dummy(1000));
+                    request = Request(port);
+                    Assert.Equal(5, request[3]);
+                    port.Write(Frame(false, 30, 4, request[4], request[5]), 0, 7);
+                    Assert.True(dummy.Result);
+                }
+            }
+        }
+
+        [Fact]
+        public void A_frame_with_a_bad_check_sum_is_dropped_and_the_long_form_is_read()
+        {
+            using (var robot = new Robot("RK"))
+            {
+                Connect(robot);
+                using (SerialPort port = robot.Take_over())
+                {
+                    var telemetry = System.Threading.Tasks.Task.Run(() => Manager.Get_robot_telemetry());
+                    byte[] request = Request(port);
+                    byte[] reply = Frame(false, 30, 2, request[4], request[5], 0x10, 0x05);
+                    reply[reply.Length - 1]++;
+                    port.Write(reply, 0, reply.Length);
+                    Assert.False(telemetry.Result);
+
+                    var type = System.Threading.Tasks.Task.Run(() => Manager.Robot_get_type(true, 1000));
+                    request = Request(port);
+                    Assert.Equal(15, request[3]);
+                    reply = Frame(true, 30, 15, request[4], request[5], (byte)RobotType.RX_robot, 9, 0x10, 0x05, 4);
+                    port.Write(reply, 0, reply.Length);
+                    Assert.Equal(RobotType.RX_robot, type.Result);
+                    Assert.Equal(9, Manager.Robot_info.Software_configuration_id);
+                    Assert.Equal(0x0510, Manager.Robot_info.Software_release_id);
+                }
+            }
+        }
+
+        [Fact]
+        public void A_port_that_cannot_be_opened_finds_no_robot()
+        {
+            Manager.Add_new_device(DeviceType.Robot, ConnectionType.Serial_port, RobotType.RS232, null);
+            Manager.Robot_enable_periodic_communication(false, 0);
+            Assert.False(Manager.Robot_connection_test(DeviceType.Robot, Path.Combine(Run.NewFolder(), "COM404")));
+        }
+
+        [Fact]
+        public void A_robot_is_found_over_ble_and_over_a_usb_serial_port()
+        {
+            using (var robot = new Robot("RT"))
+            {
+                string ble = Path.Combine(robot.Folder, "ble.json");
+                File.WriteAllText(ble, "[{'name':'MoRobot-7','address':'C0:FF:EE:00:00:07','rssi':-60,'port':'" + robot.Port + "'}]");
+                Environment.SetEnvironmentVariable("BLE_DATA", ble);
+                Manager.Add_new_device(DeviceType.Robot, ConnectionType.BLE, RobotType.RS232, null);
+                Manager.Robot_enable_periodic_communication(false, 0);
+                for (int i = 0; i < 50 && !Manager.Robot_api.Communication_device.Get_available_port_names().Contains("MoRobot-7"); i++)
+                    Thread.Sleep(100);
+                Assert.True(Manager.Robot_connection_test(DeviceType.Robot, "MoRobot-7"));
+                Assert.Equal(RobotType.RT_robot, Manager.Robot_info.Robot_type);
+                Assert.Equal(ConnectionType.BLE, Manager.Get_connection_type());
+                Assert.True(Manager.Get_robot_telemetry());
+                Assert.Equal(1250, Manager.Get_robot_telemetry_by_index(0));
+                Manager.Release_device(DeviceType.Robot, ConnectionType.BLE);
+                Environment.SetEnvironmentVariable("BLE_DATA", null);
+
+                string wmi = Path.Combine(robot.Folder, "wmi.json");
+                File.WriteAllText(wmi, "{'Win32_PnPEntity':[{'Caption':'STMicroelectronics Virtual COM Port (COM101)','ClassGuid':'{4d36e978-e325-11ce-bfc1-08002be10318}'}]}");
+                Environment.SetEnvironmentVariable("WMI_DATA", wmi);
+                string folder = Environment.CurrentDirectory;
+                Environment.CurrentDirectory = robot.Folder;   // the port name is a path
+                try
+                {
+                    Manager.Add_new_device(DeviceType.Robot, ConnectionType.USB, RobotType.RS232, null);
+                    Manager.Get_all_ports();
+                    Assert.Equal(new[] { "COM101" }, Manager.Robot_api.Communication_device.Get_ports_name());
+                    Assert.True(Manager.Robot_connection_test(DeviceType.Robot, "COM101"));
+                    Assert.Equal(ConnectionType.USB, Manager.Get_connection_type());
+                    Assert.Equal(RobotType.RT_robot, Manager.Robot_get_type(true, 500));
+                }
+                finally { Environment.CurrentDirectory = folder; }
             }
         }
     }

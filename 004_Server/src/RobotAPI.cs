@@ -11,7 +11,13 @@ using static Server.GlobalFunctions;
 namespace Server
 {
     /// <summary>
-    /// Base class for Robot API
+    /// Base class for Robot API.
+    /// Frames: 0xAA, length, packet type (30 API message, 9/10 debug), message id, packet ids, data,
+    /// check sum; the long form has 1 for the length, then the length as a word. Replies echo the
+    /// request's packet ids (the acknowledge, ID 4, is only those). Where this code leaves the layout
+    /// open: miscellaneous replies (22) carry the misc id (word) and then their values as words (the
+    /// parameter count reply: last parameter id, number of strings); SD-card and BIT replies are read
+    /// by RkAPI (RkAPI.Members.cs). stubs/Robot answers in this layout.
     /// </summary>
     public abstract partial class RobotAPI : DeviceTypeAPI, Interfaces.IRobotAPI
     {
@@ -1547,7 +1553,7 @@ namespace Server
         public virtual void Robot_connector_keep_alive(int parameter_id = 0)
         {
             System.Collections.Generic.List<byte> current_outgoing_packet = new System.Collections.Generic.List<byte> { (byte)60 };
-            Robot_send_miscellaneous(parameter_id, current_outgoing_packet, false);
+            Robot_send_miscellaneous(parameter_id != 0 ? parameter_id : Enum_dictionary("MiscellaneousType")["connector_communication_keep_alive"], current_outgoing_packet, false);
         }
 
         /// <summary>
