@@ -33,8 +33,6 @@ namespace Tests
                 Directory.CreateDirectory(Path.Combine(Folder, "User Settings"));
                 Manager.Application_local_folder_path = Folder + Path.DirectorySeparatorChar;
                 pair = Run.SerialPair(Folder, "COM101", "COM102");
-                if (type == null)
-                    return;
                 var psi = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Robot.exe")}\" COM102 {type} state.json")
                 { WorkingDirectory = Folder, UseShellExecute = false, RedirectStandardOutput = true };
                 psi.EnvironmentVariables["LD_PRELOAD"] = Run.ModemLines;
@@ -58,17 +56,31 @@ namespace Tests
             {
                 Manager.Release_device(DeviceType.Robot, ConnectionType.Serial_port);
                 Manager.Robot_info = new RobotInfoType();   // no robot left for the next test
-                if (robot != null && !robot.HasExited) robot.Kill();
+                if (!robot.HasExited) robot.Kill();
                 if (!pair.HasExited) pair.Kill();
             }
         }
 
         /// <summary>As RoboTests starts: the robot registered on a serial port, then found there.</summary>
-        static void Connect(Robot robot, ConnectionType connection_type = ConnectionType.Serial_port, string port = null)
+        static void Connect(Robot robot)
         {
-            Manager.Add_new_device(DeviceType.Robot, connection_type, RobotType.RS232, null);
+            Manager.Add_new_device(DeviceType.Robot, ConnectionType.Serial_port, RobotType.RS232, null);
             Manager.Robot_enable_periodic_communication(false, 0);
-            Assert.True(Manager.Robot_connection_test(DeviceType.Robot, port ?? robot.Port));
+            Assert.True(Manager.Robot_connection_test(DeviceType.Robot, robot.Port));
+        }
+
+        /// <summary>
+        /// Manager's connection thread paused and its periodic requests off (Find_robot and the SD-card
+        /// jobs let it run), so that no request of it comes between a test's own.
+        /// </summary>
+        static void Quiet()
+        {
+            Manager.Robot_enable_periodic_communication(false, 0);
+            Manager.Robot_enable_telemetry(false);
+            Manager.Robot_check_connection(false);
+            Manager.Robot_enable_keep_alive(false);
+            Manager.Robot_reset_sleep_counter(false);
+            Manager.Robot_get_user_messages_enable(false);
         }
 
         /// <summary>The last event of type T that Server publishes while the action runs.</summary>
@@ -106,15 +118,9 @@ namespace Tests
                 Manager.Find_robot(true, robot.Port);   // the connection thread searches the port
                 for (int i = 0; i < 50 && !Manager.Robot_info.Is_connected; i++)
                     Thread.Sleep(100);
-                Manager.Robot_enable_periodic_communication(false, 0);
+                Quiet();
                 Thread.Sleep(1000);   // the thread ends its round (Start_robot_communication) and pauses
                 Assert.True(Manager.Robot_info.Is_connected);
-                // What Start_robot_communication turned on goes off again for the next tests.
-                Manager.Robot_enable_telemetry(false);
-                Manager.Robot_check_connection(false);
-                Manager.Robot_enable_keep_alive(false);
-                Manager.Robot_reset_sleep_counter(false);
-                Manager.Robot_get_user_messages_enable(false);
                 Assert.Equal(RobotType.RC_robot, Manager.Robot_info.Robot_type);
             }
         }
@@ -197,7 +203,7 @@ namespace Tests
                 BIT_table = null;
                 Assert.Equal(3, ((RkAPI)Manager.Robot_api).Last_bit_state);
                 Assert.True(Manager.Robot_reset(false, true, 500));
-                Assert.True(Manager.Robot_api.Robot_fake_button_press(2, 500));
+                Manager.Robot_fake_button_press(2);
                 Manager.Set_robot_date_time(new DateTime(2026, 3, 4, 5, 6, 0));
                 Assert.True(Manager.Enter_sleep_mode(device, 2, true, 500));
                 Assert.True(Manager.Drive_motors_enable(device, new System.Collections.Generic.List<byte> { 1, 2, 3, 4, 0 }, true, 500));
@@ -286,6 +292,7 @@ namespace Tests
                 Manager.Delete_sd_card_files(new System.Collections.Generic.List<string> { "b.log" });
                 Assert.Equal(new[] { "a.log" }, Sd_files.Select(f => f.Name));
                 Assert.False(File.Exists(Path.Combine(robot.Folder, "sd", "b.log")));
+                Quiet();
 
                 Assert.True(Manager.Get_robot_eeprom_parameters());
                 var logs = Published<Server.Events.OperationLogResponseEvent>(Manager.Get_operation_log_data);
