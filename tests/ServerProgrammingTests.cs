@@ -17,10 +17,15 @@ namespace Tests
         // The database API that Server's start (Check_network_connection) makes; no SQL server is reached.
         public ServerProgrammingTests() => Manager.Database_api = new Server.API.SqlAPI(false);
 
+        // Manager's connection thread paused and its periodic requests off (programming lets it run again).
         public void Dispose()
         {
             Manager.Robot_enable_periodic_communication(false, 0);
+            Manager.Robot_enable_telemetry(false);
             Manager.Robot_check_connection(false);
+            Manager.Robot_enable_keep_alive(false);
+            Manager.Robot_reset_sleep_counter(false);
+            Manager.Robot_get_user_messages_enable(false);
         }
 
         static Process Bootloader(string dir)
