@@ -79,19 +79,22 @@ namespace Tests
             }
         }
     
-        // An RK robot stand-in on COM331 (its end COM332) whose telemetry word 35, the battery, is battery_mv.
-        Process Rk_robot(Process pair, int battery_mv)
+        // An RK robot stand-in on COM332 (Server's end COM331) whose telemetry word 35, the battery, is battery_mv.
+        Process Rk_robot(int battery_mv)
         {
             File.WriteAllText(Path.Combine(dir, "rk.json"), "{'telemetry':[" + string.Join(",", Enumerable.Repeat(0, 35)) + "," + battery_mv + "],'strings':['B1','RK0042','MB7']}");
-            Process robot = ServerRigsTests.Stand_in(dir, "Robot.exe", "COM332 RK rk.json");
+            return ServerRigsTests.Stand_in(dir, "Robot.exe", "COM332 RK rk.json");
+        }
+
+        // Found as a station finds it, its telemetry read; the periodic connection check runs, as after a robot is found.
+        void Connect_rk()
+        {
             Manager.User_type = UserType.Dealer;
             Manager.Add_new_device(DeviceType.Robot, ConnectionType.Serial_port, RobotType.RK_robot, Path.Combine(dir, "COM331"));
             Assert.True(Manager.Robot_connection_test(DeviceType.Robot, Path.Combine(dir, "COM331")), "found");
             Assert.True(Manager.Get_robot_telemetry(), "telemetry");
-            // The station's periodic connection check runs, as after a robot is found.
             Manager.Robot_check_connection(true);
             Manager.Robot_enable_periodic_communication(true);
-            return robot;
         }
 
         [Fact]
@@ -99,33 +102,33 @@ namespace Tests
         {
             byte[] image = Enumerable.Range(0, 300).Select(i => (byte)(i * 3)).ToArray();
             File.WriteAllBytes(Path.Combine(dir, "controller.bin"), image);
-            using (Process pair = Run.SerialPair(dir, "COM331", "COM332"))
-            using (Process robot = Rk_robot(pair, 24000))
+            Process pair = Run.SerialPair(dir, "COM331", "COM332"), robot = Rk_robot(24000);
+            try
             {
+                Connect_rk();
                 RobotAPI found = Manager.Robot_api;
                 Dictionary<int, int> result = Manager.Robot_programming(RobotType.RK_robot, "115200", Path.Combine(dir, "controller.bin"), Path.Combine(dir, "COM331")).Result;
-                robot.Kill();
-                pair.Kill();
                 Assert.Equal((int)RkSoftwareProgrammer.RkSoftwareProgrammerResultType.Success, result[(int)PackerFile.PackerTargetType.Controller]);
                 Assert.Equal(image, File.ReadAllBytes(Path.Combine(dir, "flash_0.bin")));
                 // The periodic communication waited: the robot was not taken for lost while its port was closed.
                 Assert.Same(found, Manager.Robot_api);
             }
+            finally { ServerRigsTests.Stop(pair, robot); }
         }
 
         [Fact]
         public void RK_programming_refuses_a_robot_whose_battery_is_low()
         {
             File.WriteAllBytes(Path.Combine(dir, "controller.bin"), new byte[] { 1, 2, 3 });
-            using (Process pair = Run.SerialPair(dir, "COM331", "COM332"))
-            using (Process robot = Rk_robot(pair, 17000))
+            Process pair = Run.SerialPair(dir, "COM331", "COM332"), robot = Rk_robot(17000);
+            try
             {
+                Connect_rk();
                 Dictionary<int, int> result = Manager.Robot_programming(RobotType.RK_robot, "115200", Path.Combine(dir, "controller.bin"), Path.Combine(dir, "COM331")).Result;
-                robot.Kill();
-                pair.Kill();
                 Assert.Equal(3, result[0]);
                 Assert.False(File.Exists(Path.Combine(dir, "flash_0.bin")));
             }
+            finally { ServerRigsTests.Stop(pair, robot); }
         }
     }
 }

@@ -32,9 +32,17 @@ namespace Tests
             Manager.Add_new_device(DeviceType.Ate, ConnectionType.Serial_port, RobotType.None, Path.Combine(dir, "COM201"));
             Manager.Add_new_device(DeviceType.Docking_station, ConnectionType.Serial_port, RobotType.None, Path.Combine(dir, "COM203"));
             Manager.Add_new_device(DeviceType.Mulitimeter, ConnectionType.Serial_port, RobotType.None, Path.Combine(dir, "COM205"));
-            Assert.True(Manager.Robot_connection_test(DeviceType.Ate, Path.Combine(dir, "COM201")));
-            Assert.True(Manager.Robot_connection_test(DeviceType.Docking_station, Path.Combine(dir, "COM203")));
-            Assert.True(Manager.Robot_connection_test(DeviceType.Mulitimeter, Path.Combine(dir, "COM205")));
+            try
+            {
+                Assert.True(Manager.Robot_connection_test(DeviceType.Ate, Path.Combine(dir, "COM201")));
+                Assert.True(Manager.Robot_connection_test(DeviceType.Docking_station, Path.Combine(dir, "COM203")));
+                Assert.True(Manager.Robot_connection_test(DeviceType.Mulitimeter, Path.Combine(dir, "COM205")));
+            }
+            catch
+            {
+                Stop(started);
+                throw;
+            }
             return started;
         }
 

@@ -33,7 +33,11 @@ namespace Tests
             stand_ins = ServerRigsTests.Start_rigs(dir).Concat(new[] { Run.SerialPair(dir, "COM207", "COM208"),
                 ServerRigsTests.Stand_in(dir, "Robot.exe", Path.Combine(dir, "COM208") + " RS rs.json") }).ToArray();
             Manager.Add_new_device(DeviceType.Robot, ConnectionType.Serial_port, RobotType.RS_robot, Path.Combine(dir, "COM207"));
-            Assert.True(Manager.Robot_connection_test(DeviceType.Robot, Path.Combine(dir, "COM207")));
+            if (!Manager.Robot_connection_test(DeviceType.Robot, Path.Combine(dir, "COM207")))
+            {
+                ServerRigsTests.Stop(stand_ins);
+                Assert.Fail("the robot stand-in was not found");
+            }
             Manager.Insert_tests_type_table_to_list(new System.Data.DataTable());
             Publisher.Instance.Raise_custom_event += Operator;
         }
