@@ -617,16 +617,20 @@ namespace Server
                     if (type != RobotType.None)
                     {
                         result = true;
-                        if ((Devices[(int)device_type] as RobotAPI).Connection_type == ConnectionType.BLE || type != Robot_info.Robot_type)
+                        if (device_type == DeviceType.Robot && ((Devices[(int)device_type] as RobotAPI).Connection_type == ConnectionType.BLE || type != Robot_info.Robot_type))
                         {
                             Set_robot_type(type, port_name, false);
 
                         }
                         else
                         {
-                            Robot_info.Is_connected = true;
-                            Robot_api = Devices[(int)device_type] as RobotAPI;
-                            Robot_api.Communication_device.Try_open();
+                            // A rig that answers stays a rig; only the robot becomes Robot_api.
+                            if (device_type == DeviceType.Robot)
+                            {
+                                Robot_info.Is_connected = true;
+                                Robot_api = Devices[(int)device_type] as RobotAPI;
+                            }
+                            (Devices[(int)device_type] as RobotAPI).Communication_device.Try_open();
                         }
                         if (device_type == DeviceType.Robot)
                         {
@@ -797,6 +801,9 @@ namespace Server
         {
             Is_bit_test = false;
             TestState testState = await Testing.Start_test(test, cancellation_token);
+            // The rows written after each command of a None_saved run go to Test Results under the local folder.
+            if (test.Test_mode == TestMode.None_saved && test.Save_to_file)
+                Save_local_testing_file(test.Test_name + "_" + DateTime.Now.ToString("yyyyMMdd_HHmmss"));
             if (testState == TestState.Finish_Success)
                 Proccess_update(ProcessType.Test, true, test.Test_name + " - " + testState.ToString());
             else
