@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
+using Server;
 
 // Several tests change the working folder or Server's static state: run them one at a time.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -55,5 +57,24 @@ namespace Tests
         }
 
         public static string ModemLines => Path.Combine(Repo, "stubs", "serial", "libmodemlines.so");
+    }
+
+    /// <summary>
+    /// After each test of a Server class: Manager's periodic requests off and no robot left. Manager is
+    /// static and its connection thread outlives a test, so a later test would meet them.
+    /// </summary>
+    sealed class LeaveManagerQuietAttribute : Xunit.Sdk.BeforeAfterTestAttribute
+    {
+        public override void After(MethodInfo methodUnderTest)
+        {
+            Manager.Robot_info = new GlobalVariables.RobotInfoType();
+            GlobalVariables.Software_version_table = null;
+            Manager.Robot_enable_periodic_communication(false, 0);
+            Manager.Robot_enable_telemetry(false);
+            Manager.Robot_check_connection(false);
+            Manager.Robot_enable_keep_alive(false);
+            Manager.Robot_reset_sleep_counter(false);
+            Manager.Robot_get_user_messages_enable(false);
+        }
     }
 }

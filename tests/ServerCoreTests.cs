@@ -10,6 +10,7 @@ using static Server.GlobalVariables;
 namespace Tests
 {
     /// <summary>Server group 1 (core): robot settings files of Manager, the complex strings of test commands.</summary>
+    [LeaveManagerQuiet]
     public class ServerCoreTests
     {
         [Fact]

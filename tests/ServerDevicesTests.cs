@@ -9,6 +9,7 @@ using static Server.GlobalVariables;
 namespace Tests
 {
     /// <summary>Server group 3: device classes and transports (USB over the WMI stand-in).</summary>
+    [LeaveManagerQuiet]
     public class ServerDevicesTests
     {
         const string Ports = "{4d36e978-e325-11ce-bfc1-08002be10318}";

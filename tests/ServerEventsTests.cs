@@ -7,6 +7,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>Server's events: Manager.Publish hands them to Publisher's subscribers.</summary>
+    [LeaveManagerQuiet]
     public class ServerEventsTests
     {
         [Fact]

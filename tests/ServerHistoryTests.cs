@@ -10,6 +10,7 @@ using static Server.GlobalVariables;
 namespace Tests
 {
     /// <summary>Server's RK operation history and firmware packages, on data the tests build.</summary>
+    [LeaveManagerQuiet]
     public class ServerHistoryTests
     {
         [Fact]

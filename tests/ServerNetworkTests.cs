@@ -67,6 +67,7 @@ namespace Tests
     }
 
     /// <summary>Server's file sync: common data listed over FTP, downloaded over HTTP, archives extracted.</summary>
+    [LeaveManagerQuiet]
     public class ServerFilesTests
     {
         /// <summary>FTP serves root (CommonData), HTTP serves root too (rt/CommonData, a link to the same folder).</summary>
@@ -164,6 +165,7 @@ namespace Tests
 namespace Tests
 {
     /// <summary>Server's ERP jobs against the Priority stand-in (stubs/Priority) and the data file it keeps.</summary>
+    [LeaveManagerQuiet]
     public class ServerErpTests
     {
         internal static string Erp_data(string robots)
@@ -306,6 +308,7 @@ namespace Tests
 namespace Tests
 {
     /// <summary>Server's feedback mail, with the mail settings from SQL's [Mail Configuration] table, to the SMTP server.</summary>
+    [LeaveManagerQuiet]
     public class ServerMailTests
     {
         [Fact]
@@ -357,6 +360,7 @@ namespace Tests
 namespace Tests
 {
     /// <summary>Server's new versions: the robot software row and the tool's release row from SQL, the setup from HTTP.</summary>
+    [LeaveManagerQuiet]
     public class ServerVersionTests
     {
         [Fact]

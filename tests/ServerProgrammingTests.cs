@@ -10,6 +10,7 @@ using static Server.GlobalVariables;
 namespace Tests
 {
     /// <summary>Manager.Robot_programming for each robot family, with the stand-ins on a serial pair.</summary>
+    [LeaveManagerQuiet]
     public class ServerProgrammingTests : IDisposable
     {
         readonly string dir = Run.NewFolder();

@@ -10,6 +10,7 @@ using static Server.GlobalVariables;
 namespace Tests
 {
     /// <summary>Server's remote access: a robot reached through the relay stand-in (stubs/Relay) over HttpClientDevice.</summary>
+    [LeaveManagerQuiet]
     public class ServerRemoteAccessTests
     {
         // Starts the serial pair and the relay joining robot_serial at station on COM101; Server is pointed at it.

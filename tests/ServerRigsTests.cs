@@ -9,6 +9,7 @@ using static Server.GlobalVariables;
 namespace Tests
 {
     /// <summary>Server's test rigs (stubs/Rigs), each on its own serial pair, registered before the robot.</summary>
+    [LeaveManagerQuiet]
     public class ServerRigsTests
     {
         public static Process Rig(string dir, string kind, string port, string current = "") => Stand_in(dir, "Rigs.exe", $"{kind} {port} {current}");

@@ -12,6 +12,7 @@ using static Server.GlobalVariables;
 namespace Tests
 {
     /// <summary>Server's robot jobs through Manager, with the robot stand-in (stubs/Robot) on a serial pair.</summary>
+    [LeaveManagerQuiet]
     public class ServerRobotTests
     {
         const string State = @"{'configuration':{'id':3,'release':512,'mainboard':2},'strings':['B-2','RK0001','MB0042'],

@@ -17,6 +17,7 @@ namespace Tests
     /// Server's SQL jobs through Manager against the SQL Server stand-in (stubs/SqlServer), started
     /// on a free port with a data file written here.
     /// </summary>
+    [LeaveManagerQuiet]
     public class ServerSqlTests : IDisposable
     {
         const string DATA = @"

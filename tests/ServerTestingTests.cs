@@ -16,6 +16,7 @@ namespace Tests
     /// The test sequencer (Testing) run through Manager on the rigs' stand-ins and the robot, with an
     /// operator answering the dialogs from the published events as 006 does.
     /// </summary>
+    [LeaveManagerQuiet]
     public class ServerTestingTests : IDisposable
     {
         readonly string dir = Run.NewFolder();
