@@ -57,6 +57,20 @@ namespace Tests
         }
 
         public static string ModemLines => Path.Combine(Repo, "stubs", "serial", "libmodemlines.so");
+
+        /// <summary>
+        /// Manager's connection thread paused and its periodic requests off (Find_robot, programming and the
+        /// SD-card jobs let it run), so that no request of it comes between a test's own.
+        /// </summary>
+        public static void Quiet_manager()
+        {
+            Manager.Robot_enable_periodic_communication(false, 0);
+            Manager.Robot_enable_telemetry(false);
+            Manager.Robot_check_connection(false);
+            Manager.Robot_enable_keep_alive(false);
+            Manager.Robot_reset_sleep_counter(false);
+            Manager.Robot_get_user_messages_enable(false);
+        }
     }
 
     /// <summary>
@@ -69,12 +83,7 @@ namespace Tests
         {
             Manager.Robot_info = new GlobalVariables.RobotInfoType();
             GlobalVariables.Software_version_table = null;
-            Manager.Robot_enable_periodic_communication(false, 0);
-            Manager.Robot_enable_telemetry(false);
-            Manager.Robot_check_connection(false);
-            Manager.Robot_enable_keep_alive(false);
-            Manager.Robot_reset_sleep_counter(false);
-            Manager.Robot_get_user_messages_enable(false);
+            Run.Quiet_manager();
         }
     }
 }

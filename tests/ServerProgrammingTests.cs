@@ -11,23 +11,12 @@ namespace Tests
 {
     /// <summary>Manager.Robot_programming for each robot family, with the stand-ins on a serial pair.</summary>
     [LeaveManagerQuiet]
-    public class ServerProgrammingTests : IDisposable
+    public class ServerProgrammingTests
     {
         readonly string dir = Run.NewFolder();
 
         // The database API that Server's start (Check_network_connection) makes; no SQL server is reached.
         public ServerProgrammingTests() => Manager.Database_api = new Server.API.SqlAPI(false);
-
-        // Manager's connection thread paused and its periodic requests off (programming lets it run again).
-        public void Dispose()
-        {
-            Manager.Robot_enable_periodic_communication(false, 0);
-            Manager.Robot_enable_telemetry(false);
-            Manager.Robot_check_connection(false);
-            Manager.Robot_enable_keep_alive(false);
-            Manager.Robot_reset_sleep_counter(false);
-            Manager.Robot_get_user_messages_enable(false);
-        }
 
         static Process Bootloader(string dir)
         {

@@ -70,20 +70,6 @@ namespace Tests
             Assert.True(Manager.Robot_connection_test(DeviceType.Robot, robot.Port));
         }
 
-        /// <summary>
-        /// Manager's connection thread paused and its periodic requests off (Find_robot and the SD-card
-        /// jobs let it run), so that no request of it comes between a test's own.
-        /// </summary>
-        static void Quiet()
-        {
-            Manager.Robot_enable_periodic_communication(false, 0);
-            Manager.Robot_enable_telemetry(false);
-            Manager.Robot_check_connection(false);
-            Manager.Robot_enable_keep_alive(false);
-            Manager.Robot_reset_sleep_counter(false);
-            Manager.Robot_get_user_messages_enable(false);
-        }
-
         /// <summary>The last event of type T that Server publishes while the action runs.</summary>
         static T Published<T>(Action action) where T : Server.Events.BaseEventArgs
         {
@@ -119,7 +105,7 @@ namespace Tests
                 Manager.Find_robot(true, robot.Port);   // the connection thread searches the port
                 for (int i = 0; i < 50 && !Manager.Robot_info.Is_connected; i++)
                     Thread.Sleep(100);
-                Quiet();
+                Run.Quiet_manager();
                 Thread.Sleep(1000);   // the thread ends its round (Start_robot_communication) and pauses
                 Assert.True(Manager.Robot_info.Is_connected);
                 Assert.Equal(RobotType.RC_robot, Manager.Robot_info.Robot_type);
@@ -293,7 +279,7 @@ namespace Tests
                 Manager.Delete_sd_card_files(new System.Collections.Generic.List<string> { "b.log" });
                 Assert.Equal(new[] { "a.log" }, Sd_files.Select(f => f.Name));
                 Assert.False(File.Exists(Path.Combine(robot.Folder, "sd", "b.log")));
-                Quiet();
+                Run.Quiet_manager();
 
                 Assert.True(Manager.Get_robot_eeprom_parameters());
                 var logs = Published<Server.Events.OperationLogResponseEvent>(Manager.Get_operation_log_data);

@@ -47,8 +47,6 @@ namespace Tests
         {
             Publisher.Instance.Raise_custom_event -= Operator;
             ServerRigsTests.Stop(stand_ins);
-            Manager.Robot_enable_periodic_communication(false, 0);
-            Manager.Robot_check_connection(false);
         }
 
         readonly CancellationTokenSource cancel = new CancellationTokenSource();

@@ -17,9 +17,7 @@ namespace Server
         protected TestRigAPI(ConnectionType connection_type, DeviceType device_type, System.Type api_message_id_enum, string com_port)
             : base(connection_type, device_type, RobotType.None, com_port)
         {
-            // One response slot per message id; the robot's EEPROM and A2D tables are not the rigs' to fill.
-            for (int i = 0; i <= Enum.GetValues(api_message_id_enum).Cast<int>().Max(); i++)
-                Response_info.Add(new ResponseInfoType() { api_message_id = i });
+            Fill_response_info(api_message_id_enum);
         }
 
         private readonly AutoResetEvent telemetry_received = new AutoResetEvent(false);
