@@ -267,11 +267,11 @@ namespace Tests
         [Fact]
         public async Task Mainboard_replacement_of_a_robot_unknown_to_the_erp_stops_before_the_robot_is_written()
         {
-            // The RS robot stand-in (stubs/Robot) on a serial pair, its strings: board version, serial, mainboard serial.
+            // The RK robot stand-in (stubs/Robot) on a serial pair, its strings: board version, serial, mainboard serial.
             string folder = Run.NewFolder(), state = Path.Combine(folder, "state.json");
-            File.WriteAllText(state, "{\"configuration\":{\"id\":3,\"release\":512,\"mainboard\":2},\"strings\":[\"B-2\",\"RS0404\",\"MB0042\"],\"parameters\":[10,20,30],\"defaults\":[1,2,3],\"telemetry\":[1250,1,35,7]}");
+            File.WriteAllText(state, "{\"configuration\":{\"id\":3,\"release\":512,\"mainboard\":2},\"strings\":[\"B-2\",\"RK0404\",\"MB0042\"],\"parameters\":[10,20,30],\"defaults\":[1,2,3],\"telemetry\":[1250,1,35,7]}");
             Process pair = Run.SerialPair(folder, "COM101", "COM102");
-            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Robot.exe")}\" COM102 RS state.json")
+            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Robot.exe")}\" COM102 RK state.json")
             { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true };
             start.EnvironmentVariables["LD_PRELOAD"] = Run.ModemLines;
             Process robot = Process.Start(start);
@@ -288,7 +288,7 @@ namespace Tests
                     Assert.True(Manager.Robot_connection_test(DeviceType.Robot, Path.Combine(folder, "COM101")));
                     Server.Events.Publisher.Instance.Raise_custom_event += subscriber;
                     before = File.ReadAllText(state);
-                    Manager.Robot_mainboard_replacement("RS0404");
+                    Manager.Robot_mainboard_replacement("RK0404");
                 }
             }
             finally

@@ -50,7 +50,7 @@ namespace Tests
         public void Remote_robot_is_found_and_answers_through_the_relay()
         {
             string folder = Run.NewFolder();
-            File.WriteAllText(Path.Combine(folder, "robot.json"), "{'configuration':{'id':7,'release':12,'mainboard':3},'strings':['B3','RK7001','MB0042'],'telemetry':[25100,2,31,5]}");
+            File.WriteAllText(Path.Combine(folder, "robot.json"), "{'configuration':{'id':7,'release':12,'mainboard':3},'strings':['B3','RK7001','MB0042'],'telemetry':[25100,2,31,5],'parameters':[10,20,30]}");
             Process[] processes = Start_relay(folder, "RK7001", "Lab");
             Process robot = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Robot.exe")}\" COM102 RK robot.json")
             {
@@ -76,6 +76,7 @@ namespace Tests
                 Assert.IsType<HttpClientDevice>(Manager.Robot_api.Communication_device);
                 Assert.Equal(7, Manager.Robot_info.Software_configuration_id);
                 Assert.Equal(25100, Manager.Get_robot_telemetry_by_index(0, true));
+                Assert.Equal(20, Manager.Get_robot_eeprom_parameter_value_by_index(1));   // within Server's shortest wait
             }
             finally
             {

@@ -264,7 +264,7 @@ namespace Tests
             using (var robot = new Robot("RK", state.ToString()))
             {
                 Directory.CreateDirectory(Path.Combine(robot.Folder, "sd"));
-                string log = string.Concat(Enumerable.Range(0, 60).Select(i => "line " + i + "\n"));   // over one frame: the long form
+                string log = string.Concat(Enumerable.Range(0, 450).Select(i => "line " + i + "\n"));   // ten replies of the long form, over the 1024-byte ring
                 File.WriteAllText(Path.Combine(robot.Folder, "sd", "a.log"), log);
                 File.WriteAllText(Path.Combine(robot.Folder, "sd", "b.log"), "b");
                 Connect(robot);

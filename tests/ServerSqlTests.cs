@@ -38,7 +38,7 @@ INSERT INTO [SW_DATA_GENERAL].[dbo].[Departure Disable Reasons] ([product family
 INSERT INTO [SW_DATA_GENERAL].[dbo].[Edge Near Wire End Reasons] ([near wire end reason id], [near wire end reason description]) VALUES (2, 'Near end');
 INSERT INTO [SW_DATA_GENERAL].[dbo].[Operation Zones Area] ([zone area id], [area square meter], [area square feet], [product family type]) VALUES (1, '100', '1076', 1);
 INSERT INTO [SW_ROBOT_OPERATION_DATA].[dbo].[OperationData_RS] ([Robot Serial Number], [Operation Date], [Param 1]) VALUES ('RS100', '2024-05-01 10:00:00', 11), ('RS100', '2024-05-02 10:00:00', 12), ('RS200', '2024-05-03 10:00:00', 13);
-INSERT INTO [SW_ROBOT_OPERATION_DATA].[dbo].[OperationData_RK] ([Operation Id], [Email ID], [Email Receive Date], [Robot Serial Number], [Operation Date], [Software Version], [Param 1]) VALUES (1, 31, '2024-05-01 11:00:00', 'RK7', '2024-05-01 10:00:00', 3, 5), (2, 32, '2024-05-02 11:00:00', 'RK7', '2024-05-02 10:00:00', 3, 6);
+INSERT INTO [SW_ROBOT_OPERATION_DATA].[dbo].[OperationData_RK] ([Operation Id], [Email ID], [Email Receive Date], [Robot Serial Number], [Operation Date], [Software Version], [Param 1], [Param 207]) VALUES (1, 31, '2024-05-01 11:00:00', 'RK7', '2024-05-01 10:00:00', 3, 5, 600), (2, 32, '2024-05-02 11:00:00', 'RK7', '2024-05-02 10:00:00', 3, 6, 600);
 INSERT INTO [SW_ROBOT_OPERATION_DATA].[dbo].[Robot Operation Data Per Robot Type] ([Robot Type], [Parameter Name], [Parameter Index]) VALUES (1, 'Blade speed', 1);
 ";
         const string USER = "robot", PASSWORD = "secret";
@@ -121,6 +121,8 @@ INSERT INTO [SW_ROBOT_OPERATION_DATA].[dbo].[Robot Operation Data Per Robot Type
             Assert.Equal(("Motors again", TimeSpan.FromMinutes(5)), (copy.Test_name, copy.Required_time));
             Assert.Equal(new[] { "Left motor", "Right motor" }, copy.Test_commands.Select(c => c.Command_name));
             Assert.Equal(("Robot", "Current"), (copy.Test_commands[0].Device_name, copy.Test_commands[0].Test_param_list.Single().Result_name));
+            Assert.Equal(new[] { 12, 13 }, copy.Test_commands.Select(c => c.Test_command_id));   // numbered after the stored 10, 11 and 20
+            Assert.Equal(21, copy.Test_commands[0].Test_param_list.Single().TestCommandParamID);
             Assert.Equal(new List<string> { "2", "3" }, Manager.Get_all_robot_configurations(RobotType.RS_robot));
         }
 
@@ -133,14 +135,18 @@ INSERT INTO [SW_ROBOT_OPERATION_DATA].[dbo].[Robot Operation Data Per Robot Type
             test.Robot_info.Robot_serial_number = "RS100";
             test.Test_commands[0].Command_performed = true;
             test.Test_commands[0].Test_param_list[0].Result_values = 42;
-            Assert.True(Manager.Insert_client_test_result(new List<Test> { test }));
+            // A second test saved in the same call: each test's details go with its own result.
+            Test other = new Test { Test_id = 2, Test_commands = new List<TestCommand> { new TestCommand { Test_id = 2, Test_command_id = 11, Loop_id = 0, Command_performed = true,
+                Test_param_list = new List<TestCommandParam> { new TestCommandParam { Result_values = 7 } } } } };
+            other.Robot_info.Robot_serial_number = "RS200";
+            Assert.True(Manager.Insert_client_test_result(new List<Test> { test, other }));
 
             StoredProcedureEvent stored = Last<StoredProcedureEvent>();
             Assert.True(stored.Success, stored.Error_messages);
             DataTable results = Manager.Database_api.Send_query("SELECT r.ClientTestResultID, r.RobotSerialNumber, d.TestCommandID, d.MeasuredResultJSON FROM [SW_TESTING].[dbo].[ClientTestResult] r " +
-                                                                "JOIN [SW_TESTING].[dbo].[ClientTestResultDetails] d ON d.ClientTestResultID = r.ClientTestResultID", 30);
-            Assert.Equal(stored.Client_test_result_id, (int)results.Rows.Cast<DataRow>().Single()[0]);
-            Assert.Equal(("RS100", 10L), ((string)results.Rows[0][1], (long)results.Rows[0][2]));
+                                                                "JOIN [SW_TESTING].[dbo].[ClientTestResultDetails] d ON d.ClientTestResultID = r.ClientTestResultID ORDER BY r.ClientTestResultID", 30);
+            Assert.Equal(new[] { ("RS100", 10L), ("RS200", 11L) }, results.Rows.Cast<DataRow>().Select(r => ((string)r[1], (long)r[2])));
+            Assert.Equal(stored.Client_test_result_id, (int)results.Rows[1][0]);
             Assert.Contains("42", (string)results.Rows[0][3]);
         }
 
@@ -174,6 +180,7 @@ INSERT INTO [SW_ROBOT_OPERATION_DATA].[dbo].[Robot Operation Data Per Robot Type
             Manager.Get_history_data("RK7", RobotType.RK_robot);
             List<Server.Data_History.RkDataHistoryAPI.OperationInfo> operations = Last<RobotHistoryEvent>().Rk_data_history.Operation_info_list;
             Assert.Equal(new[] { 32, 31 }, operations.Select(operation => operation.General.Email_id));
+            Assert.Equal(new DateTime(2024, 5, 1, 11, 0, 0), operations[0].Robot.Last_software_update);   // the version did not change
             string report = Path.Combine(Run.NewFolder(), "history");
             Assert.Equal("", Manager.Create_history_data_report(operations, report));
             Assert.Equal(3, File.ReadAllLines(report + ".csv").Length);

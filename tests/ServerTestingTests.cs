@@ -118,6 +118,16 @@ namespace Tests
             System.Data.DataTable rows = excel.Get_sheet_data_to_data_table(file, "sheet1");
             excel.Release_excel();
             Assert.Equal(new[] { "0.125", "RK0042" }, new[] { rows.Rows[1][2], rows.Rows[3][4] });
+
+            // One-command tests of the robot's miscellaneous 9 (its reply echoes the value), each judged on its own reply.
+            foreach (int value in new[] { 21, 22, 23 })
+            {
+                var misc = Command(1, DeviceType.Robot, CommandFunctions.Api, 22, -1, new TestCommandParam { Result_name = "Signal", Min_expected_value = value, Max_expected_value = value });
+                misc.Api_message_type = 9;
+                misc.Parameters = "{0-1:" + value + ",0}";
+                Test one = Run_test(new Test { Test_id = 910 + value, Test_name = "Misc" + value, Save_to_db = false, Test_commands = new List<TestCommand> { misc } });
+                Assert.Equal((TestState.Finish_Success, (double)value), (one.Test_state, (double)misc.Test_param_list[0].Result_values));
+            }
         }
     
         static TestState[] States(Test test) => test.Test_commands.Select(c => c.Command_state).ToArray();

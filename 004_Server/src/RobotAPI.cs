@@ -715,9 +715,6 @@ namespace Server
 
                         uart_connection_type.Set();
 
-                        if (indication_byte_1 == Packet_id_1 && indication_byte_2 == Packet_id_2)
-                            Acknowledge_recived_auto_reset_event.Set();
-
                         switch (Manager.Get_api_message_id(message_id, GlobalVariables.DeviceType.Robot))
                         {
                             case "A2d":
@@ -759,8 +756,9 @@ namespace Server
                                 }
                                 break;
                             case "Miscellaneous":
-                                Acknowledge_recived_auto_reset_event.Set();
                                 Analyze_incoming_miscellaneous_message(incoming_packet, message_size, packet_type, message_id, indication_byte_1, indication_byte_2);
+                                Miscellaneous_reply_type = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, Data_index(incoming_packet));
+                                Acknowledge_recived_auto_reset_event.Set();
                                 break;
                             case "special_information":
                                 Analyze_incoming_special_information_message(incoming_packet, message_size, packet_type, message_id, indication_byte_1, indication_byte_2);
@@ -776,6 +774,9 @@ namespace Server
                                 Fake_button_auto_reset_event.Set();
                                 break;
                         }
+                        // Acknowledged once the reply's values are stored.
+                        if (indication_byte_1 == Packet_id_1 && indication_byte_2 == Packet_id_2)
+                            Acknowledge_recived_auto_reset_event.Set();
                         Api_params_returned.Set();
                         Response_info[message_id].packet_id[0] = indication_byte_1;
                         Response_info[message_id].packet_id[1] = indication_byte_2;
@@ -962,6 +963,9 @@ namespace Server
             for (int i = 0; data_index + 2 + i * 2 + 1 < message_size - 1; i++)
                 Response_info[message_id].api_parameters[i].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, data_index + 2 + i * 2);
         }
+
+        /// <summary>The type of the last Miscellaneous reply stored (-1 none since the last one sent).</summary>
+        protected int Miscellaneous_reply_type = -1;
 
         /// <summary>
         /// Index of a reply's data (after the packet ids): 6 in the short form, 8 in the long form
@@ -1741,9 +1745,17 @@ namespace Server
         /// <returns></returns>
         public virtual bool Robot_send_miscellaneous(int parameter_id, System.Collections.Generic.List<byte> parameters, bool wait_for_ack=false, int max_waiting_time = 500)
         {
+            Miscellaneous_reply_type = -1;
             Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_api_message_id("Miscellaneous", GlobalVariables.DeviceType.Robot), 0, 0, parameters, parameter_id, 0, 30), 5);
+            // Other replies signal too (one to a message sent just before, with no wait): the wait
+            // ends at the reply of this miscellaneous type, its values stored.
             if (wait_for_ack)
-                return Wait_for_acknowledge(max_waiting_time);
+            {
+                for (Stopwatch waited = Stopwatch.StartNew(); Wait_for_acknowledge(Math.Max(0, max_waiting_time - (int)waited.ElapsedMilliseconds));)
+                    if (Miscellaneous_reply_type == parameter_id)
+                        return true;
+                return false;
+            }
             else
                 return true;
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
+using System.Threading;
 
 namespace Robot
 {
@@ -87,7 +88,11 @@ namespace Robot
             byte[] bytes = frame.ToArray();
             bytes[bytes.Length - 1] = Check_sum(bytes, bytes.Length);
             lock (write_lock)
+            {
                 Port.Write(bytes, 0, bytes.Length);
+                // A serial line carries no more than baud / 10 bytes a second (start, 8 data and stop bits).
+                Thread.Sleep((int)Math.Ceiling(bytes.Length * 10000.0 / Port.BaudRate));
+            }
         }
 
         /// <summary>An API reply: message id, the two packet ids, data.</summary>

@@ -194,8 +194,12 @@ namespace SqlServer
                 }
                 else if (name.Equals("usp_InsertClientTestResult", StringComparison.OrdinalIgnoreCase))
                 {
-                    long result_id = Insert(db, values, "ClientTestResult", new Dictionary<string, object> { ["ClientID"] = values["@ClientID"] });
-                    Dictionary<string, object> of_result = new Dictionary<string, object> { ["ClientTestResultID"] = result_id };
+                    // Each detail and BIT row belongs to the result of its own test.
+                    Dictionary<string, long> result_of_test = new Dictionary<string, long>();
+                    long result_id = Insert(db, values, "ClientTestResult", new Dictionary<string, object> { ["ClientID"] = values["@ClientID"] },
+                                            (cells, id) => result_of_test[Convert.ToString(cells["TestID"])] = id);
+                    Func<Dictionary<string, object>, object> result_of_row = cells => result_of_test.TryGetValue(Convert.ToString(cells["TestID"]), out long id) ? id : result_id;
+                    Dictionary<string, object> of_result = new Dictionary<string, object> { ["ClientTestResultID"] = result_of_row };
                     outputs["@ClientTestResultID"] = result_id == 0 ? DBNull.Value : (object)(int)result_id;
                     long detail_id = Insert(db, values, "ClientTestResultDetails", of_result);
                     outputs["@ClientTestResultDetailID"] = detail_id == 0 ? DBNull.Value : (object)(int)detail_id;
@@ -219,15 +223,17 @@ namespace SqlServer
 
         /// <summary>
         /// Inserts the rows of the table-valued parameter @TVP_table into table: the table type's
-        /// columns in order, then the given columns; only columns the table has, never its identity.
-        /// Gives the last identity made (0 for no row).
+        /// columns in order, then the given columns (a value, or a function of the row's cells); only
+        /// columns the table has, never its identity. A BIGINT key is numbered as an identity would be.
+        /// Gives the last identity made (0 for no row); inserted hears of each row and its identity.
         /// </summary>
-        static long Insert(SqliteConnection db, Dictionary<string, object> values, string table, Dictionary<string, object> given)
+        static long Insert(SqliteConnection db, Dictionary<string, object> values, string table, Dictionary<string, object> given, Action<Dictionary<string, object>, long> inserted = null)
         {
             if (!values.TryGetValue("@TVP_" + table, out object value) || !(value is Table tvp))
                 return 0;
             List<object[]> type_columns = Execute(db, "SELECT name FROM pragma_table_info(@name)", new Dictionary<string, object> { ["@name"] = "TVP_" + table }, out int _)[0].Rows;
             List<object[]> columns = Execute(db, "SELECT name, pk, type FROM pragma_table_info(@name)", new Dictionary<string, object> { ["@name"] = table }, out int _)[0].Rows;
+            List<string> keys = columns.Where(c => (long)c[1] == 1 && Type_of((string)c[2]) == "bigint").Select(c => (string)c[0]).ToList();
             HashSet<string> names = new HashSet<string>(columns.Where(c => !((long)c[1] == 1 && Type_of((string)c[2]) == "int")).Select(c => (string)c[0]), StringComparer.OrdinalIgnoreCase);
             long id = 0;
             foreach (object[] row in tvp.Rows)
@@ -236,11 +242,14 @@ namespace SqlServer
                 for (int i = 0; i < row.Length && i < type_columns.Count; i++)
                     cells[(string)type_columns[i][0]] = row[i] as string == "" ? null : row[i];
                 foreach (KeyValuePair<string, object> cell in given)
-                    cells[cell.Key] = cell.Value;
+                    cells[cell.Key] = cell.Value is Func<Dictionary<string, object>, object> of_row ? of_row(cells) : cell.Value;
+                foreach (string key in keys)
+                    cells[key] = Execute(db, "SELECT IFNULL(MAX([" + key + "]), 0) + 1 FROM [" + table + "]", new Dictionary<string, object>(), out int _)[0].Rows[0][0];
                 List<string> used = cells.Keys.Where(names.Contains).ToList();
                 Execute(db, "INSERT INTO [" + table + "] (" + string.Join(", ", used.Select(c => "[" + c + "]")) + ") VALUES (" + string.Join(", ", used.Select((c, i) => "@v" + i)) + ")",
                         used.Select((c, i) => new KeyValuePair<string, object>("@v" + i, cells[c])), out int _);
-                id = (long)Execute(db, "SELECT last_insert_rowid()", new Dictionary<string, object>(), out int _)[0].Rows[0][0];
+                id = keys.Count > 0 ? (long)cells[keys[0]] : (long)Execute(db, "SELECT last_insert_rowid()", new Dictionary<string, object>(), out int _)[0].Rows[0][0];
+                inserted?.Invoke(cells, id);
             }
             return id;
         }

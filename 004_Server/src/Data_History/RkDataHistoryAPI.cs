@@ -108,6 +108,7 @@ namespace Server.Data_History
                 // On an empty list this index throws. The catch below logs the exception, and the
                 // method leaves the list empty.
                 last_update_time = Operation_info_list[0].General.Email_recived_date_time;
+                last_operation_info = Operation_info_list[0];
                 for (int index = 1; index < Operation_info_list.Count(); index++)
                 {
                     // A test version that differs from the previous entry's marks an update. The

@@ -18,7 +18,7 @@ namespace Server
         public enum HttpServerType { Main, Backup1, Backup2 }
 
         private const int ROBOT_GET_CONFIGURATION_HTTP_WAIT_TIME = 3000;
-        private const int DEFAULT_PULL_DATA_INTERVAL = 500;
+        private const int DEFAULT_PULL_DATA_INTERVAL = 50;   // well within Server's shortest wait for a reply (TIME_FOR_ROBOT_RESPONSE)
 
         private static readonly HttpClient http_client = new HttpClient() { Timeout = TimeSpan.FromSeconds(10) };
         private HttpServerType http_server_type = HttpServerType.Main;
@@ -28,6 +28,7 @@ namespace Server
         private bool is_open;
         private Timer pull_timer;
         private readonly Queue<byte> received = new Queue<byte>();
+        private readonly object pulling = new object();
 
         public HttpClientDevice(AutoResetEvent incoming_byte_auto_reset_event)
         {
@@ -95,6 +96,7 @@ namespace Server
 
         void Pull_data()
         {
+            if (!Monitor.TryEnter(pulling)) return;   // one read at a time keeps the bytes in order
             try
             {
                 foreach (byte incoming_byte in http_client.GetByteArrayAsync(Session_url("read")).Result)
@@ -111,6 +113,7 @@ namespace Server
             {
                 Logger.Log.ErrorFormat("Remote access read failed: {0}", ex.GetBaseException().Message);
             }
+            finally { Monitor.Exit(pulling); }
         }
 
         public override bool Write(byte[] packet_to_send, int offset, int count)
