@@ -84,6 +84,19 @@ namespace Server
         }
 
         /// <summary>
+        /// Keeps the EEPROM strings of Response_info[Eeprom_string_get] in Manager.Robot_info, as RsAPI
+        /// and RcAPI do: 0 the board version, 1 the robot and 2 the mainboard serial number. Gives stored back.
+        /// </summary>
+        protected bool Keep_robot_strings(bool stored)
+        {
+            GlobalVariables.APIParametersType[] strings = Response_info[Enum_dictionary("ApiMessageId")["Eeprom_string_get"]].api_parameters;
+            Manager.Robot_info.Robot_serial_number = strings[1].parameter_string;
+            Manager.Robot_info.Mainboard_serial_number = strings[2].parameter_string;
+            Manager.Robot_info.Mainboard_version_name = strings[0].parameter_string;
+            return stored;
+        }
+
+        /// <summary>
         /// One response slot per API message id of the robot type (replies are stored at Response_info[id]).
         /// </summary>
         protected void Fill_response_info(System.Type api_message_id_enum)

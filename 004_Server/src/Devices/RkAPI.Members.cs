@@ -127,14 +127,9 @@ namespace Server
             Sd_card_auto_reset_event.Set();
         }
 
-        /// <summary>String 0 is the board version, 1 the robot and 2 the mainboard serial number (as RsAPI keeps them).</summary>
         public override bool Analyze_incoming_eeprom_string_get_message(byte[] incoming_packet, int message_size, int packet_type, int message_id, int indication_byte_1, int indication_byte_2)
         {
-            bool stored = base.Analyze_incoming_eeprom_string_get_message(incoming_packet, message_size, packet_type, message_id, indication_byte_1, indication_byte_2);
-            Manager.Robot_info.Robot_serial_number = Response_info[(int)ApiMessageId.Eeprom_string_get].api_parameters[(int)EepromStringId.API_EEPROM_STRING_ID_ROBOT_SERIAL_NUMBER].parameter_string;
-            Manager.Robot_info.Mainboard_serial_number = Response_info[(int)ApiMessageId.Eeprom_string_get].api_parameters[(int)EepromStringId.API_EEPROM_STRING_ID_MAINBOARD_SERIAL_NUMBER].parameter_string;
-            Manager.Robot_info.Mainboard_version_name = Response_info[(int)ApiMessageId.Eeprom_string_get].api_parameters[(int)EepromStringId.API_EEPROM_STRING_ID_BOARD_VERSION].parameter_string;
-            return stored;
+            return Keep_robot_strings(base.Analyze_incoming_eeprom_string_get_message(incoming_packet, message_size, packet_type, message_id, indication_byte_1, indication_byte_2));
         }
 
         public override void Analyze_incoming_telemetry_message(byte[] incoming_packet, int message_size, int packet_type, int message_id, int indication_byte_1, int indication_byte_2)
