@@ -40,5 +40,35 @@ namespace Tests
 
             Assert.Contains(messages[DeviceType.Robot, RobotType.RK_robot], m => m.Name == "Bit" && m.Api_message_id == 3);
         }
+        [Fact]
+        public void A_serial_port_closed_after_a_reply_leaves_the_next_reply_to_the_port_opened_after_it()
+        {
+            string folder = Run.NewFolder();
+            var pair = Run.SerialPair(folder, "COM101", "COM102");
+            try
+            {
+                using (var robot = new System.IO.Ports.SerialPort(Path.Combine(folder, "COM102"), 19200))
+                {
+                    robot.Open();
+                    for (int n = 0; n < 20; n++)   // as Find_robot closes its port and Set_robot_type opens a new one
+                    {
+                        var found = new ComPort(new AutoResetEvent(false));
+                        found.Connect(Path.Combine(folder, "COM101"));
+                        robot.Write(new byte[7], 0, 7);
+                        for (int i = 0; i < 100 && found.Receive_buffer_cyclic_index < 7; i++)
+                            Thread.Sleep(5);
+                        found.Close();
+                        var opened = new ComPort(new AutoResetEvent(false));
+                        opened.Connect(Path.Combine(folder, "COM101"));
+                        robot.Write(new byte[40], 0, 40);
+                        for (int i = 0; i < 50 && opened.Receive_buffer_cyclic_index < 40; i++)
+                            Thread.Sleep(10);
+                        opened.Close();
+                        Assert.Equal((7, 40), (found.Receive_buffer_cyclic_index, opened.Receive_buffer_cyclic_index));
+                    }
+                }
+            }
+            finally { pair.Kill(); }
+        }
     }
 }

@@ -130,6 +130,11 @@ namespace Server
         {
             try
             {
+                // The reader ends before the port closes: under Mono a read still in progress would
+                // go on with the descriptor that the next opening is given.
+                reader_generation++;
+                if (reader_thread != Thread.CurrentThread)
+                    reader_thread?.Join();
                 if (Serial_port.IsOpen)
                     Serial_port.Close();
                 return true;
