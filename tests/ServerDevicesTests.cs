@@ -40,6 +40,7 @@ namespace Tests
 
             Assert.Contains(messages[DeviceType.Robot, RobotType.RK_robot], m => m.Name == "Bit" && m.Api_message_id == 3);
         }
+
         [Fact]
         public void A_serial_port_closed_after_a_reply_leaves_the_next_reply_to_the_port_opened_after_it()
         {
@@ -50,20 +51,20 @@ namespace Tests
                 using (var robot = new System.IO.Ports.SerialPort(Path.Combine(folder, "COM102"), 19200))
                 {
                     robot.Open();
+                    // A new ComPort on the pair gets a reply of count bytes (up to 0.5 s), then closes.
+                    ComPort Reply(int count)
+                    {
+                        var port = new ComPort(new AutoResetEvent(false));
+                        port.Connect(Path.Combine(folder, "COM101"));
+                        robot.Write(new byte[count], 0, count);
+                        for (int i = 0; i < 100 && port.Receive_buffer_cyclic_index < count; i++)
+                            Thread.Sleep(5);
+                        port.Close();
+                        return port;
+                    }
                     for (int n = 0; n < 20; n++)   // as Find_robot closes its port and Set_robot_type opens a new one
                     {
-                        var found = new ComPort(new AutoResetEvent(false));
-                        found.Connect(Path.Combine(folder, "COM101"));
-                        robot.Write(new byte[7], 0, 7);
-                        for (int i = 0; i < 100 && found.Receive_buffer_cyclic_index < 7; i++)
-                            Thread.Sleep(5);
-                        found.Close();
-                        var opened = new ComPort(new AutoResetEvent(false));
-                        opened.Connect(Path.Combine(folder, "COM101"));
-                        robot.Write(new byte[40], 0, 40);
-                        for (int i = 0; i < 50 && opened.Receive_buffer_cyclic_index < 40; i++)
-                            Thread.Sleep(10);
-                        opened.Close();
+                        ComPort found = Reply(7), opened = Reply(40);
                         Assert.Equal((7, 40), (found.Receive_buffer_cyclic_index, opened.Receive_buffer_cyclic_index));
                     }
                 }
