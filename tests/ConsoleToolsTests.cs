@@ -39,8 +39,8 @@ namespace Tests
 
             Assert.Equal(4, lines.Length);
             Assert.StartsWith("pnputil /delete-driver ((Get-WmiObject Win32_pnpsigneddriver| where {$_.devicename -like '*CSR8510 A10*'})", lines[0]);
-            Assert.Contains("pnputil /delete-driver 'DriverStore/FileRepository/csr8510_a10.inf_x/csr8510_a10.inf' /force", lines);
-            Assert.Contains("pnputil /delete-driver 'DriverStore/FileRepository/csr8510_a10.inf_o''k/csr8510_a10.inf' /force", lines);
+            Assert.Contains("pnputil /delete-driver ((Get-WindowsDriver -Online | where {$_.OriginalFileName -eq 'DriverStore/FileRepository/csr8510_a10.inf_x/csr8510_a10.inf'}).Driver) /force", lines);
+            Assert.Contains("pnputil /delete-driver ((Get-WindowsDriver -Online | where {$_.OriginalFileName -eq 'DriverStore/FileRepository/csr8510_a10.inf_o''k/csr8510_a10.inf'}).Driver) /force", lines);
             Assert.Contains("{$_.DeviceID -like '*USB\\VID_0A12*'}", lines[3]);
         }
 

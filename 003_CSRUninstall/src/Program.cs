@@ -22,7 +22,7 @@ namespace CSRUninstall
             {
                 // Doubling single quotes keeps a path containing an apostrophe inside the
                 // PowerShell single-quoted literal.
-                RunScript(@"pnputil /delete-driver '" + path.Replace("'", "''") + "' /force");
+                RunScript(@"pnputil /delete-driver ((Get-WindowsDriver -Online | where {$_.OriginalFileName -eq '" + path.Replace("'", "''") + "'}).Driver) /force");
             }
             // A null ID means no matching device was found, so this last step is skipped.
             string csrDeviceID = GetCSRDeviceID();
