@@ -109,7 +109,7 @@ namespace Server.Data_History
                 // method leaves the list empty.
                 last_update_time = Operation_info_list[0].General.Email_recived_date_time;
                 last_operation_info = Operation_info_list[0];
-                for (int index = 1; index < Operation_info_list.Count(); index++)
+                for (int index = 0; index < Operation_info_list.Count(); index++)
                 {
                     // A test version that differs from the previous entry's marks an update. The
                     // time of the update is that entry's email time.
@@ -544,7 +544,7 @@ namespace Server.Data_History
                 }
                 // The end of the first window is gated on the flag in Param 44, not on Param 45
                 // itself.
-                if (row["Param 45"] != DBNull.Value && Get_bit_from_short_value((short)row["Param 44"], 15, 15) != 0)
+                if (row["Param 45"] != DBNull.Value && row["Param 44"] != DBNull.Value && Get_bit_from_short_value((short)row["Param 44"], 15, 15) != 0)
                 {
                     Operation_info.Robot.Program_settings.Inactive_hours_1_to = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day).AddMinutes((short)row["Param 45"]);
                 }
@@ -895,7 +895,7 @@ namespace Server.Data_History
             // The charge date stays at its default when Param 204 is not recorded. The stage times
             // below are placed relative to it.
             DateTime charge_date= new DateTime();
-            if (row["Param 204"] != DBNull.Value && (short)row["Param 204"] != 0 && (short)row["Param 204"] != 65535)
+            if (row["Param 204"] != DBNull.Value && (short)row["Param 204"] != 0 && (short)row["Param 204"] != -1)
             {
                 // Param 204 is a day count from the epoch. Param 211 is the charge start in
                 // minutes from the start of the week.
