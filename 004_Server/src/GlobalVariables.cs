@@ -1107,7 +1107,7 @@ namespace Server
                     OutgoingPacketsQueueItem item = m_items[index];
                     // Compares End_time against the local clock. Items given a positive timeout in
                     // Enqueue expire that many seconds after being queued.
-                    if (item.End_time < DateTime.Now)
+                    if (item.End_time != DateTime.MinValue && item.End_time < DateTime.Now)
                     {
                         ret_value = true;
                     }
