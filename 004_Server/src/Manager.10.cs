@@ -286,11 +286,12 @@ namespace Server
                     {                       
                         // A test with no visibility rule for this client never enters Test_list.
                         bool to_remove_test = false;
+                        bool project_matched = false;
                         //Update the visibility of the test for different projects.
                         foreach (var client in client_test)
                         {
-                            // The flag is reset for each rule, so only the last matching rule
-                            // decides whether the test is dropped.
+                            // The flag is reset for each rule; a rule for the current project
+                            // keeps the test whatever the row order.
                             to_remove_test = false;
                             if (client.Client_id == GlobalVariables.ClientType.Robotools)
                             {
@@ -324,10 +325,12 @@ namespace Server
                                 // of Test_list.
                                 if (client.Project_id != Project_id)
                                     to_remove_test = true;
+                                else
+                                    project_matched = true;
                             }
                         }
 
-                        if(!to_remove_test)
+                        if(!to_remove_test || project_matched)
                             GlobalVariables.Test_list.Add(test_type);
                     }
                 }
