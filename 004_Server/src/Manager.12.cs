@@ -442,7 +442,7 @@ namespace Server
             if (Ate_api == null)
                 return false;
 
-            bool success = Ate_api.Ate_config_garden(garden_type, garden_length, wire_thicknes, true);
+            bool success = Ate_api.Ate_config_garden(garden_type, garden_length, wire_thicknes, open);
 
             return success;
         }
