@@ -283,7 +283,8 @@ namespace Server
                                 DataTable data_table = Remote_sql_server_tables_to_backup.First().Table;
 
                                 // Save last updated time as column of this table
-                                data_table.Columns.Add("last update date");
+                                if (!data_table.Columns.Contains("last update date"))
+                                    data_table.Columns.Add("last update date");
                                 foreach (DataRow row in Remote_sql_server_tables_to_backup.First().Table.Rows)
                                 {
                                     // Every row gets the same wall-clock copy time in day-first
