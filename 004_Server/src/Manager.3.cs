@@ -98,15 +98,25 @@ namespace Server
 
                     // This also runs when time_span is null, since null differs from an empty
                     // TimeSpan. When every row was re-dated above, that is harmless.
-                    if (time_span != new TimeSpan()) freestyle_date_times.RemoveAll(x => x.Date != date_time.Date);
+                    if (time_span != new TimeSpan())
+                    {
+                        for (int i = freestyle_date_times.Count - 1; i >= 0; i--)
+                        {
+                            if (freestyle_date_times[i].Date != date_time.Date)
+                            {
+                                freestyle_date_times.RemoveAt(i);
+                                freesyle_debug.RemoveAt(i);
+                            }
+                        }
+                    }
                 }
                 
                 // "auto oper stop:" rows get their numeric reason, taken after character 15,
                 // swapped for the matching user message. Rows with no matching reason are kept as
                 // is. A non-numeric tail throws out of this call.
                 List<string> free_style = freesyle_debug.Select((p) => p.Split(new string[] { " T*" }, StringSplitOptions.None)[0]).Select(p => !(p.Contains("auto oper stop:") && GlobalVariables.Robot_stop_reasons != null && GlobalVariables.Robot_stop_reasons.Find(stop => stop.Robot_type == robot_type && stop.Stop_reason_id == int.Parse(p.Substring(15).Replace(" ", "").ToString())) != null) ? p : "auto oper stop: " + GlobalVariables.Robot_stop_reasons.Find(stop => stop.Robot_type == robot_type && stop.Stop_reason_id == int.Parse(p.Substring(15).Replace(" ", "").ToString())).User_message).ToList();
-                // ZipAll pairs times with texts. The two lists only stay aligned when the
-                // RemoveAll above removed nothing, because it shortens only the time list.
+                // ZipAll pairs times with texts. The filter above drops entries from both
+                // lists together, so they stay aligned.
                 List<GlobalVariables.DateTimeStringPair> singles = freestyle_date_times.ZipAll(free_style, (a, b) => new GlobalVariables.DateTimeStringPair(a, b)).ToList();
                 if (time_span != null && date_time != new DateTime()) singles.RemoveAll(x => x.DateTime.Date != date_time);
 
@@ -151,9 +161,8 @@ namespace Server
                                 List<string> parameters = sub_debug[0].Split(' ').ToList();
 
                                 DateTime time_stamp;
-                                // An unparsable stamp leaves time_stamp at MinValue, which counts
-                                // as a rollover on the next valid row.
-                                DateTime.TryParseExact(sub_debug[1], "HH:mm:ss:ff", null, System.Globalization.DateTimeStyles.None, out time_stamp);
+                                // Rows with an unparsable stamp are skipped.
+                                if (!DateTime.TryParseExact(sub_debug[1], "HH:mm:ss:ff", null, System.Globalization.DateTimeStyles.None, out time_stamp)) continue;
                                 if (time_stamp < temp_time)
                                 {
                                     day_cnt++;
@@ -341,6 +350,7 @@ namespace Server
                         // calls on freestyle rows don't meet a line with no stamp.
                         unfixed_debugs.Add(fixed_debug);
                         log_data.Remove(fixed_debug);
+                        removed = true;
                     }
 
                 }
@@ -348,6 +358,7 @@ namespace Server
                 {
                     unfixed_debugs.Add(fixed_debug);
                     log_data.Remove(fixed_debug);
+                    removed = true;
                 }
                 // debug_index was taken before any removal, so for removed rows it can point at a
                 // different line. That is why removed rows report a fixed text.
@@ -430,7 +441,7 @@ namespace Server
                 Publish(new Events.FactoryDefaultEvent(ack, message, factory_default_type, sender), false);
             }
             else Publish(new Events.GeneralEvent(null, null, ack), false);
-            Manager.Wait_for_robot_response(false, Manager.ROBOT_CONNRCTOR_KEEP_ALIVE_DEFAULT_TIME);
+            await Manager.Wait_for_robot_response(false, Manager.ROBOT_CONNRCTOR_KEEP_ALIVE_DEFAULT_TIME);
             Logger.Log.InfoFormat("Factory default {0} {1}", GlobalFunctions.Convert_enum_item_to_string(factory_default_type.ToString()), ack);
 
             // EEPROM patches run after reconnect, because the factory default resets the robot's
