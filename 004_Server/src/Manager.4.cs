@@ -669,8 +669,6 @@ namespace Server
                         complex_param.range2.Add(long_data[1]);
                         complex_param.range2.Add(long_data[2]);
                         complex_param.range2.Add(long_data[3]);
-                        complex_param.range2.Add(long_data[0]);
-                        complex_param.range2.Add(long_data[1]);
                         break;
                 }
                 modifed_params.Add(complex_param);
