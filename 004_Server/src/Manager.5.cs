@@ -336,7 +336,7 @@ namespace Server
                     }
                     if (!Remote_files_server_connection) connection_test += "Remote server HTTP connection test fail." + Environment.NewLine;
                 }
-                else Remote_files_server_connection = true;
+                else Remote_files_server_connection = false;
                 Ftp_server_folder_path = string.Empty;
                 Ftp_server_user_name = string.Empty;
                 Ftp_server_pass = string.Empty;
