@@ -245,12 +245,17 @@ namespace Server
                 await Task.Delay(LONG_TIME_FOR_ROBOT_RESPONSE);
 
                 // The empty-input check comes only after the serial device is closed, keep-alive
-                // and the sleep counter are stopped and the connection type is HTTP. Returning
-                // here leaves Search_robot_enable false, so robot search stays off until the next
-                // call.
+                // and the sleep counter are stopped and the connection type is HTTP. Before
+                // returning here the serial connection type, keep-alive, the sleep counter and
+                // robot search are restored.
                 if (robot_serial == string.Empty || station_name == string.Empty)
                 {
                     Show_user_message("Remote Access", "Please enter a vaild robot serial and station name");
+                    Devices[0].Connection_type = ConnectionType.Serial_port;
+                    Robot_api.Set_Connection_Type(Devices[0].Connection_type);
+                    Robot_enable_keep_alive(true);
+                    Robot_reset_sleep_counter(true);
+                    Search_robot_enable = true;
                     return;
                 }
 
@@ -284,6 +289,9 @@ namespace Server
                 else
                 {
                     Devices[0].Connection_type = ConnectionType.Serial_port;
+                    Robot_api.Set_Connection_Type(Devices[0].Connection_type);
+                    Robot_enable_keep_alive(true);
+                    Robot_reset_sleep_counter(true);
                     Publish(new RemoteAccessEvent(false, station_name, Settings.Default.Remote_access_session_id, robot_serial, false, "", 0, 0));
                 }
                 // Search is re-enabled on both the success and the failure path. It is the last
