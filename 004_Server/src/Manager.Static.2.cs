@@ -417,14 +417,22 @@ namespace Server
                 cts.Cancel();
             };
             reSetTimer.Start();
-            // The download task is not awaited, so the size and end time below are read right away
-            // and the callback updates dlFileSize only later.
+            // The download task is waited on before the size and end time below are read.
             Task t = HttpAPI.File_download(http_path, dlPath, user_name, pass, ct, (o, e) =>
             {
                 dlFileSize = new FileInfo(dlPath).Length;
                 reSetTimer.Stop();
                 reSetTimer.Dispose();
             });
+            try
+            {
+                t.Wait();
+            }
+            catch (AggregateException)
+            {
+            }
+            if (File.Exists(dlPath))
+                dlFileSize = new FileInfo(dlPath).Length;
 
             DateTime end = DateTime.Now;
             //return speed in KB/second
@@ -708,6 +716,7 @@ namespace Server
                                 programming_result[0] = 7;
 
                                 Publish(new ProgrammingResponseEvent(false, "File is missing"));
+                                Programming_mode = false; //continue to read telemetreis messages from robot
                                 return programming_result;
                             }
                             file_byte_data = File.ReadAllBytes(path).ToList(); ;
