@@ -250,7 +250,7 @@ namespace Server
                         IsMandatory = bool.Parse(version["IsMandatory"].ToString());
                     }
                 }
-                if (max_version != RegistryHelper.GetAppVersion(User_type, client_type))
+                if (max_version != null && max_version != RegistryHelper.GetAppVersion(User_type, client_type))
                     EventAggregator.GetEvent<NewVersionAvailableEvent>().Publish(new NewVersionAvailableEvent(max_version.ToString(), DownloadUrl, IsMandatory));
             }
         }
@@ -310,7 +310,6 @@ namespace Server
                             is_file_missing = true;
                             break;
                         }
-                        File.Delete(file_path);
                     }
                     if (!is_file_missing)
                         return;
