@@ -55,10 +55,13 @@ namespace Server
 
 			// These four summary values are overwritten by the output loop below whenever try_len
 			// is above the index.
-			Current_bit.Output_parameters[0].Value = try_len;
-			Current_bit.Output_parameters[1].Value = output_len;
-			Current_bit.Output_parameters[2].Value = Current_bit.Bit_error;
-			Current_bit.Output_parameters[3].Value = Current_bit.Bit_warnings;
+			if (Current_bit.Output_parameters != null && Current_bit.Output_parameters.Count >= 4)
+			{
+				Current_bit.Output_parameters[0].Value = try_len;
+				Current_bit.Output_parameters[1].Value = output_len;
+				Current_bit.Output_parameters[2].Value = Current_bit.Bit_error;
+				Current_bit.Output_parameters[3].Value = Current_bit.Bit_warnings;
+			}
 
 			// Input parmaeters
 			if (Current_bit.Input_parameters != null)
