@@ -507,8 +507,8 @@ namespace Server
                     row_events_log[2] = PCB_Days_counter != -1 ? PCB_Days_counter.ToString() : "";
                     // 65535 and 255 are the erased values written by Erase_operation_log, so they
                     // show as blank or "Not Set".
-                    row_events_log[3] = Mowing_deck_height != 65535 ? GlobalFunctions.Convert_time_minutes_robot_to_pc(Mowing_deck_height).ToString() : "";
-                    row_events_log[4] = time_robot != 65535 ? time_robot.ToString() : "Not Set";
+                    row_events_log[3] = Mowing_deck_height != 65535 ? Mowing_deck_height.ToString() : "";
+                    row_events_log[4] = time_robot != 65535 ? GlobalFunctions.Convert_time_minutes_robot_to_pc(time_robot).ToString() : "Not Set";
                     row_events_log[5] = battery_base_voltage != 255 ? battery_base_voltage.ToString() : "Not Set";
                     // Stop reasons outside the name table show as blank instead of throwing. A
                     // zone index of 255 or more shows "None".
