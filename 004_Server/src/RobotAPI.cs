@@ -1075,7 +1075,7 @@ namespace Server
                     else if (Manager.Robot_info.Robot_type == GlobalVariables.RobotType.RK_robot)
                     {
                         
-                        current_user_message = (GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 5)).ToString();
+                        current_user_message = (GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 9)).ToString();
                         if (current_user_message != "0")
                            Manager.Send_robot_message_Notification(current_user_message, GlobalVariables.RobotMessageType.System_failure);
                     }
@@ -1093,7 +1093,7 @@ namespace Server
                     else if (Manager.Robot_info.Robot_type == GlobalVariables.RobotType.RK_robot)
                     {
                         
-                        current_user_message = (GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 5)).ToString();
+                        current_user_message = (GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 7)).ToString();
                         if (current_user_message != "0")
                             Manager.Send_robot_message_Notification(current_user_message, GlobalVariables.RobotMessageType.Stop_reason);
                     }
