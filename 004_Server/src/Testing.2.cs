@@ -15,8 +15,8 @@ namespace Server
         /// Runs one command of the current test. The outer switch picks the device (robot, test
         /// rig, multimeter); the inner switches pick the command function and API message. The
         /// result is reported through the shared Get_response flag, not a return value. Any
-        /// exception thrown inside is caught and dropped, so a failure shows up only as
-        /// Get_response staying false.
+        /// exception thrown inside is caught and written to the trace, so to the caller a
+        /// failure shows up only as Get_response staying false.
         /// </summary>
         private static async Task Test_command_performe(TestCommand command, bool show_user_message = true)
         {
@@ -62,40 +62,46 @@ namespace Server
                                     Current_test.Total_test_time.Stop();
                                     // Current_test is swapped to the sub-test because Test_perform
                                     // and Find_first_command work on Current_test. If no test has
-                                    // Internal_test_id, Find returns null and the next lines
-                                    // throw. That ends in the empty catch and leaves Current_test
-                                    // pointing at null.
+                                    // Internal_test_id, Find returns null and the sub-test is not
+                                    // run; the finally block restores the parent.
                                     Current_test = Test_list.Find(Test => Test.Test_id == command.Internal_test_id);
-                                    // The Contains check stops the same sub-test being added twice
-                                    // when the parent runs this command again (loops or retries).
-                                    if (original_test.Sub_tests.Contains(Current_test) == false)
-                                        original_test.Sub_tests.Add(Current_test);
-                                    Current_test.Parrent_test_id = original_test.Test_id;
-                                    Current_test.Parrent_command_id = command.Command_id;
-                                    // Find_first_command runs after Current_test has been swapped,
-                                    // so the 1 is looked up in the sub-test, not the parent.
-                                    Current_test.Current_command = Find_first_command(1);
-                                    Parrent_test_name = original_test.Test_name;
-                                    // Reads Test_param_list[0] of the parent's current command, so
-                                    // that list must have at least one entry or this line throws.
-                                    Parrent_command_name = original_test.Current_command.Command_name + original_test.Current_command.Test_param_list[0].Result_name;
-                                    // Loop, cycle and run time are reset so the sub-test starts
-                                    // fresh each time it is called, even if it ran earlier in the
-                                    // same session.
-                                    Current_test.Test_state = TestState.InProgress;
-                                    Current_test.Loop_index = 1;
-                                    Current_test.Cycle_index = 0;
-                                    Current_test.Test_run_time = TimeSpan.Zero;
-                                    sub_test_state = await Test_perform();
-                                    // The sub-test's final state is stored on the parent command
-                                    // so the parent can judge this step by it.
-                                    command.Internal_test_result = sub_test_state;
-                                    Is_sub_test = false;
-                                    // The parent is restored last, after Is_sub_test is cleared.
-                                    // Any exception before this point leaves Current_test set to
-                                    // the sub-test.
-                                    Current_test = original_test;
-                                    Current_test.Total_test_time.Start();
+                                    try
+                                    {
+                                        if (Current_test == null)
+                                            throw new InvalidOperationException("Sub test " + command.Internal_test_id + " not found");
+                                        // The Contains check stops the same sub-test being added twice
+                                        // when the parent runs this command again (loops or retries).
+                                        if (original_test.Sub_tests.Contains(Current_test) == false)
+                                            original_test.Sub_tests.Add(Current_test);
+                                        Current_test.Parrent_test_id = original_test.Test_id;
+                                        Current_test.Parrent_command_id = command.Command_id;
+                                        // Find_first_command runs after Current_test has been swapped,
+                                        // so the 1 is looked up in the sub-test, not the parent.
+                                        Current_test.Current_command = Find_first_command(1);
+                                        Parrent_test_name = original_test.Test_name;
+                                        // Reads Test_param_list[0] of the parent's current command, so
+                                        // that list must have at least one entry or this line throws.
+                                        Parrent_command_name = original_test.Current_command.Command_name + original_test.Current_command.Test_param_list[0].Result_name;
+                                        // Loop, cycle and run time are reset so the sub-test starts
+                                        // fresh each time it is called, even if it ran earlier in the
+                                        // same session.
+                                        Current_test.Test_state = TestState.InProgress;
+                                        Current_test.Loop_index = 1;
+                                        Current_test.Cycle_index = 0;
+                                        Current_test.Test_run_time = TimeSpan.Zero;
+                                        sub_test_state = await Test_perform();
+                                        // The sub-test's final state is stored on the parent command
+                                        // so the parent can judge this step by it.
+                                        command.Internal_test_result = sub_test_state;
+                                    }
+                                    finally
+                                    {
+                                        Is_sub_test = false;
+                                        // The parent is restored last, after Is_sub_test is cleared,
+                                        // also when the sub-test run throws.
+                                        Current_test = original_test;
+                                        Current_test.Total_test_time.Start();
+                                    }
                                     break;
                                 case CommandFunctions.User_message:
                                 case CommandFunctions.User_question:
@@ -145,11 +151,9 @@ namespace Server
                                                     Priority_part_info = Server.API.PriorityAPI.Get_part_info(Current_test.Robot_info.Robot_serial_number, 5000);
                                                 }
 
-                                                // Indexes ErrorNumber, Gps and Gsm_region directly.
-                                                // The check above does not ensure ErrorNumber is
-                                                // present, so a fetched dictionary without it throws
-                                                // KeyNotFoundException here.
-                                                if (parameter_to_change != null && Priority_part_info[Server.API.PriorityAPI.PartInfoType.ErrorNumber] == "0")
+                                                // ErrorNumber is checked for presence before use;
+                                                // Gps and Gsm_region are then indexed directly.
+                                                if (parameter_to_change != null && Priority_part_info != null && Priority_part_info.ContainsKey(Server.API.PriorityAPI.PartInfoType.ErrorNumber) && Priority_part_info[Server.API.PriorityAPI.PartInfoType.ErrorNumber] == "0")
                                                 {
                                                     // Entries 8 and 9 overwrite whatever the command's
                                                     // own parameter string set at those indexes, using
@@ -664,8 +668,9 @@ namespace Server
                     Current_test.Current_command.Command_state = TestState.Canceled;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                System.Diagnostics.Trace.WriteLine(ex);
             }
         }
 

@@ -96,6 +96,8 @@ namespace Server
 
         public static void Clear_results(Test test)
         {
+            // A sub-test command whose Internal_test_id matches no test has no results to clear.
+            if (test == null) return;
             foreach (TestCommand command in test.Test_commands)
             {
                 command.Command_state = TestState.Init;
