@@ -29,7 +29,7 @@ namespace Server
 
                 // In Ignor_fail mode the step outcome is ignored: the run follows the pass chain
                 // and finishes as a success when the pass chain ends at -1.
-                if (Current_test.Test_mode == GlobalVariables.TestMode.Ignor_fail)
+                if (Current_test.Test_mode == GlobalVariables.TestMode.Ignor_fail && !Test_canceled)
                 {
                     if (command.Pass_next_command == -1)
                         test_state = GlobalVariables.TestState.Finish_Success;
@@ -51,7 +51,7 @@ namespace Server
                                     Current_test.Current_command = Find_first_command(loop_id: Current_test.Loop_index);
                                 }
                                 else
-                                    await Finish_diagnostic_test(command.Command_state);
+                                    await Finish_diagnostic_test(GlobalVariables.TestState.Finish_Success);
                             }
                             else
                             {
@@ -94,7 +94,7 @@ namespace Server
                         {
                             await Send_test_message_event(command.Fail_user_message, command.Fail_Image_Path, GlobalVariables.DialogsUserButton.Ok, user_button1);
 
-                            Current_test.Current_command = Current_test.Test_commands.Find(next_command => next_command.Command_id == next_command_id);
+                            Current_test.Current_command = Current_test.Test_commands.Find(next_command => next_command.Command_id == next_command_id && (Current_test.Required_loops == -1 || Current_test.Required_loops == 0 || next_command.Loop_id == Current_test.Loop_index));
                         }
                         else
                         {
@@ -117,7 +117,7 @@ namespace Server
                                         // FindIndex finds the first position of the error id, so a
                                         // duplicated id in range1 always uses its first target.
                                         next_command_id = range.range2[range.range1.FindIndex(a => a == errorId)];
-                                        Current_test.Current_command = Current_test.Test_commands.Find(next_command => next_command.Command_id == next_command_id);
+                                        Current_test.Current_command = Current_test.Test_commands.Find(next_command => next_command.Command_id == next_command_id && (Current_test.Required_loops == -1 || Current_test.Required_loops == 0 || next_command.Loop_id == Current_test.Loop_index));
                                         test_end = false;
                                         break;
                                     }
@@ -142,7 +142,7 @@ namespace Server
                         break;
 
                     case GlobalVariables.TestState.Finish_Success:
-                        await Finish_diagnostic_test(command.Command_state);
+                        await Finish_diagnostic_test(test_state);
                         break;
 
                     case GlobalVariables.TestState.Finish_Fail:
@@ -177,7 +177,8 @@ namespace Server
                 Current_test.Test_run_time = Test_time.Elapsed;
                 // Results are saved before the loop decision, so every finished loop is recorded
                 // even when another loop follows.
-                Save_test_results();
+                if (!Save_test_results() && test_state == GlobalVariables.TestState.Finish_Success)
+                    test_state = Current_test.Test_state;
 
                 switch (test_state)
                 {
