@@ -86,9 +86,8 @@ namespace Server
             else
             {
                 GlobalVariables.Bit_errors_messages.Add("error number: " + bit.Bit_error.ToString());
-                Bit_test_pass = bit.Bit_error == 0 ? true : false;
+                Bit_test_pass = bit.Test_pass && bit.Bit_error == 0;
             }
-            Bit_test_pass = bit.Test_pass;
             // Cleared last, after the results are stored.
             Manager.Wait_for_bit_result = false;
         }
