@@ -55,6 +55,7 @@ namespace Server
                                     await Check_for_internal_command(command);
                                     TestState sub_test_state;
                                     // sub test
+                                    int run_id = System.Threading.Volatile.Read(ref Run_id);
                                     Test original_test = Current_test;
                                     // The parent's total time is stopped while the sub-test runs
                                     // and restarted after, so it does not count the sub-test's run
@@ -96,11 +97,15 @@ namespace Server
                                     }
                                     finally
                                     {
-                                        Is_sub_test = false;
-                                        // The parent is restored last, after Is_sub_test is cleared,
-                                        // also when the sub-test run throws.
-                                        Current_test = original_test;
-                                        Current_test.Total_test_time.Start();
+                                        // A run that a newer Start_test replaced leaves that run's test in place.
+                                        if (run_id == System.Threading.Volatile.Read(ref Run_id))
+                                        {
+                                            Is_sub_test = false;
+                                            // The parent is restored last, after Is_sub_test is cleared,
+                                            // also when the sub-test run throws.
+                                            Current_test = original_test;
+                                            Current_test.Total_test_time.Start();
+                                        }
                                     }
                                     break;
                                 case CommandFunctions.User_message:

@@ -48,6 +48,7 @@ namespace Server
         private static DateTime Test_started_datetime;
         private static string Parrent_test_name = "";
         private static string Parrent_command_name = "";
+        private static int Run_id = 0;
         #endregion
 
         static Testing()
@@ -131,9 +132,10 @@ namespace Server
             Current_test.Cycle_index = 0;
             Current_test.Test_run_time = new TimeSpan(0);
 
-            // Any Test_perform loop still running reads the same static Current_test, so setting
-            // Canceled here ends its while loop; the 150 ms pause gives it time to see this before
-            // InProgress is set again.
+            // A Test_perform loop still running sees the new Run_id and ends. Any loop reads the
+            // same static Current_test, so setting Canceled here also ends a loop that checks its
+            // while condition in the 150 ms pause before InProgress is set again.
+            Interlocked.Increment(ref Run_id);
             Current_test.Test_state = TestState.Canceled;
             Thread.Sleep(150);
             Current_test.Test_state = TestState.InProgress;
@@ -201,6 +203,7 @@ namespace Server
         {
             try
             {
+                int run_id = Volatile.Read(ref Run_id);
                 Manager.Robot_api.Robot_reset_sleep_counter(0);
 
                 // Test_init sets Cycle_index to 0, so the first pass is cycle 1.
@@ -208,7 +211,7 @@ namespace Server
                 Current_test.Total_test_time = new Stopwatch();
                 Current_test.Total_test_time.Start();
 
-                while (Current_test.Test_state == TestState.InProgress)
+                while (Current_test.Test_state == TestState.InProgress && run_id == Volatile.Read(ref Run_id))
                 {
                     Command_time_stopwatch.Restart();
                     Cancellation_token.ThrowIfCancellationRequested();
@@ -228,9 +231,13 @@ namespace Server
                     {
                         await Test_command_performe(Current_test.Current_command);
                         Cancellation_token.ThrowIfCancellationRequested();
+                        if (run_id != Volatile.Read(ref Run_id))
+                            return TestState.Canceled;
 
                         await Get_command_results(Current_test.Current_command);
                         Cancellation_token.ThrowIfCancellationRequested();
+                        if (run_id != Volatile.Read(ref Run_id))
+                            return TestState.Canceled;
 
                         Current_test.Current_command.Command_performed = true;
                     }
@@ -258,6 +265,9 @@ namespace Server
                     if (Current_test.Current_command.Command_enable)
                         await Task.Delay(command_sleep);
                 }
+
+                if (run_id != Volatile.Read(ref Run_id))
+                    return TestState.Canceled;
 
                 // Published once more after the loop ends so listeners receive the final test
                 // state.
