@@ -896,7 +896,7 @@ namespace RoboTests
             // 0.
             int.TryParse(Command_id, out command_id);
             List<GlobalVariables.ApiMessageParameterType> list = new List<GlobalVariables.ApiMessageParameterType>();
-            if (Selected_api_message.Parameters != null)
+            if (Selected_api_message != null && Selected_api_message.Parameters != null)
             {
                 list = Selected_api_message.Parameters.FindAll(a => a.extend_this_values == true);
             }
@@ -910,17 +910,18 @@ namespace RoboTests
                 if (Selected_test.Test_commands.Find(command => command.Test_id == Test_id && command.Command_id == command_id && command.Loop_id == i) == null)
                 {
                     // Before each missing loop is added, each extended combo box parameter steps
-                    // to its next value and wraps to 0 after the last. With 3 values starting at
-                    // 0, loops 2, 3 and 4 get 1, 2 and 0.
+                    // to its next mapped value and wraps to the first after the last. With 3 values
+                    // mapped to 0, 1 and 2 starting at 0, loops 2, 3 and 4 get 1, 2 and 0.
                     foreach (GlobalVariables.ApiMessageParameterType item in list)
                     {
-                        if (item.Calculated_value + 1 < item.Values.Count)
+                        int position = item.Values.Values.ToList().IndexOf(item.Calculated_value);
+                        if (position + 1 < item.Values.Count)
                         {
-                            item.Calculated_value++;
+                            item.Calculated_value = item.Values.Values.ElementAt(position + 1);
                         }
                         else
                         {
-                            item.Calculated_value = 0;
+                            item.Calculated_value = item.Values.Values.FirstOrDefault();
                         }
                     }
                     Selected_test.Test_commands.Add(Get_command_parameters(i));
@@ -999,8 +1000,8 @@ namespace RoboTests
                     Update_api_messages_lists("", sub_api);
                     if (sub_api.Sub_api_command != null)
                     {
-                        // The second-level lookup matches by the command's Test_id.
-                        sub_api = sub_api.Sub_api_command.Find(sb_api_mess => sb_api_mess.Api_message_id == Selected_command.Test_id);
+                        // The second-level lookup matches by the command's stored Api_message_type.
+                        sub_api = sub_api.Sub_api_command.Find(sb_api_mess => sb_api_mess.Api_message_id == Selected_command.Api_message_type);
                         Update_api_messages_lists("", sub_api);
                     }
                 }
@@ -1443,14 +1444,15 @@ namespace RoboTests
             string selected_item = e.AddedItems[e.AddedItems.Count - 1].ToString();
 
             // A change to another item in a list box resets the panels and goes back to the
-            // top-level message, so the lookup of the new selection starts from the root again.
+            // message that owns that list box, so the lookup of the new selection starts there.
             if (e.RemovedItems.Count > 0)
             {
                 Save_button_visibility = Visibility.Collapsed;
                 Results_properties_visibility = Visibility.Collapsed;
                 Api_messages_type_visibility = Visibility.Collapsed;
                 Parameters_properties_visibility = Visibility.Collapsed;
-                Selected_api_message = Api_messages[Selected_device_type.Device_type, Selected_device_type.Robot_type].Find(api_message => api_message.Api_message_id == Selected_api_message_id);
+                GlobalVariables.ApiMessageCommandType top_api_message = Api_messages[Selected_device_type.Device_type, Selected_device_type.Robot_type].Find(api_message => api_message.Api_message_id == Selected_api_message_id);
+                Selected_api_message = Find_sub_api_message_owner(top_api_message, (sender as ListBox)?.Name) ?? top_api_message;
             }
 
             if (Selected_api_message.Sub_api_command != null)
@@ -1466,6 +1468,18 @@ namespace RoboTests
             }
 
             else Update_api_messages_lists(selected_item, null);
+        }
+
+        private static GlobalVariables.ApiMessageCommandType Find_sub_api_message_owner(GlobalVariables.ApiMessageCommandType message, string name)
+        {
+            if (message == null || message.Name == name) return message;
+            if (message.Sub_api_command == null) return null;
+            foreach (GlobalVariables.ApiMessageCommandType sub_message in message.Sub_api_command)
+            {
+                GlobalVariables.ApiMessageCommandType found = Find_sub_api_message_owner(sub_message, name);
+                if (found != null) return found;
+            }
+            return null;
         }
 
         private void DataGrid_RowEditEnding(object sender, DataGridCellEditEndingEventArgs e)
@@ -1608,11 +1622,11 @@ namespace RoboTests
 
             if (Result_expected_values != string.Empty)
             {
-                // Comma-separated values are parsed strictly, so "1,,2" or "1,a" throws. A single
-                // value falls back to 0 when it does not parse.
+                // Comma-separated values are parsed strictly after empty entries are skipped, so
+                // "1,a" throws. A single value falls back to 0 when it does not parse.
                 if (Result_expected_values.Contains(','))
                     test_command_param.Expected_values =
-                        Result_expected_values.Split(',').Select(int.Parse).ToList();
+                        Result_expected_values.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList();
                 else
                 {
                     int.TryParse(Result_expected_values, out int expected_value);
