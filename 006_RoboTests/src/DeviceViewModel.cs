@@ -184,6 +184,8 @@ namespace RoboTests
                 // Back to previous com port
                 if (e.RemovedItems.Count != 0)
                     Default_com = e.RemovedItems[0].ToString();
+                else
+                    isSelectionHandled = true;
 
                 _ = MessageBox.Show("This Com Port Already In Use.");
 
@@ -278,9 +280,9 @@ namespace RoboTests
 
                 // The whole remaining list is saved as JSON in the settings, replacing the stored
                 // value.
+                Settings.Default.Upgrade();
                 Settings.Default.Local_test_devices = JsonConvert.SerializeObject(Local_test_devices);
                 Settings.Default.Save();
-                Settings.Default.Upgrade();
             }
         }
 
