@@ -437,7 +437,7 @@ namespace RoboTests
         private void Save_test()
         {
             Selected_test = new Test();
-            Selected_test.Test_id = New_test_id;
+            Selected_test.Test_id = int.TryParse(Test_id, out int parsed_test_id) ? parsed_test_id : New_test_id;
             Selected_test.Test_name = Test_name;
             Selected_test.Robot_type = Selected_robot_type;
             // The list is shared, not copied, so later configuration selections also change the
@@ -474,7 +474,13 @@ namespace RoboTests
                 MainWindowViewModel.Instance.Add_new_test_to_tests_list(Selected_test, "New");
             }
             else
-                temp_test = Selected_test;
+            {
+                // The commands made in the command builder stay with the saved test.
+                Selected_test.Test_commands = temp_test.Test_commands;
+                var temp_test_value = All_tests[temp_test];
+                All_tests.Remove(temp_test);
+                All_tests[Selected_test] = temp_test_value;
+            }
         }
         
         private void Sub_test_check_box_change(RoutedEventArgs e)
