@@ -568,6 +568,8 @@ namespace RoboTests
         {
             foreach (var param in _test_results)
             {
+                // Rows expanded from a sub test belong to another test's commands.
+                if (param.Test.Test_id != TestPropertiesViewModel.Selected_test.Test_id) continue;
                 // Copies each row's enable flag back to the matching command, matched by both
                 // command id and loop id.
                 TestPropertiesViewModel.Selected_test.Test_commands.Find(comm => comm.Command_id == param.Command.Command_id && comm.Loop_id == param.Command.Loop_id).Command_enable = param.Command.Command_enable;
