@@ -265,8 +265,8 @@ namespace RoboTests
         public static List<TestDeviceType> Local_test_devices;
 
         /// <summary>
-        /// Each call creates a new shared AutoResetEvent and starts another DialogThread waiting on
-        /// it.
+        /// The first call creates the shared AutoResetEvent and starts the DialogThread waiting on
+        /// it; later calls reuse both.
         /// </summary>
         public void Init_params()
         {
@@ -281,9 +281,12 @@ namespace RoboTests
             };
 
             Procces_state = ProcesState.Isnt_Show;
-            Dialod_auto_reset_event = new AutoResetEvent(false);
-            Dialog_thread = new Thread(() => Dialog_manager()) { IsBackground = false, Name = "DialogThread" };
-            Dialog_thread.Start();
+            if (Dialog_thread == null)
+            {
+                Dialod_auto_reset_event = new AutoResetEvent(false);
+                Dialog_thread = new Thread(() => Dialog_manager()) { IsBackground = true, Name = "DialogThread" };
+                Dialog_thread.Start();
+            }
         }
 
         private void Process_event_core(object sender, BaseEventArgs event_to_process)
