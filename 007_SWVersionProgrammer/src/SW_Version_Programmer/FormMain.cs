@@ -167,12 +167,9 @@ namespace SW_Version_Programmer
 			if (!File.Exists(file_path))
 				throw new FileNotFoundException("The software version file " + file_path + " does not exist");
 
-			// The converter tells its errors only on the console: its C data file, removed first, shows that it converted this file.
-			string c_data_path = Environment.CurrentDirectory + "\\" + "C_Data.txt";
-			File.Delete(c_data_path);
+			// A C data file left by an earlier run is removed first, so a failed conversion cannot read it as this file's.
+			File.Delete(Environment.CurrentDirectory + "\\" + "C_Data.txt");
 			new SoftwareVersionFileConverter.SoftwareVersionFileConverter().ConvertMotToTxtByExternalProcess(file_path, "SW_Version_Programmer", !m_console_mode);
-			if (!File.Exists(c_data_path))
-				throw new InvalidDataException("The software version file " + file_path + " could not be converted");
 
 			string[] tokens = File.ReadAllLines(file_path.Replace(".mot", ".tellera")).Select(line => line.Trim()).Where(line => line != "").ToArray();
 			address = Convert.ToUInt32(tokens[1], 16);

@@ -263,6 +263,7 @@ namespace SoftwareVersionFileConverter
 			catch (Exception e)
 			{
 				Console.WriteLine(e.Message);
+				throw;
 			}
 		}
 
@@ -328,6 +329,7 @@ namespace SoftwareVersionFileConverter
 			catch (Exception e)
 			{
 				Console.WriteLine(e.Message);
+				throw;
 			}
 		}
 
