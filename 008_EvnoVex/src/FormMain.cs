@@ -464,6 +464,7 @@ namespace EvnoVex
 
 						ixviro_programming_process.Start();
 						ixviro_programming_process.WaitForExit();
+						if (ixviro_programming_process.ExitCode != 0) m_result = (byte)Programmer_result_type.PROGRAMMER_RESULT_FAIL;
 
 						ixviro_programming_process.Close();
 
@@ -484,13 +485,16 @@ namespace EvnoVex
 						start_info.RedirectStandardOutput = true;
 
 						ixviro_programming_process.OutputDataReceived += new DataReceivedEventHandler(SortOutputHandler);
+						ixviro_programming_process.ErrorDataReceived += (s, a) => { if (!String.IsNullOrEmpty(a.Data)) User_information_display(a.Data, Color.Black, true); };
 
 						ixviro_programming_process.Start();
 
 						ixviro_programming_process.BeginOutputReadLine();
+						ixviro_programming_process.BeginErrorReadLine();
 						while (!ixviro_programming_process.HasExited)
 						{
 							Thread.Sleep(200);
+							Application.DoEvents();
 
 							if (progress_bar_programmer_status.Value < 100)
 							{
@@ -499,6 +503,7 @@ namespace EvnoVex
 						}
 
 						if (progress_bar_programmer_status.Value < 100) progress_bar_programmer_status.Value = 100;
+						if (!RadioButtonProgrammSoftwareVersionStLink.Checked && ixviro_programming_process.ExitCode != 0) m_result = (byte)Programmer_result_type.PROGRAMMER_RESULT_FAIL;
 
 						ixviro_programming_process.Close();
 					}
@@ -506,7 +511,7 @@ namespace EvnoVex
 					Time_stats_set_total_time();
 					User_information_display("Programming complete." + "\n", Color.Black, true);
 
-					if (!RadioButtonProgrammSoftwareVersionStLink.Checked)
+					if (!RadioButtonProgrammSoftwareVersionStLink.Checked && (m_result != (byte)Programmer_result_type.PROGRAMMER_RESULT_FAIL))
 					{
 						m_result = (byte)Programmer_result_type.PROGRAMMER_RESULT_SUCCESS;
 					}
