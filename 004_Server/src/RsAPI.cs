@@ -44,10 +44,13 @@ namespace Server
 
             // The first four outputs get counts and flags here; the output loop below can
             // overwrite them with packet values.
-            Current_bit.Output_parameters[0].Value = output_parameters_count;
-            Current_bit.Output_parameters[1].Value = input_parameters_count_sent;
-            Current_bit.Output_parameters[2].Value = Current_bit.Bit_error;
-            Current_bit.Output_parameters[3].Value = Current_bit.Bit_warnings;
+            if (Current_bit.Output_parameters != null && Current_bit.Output_parameters.Count >= 4)
+            {
+                Current_bit.Output_parameters[0].Value = output_parameters_count;
+                Current_bit.Output_parameters[1].Value = input_parameters_count_sent;
+                Current_bit.Output_parameters[2].Value = Current_bit.Bit_error;
+                Current_bit.Output_parameters[3].Value = Current_bit.Bit_warnings;
+            }
 
             if (Current_bit.Input_parameters != null)
             {
