@@ -343,9 +343,9 @@ namespace RoboTests
                         Local_test_devices.Add(device);
                         // The whole list is reserialized and saved on every new device, so each
                         // addition is persisted at once.
+                        Settings.Default.Upgrade();
                         Settings.Default.Local_test_devices = JsonConvert.SerializeObject(Local_test_devices);
                         Settings.Default.Save();
-                        Settings.Default.Upgrade();
 
                     }
                     DeviceViewModel device_view = new DeviceViewModel(device);
@@ -498,9 +498,9 @@ namespace RoboTests
                     // caught below and nothing is saved.
                     local_test_device.Default_com = device.Default_com;
                     {
+                        Settings.Default.Upgrade();
                         Settings.Default.Local_test_devices = JsonConvert.SerializeObject(Local_test_devices);
                         Settings.Default.Save();
-                        Settings.Default.Upgrade();
                     }
                 }
             }
@@ -523,9 +523,9 @@ namespace RoboTests
                 TestDeviceType local_test_device = Local_test_devices.Find(d => d.Test_id == device.Test_id && d.Test_device_id == device.Test_device_id);
                 local_test_device.Connection_type = device.Connection_type;
                 {
+                    Settings.Default.Upgrade();
                     Settings.Default.Local_test_devices = JsonConvert.SerializeObject(Local_test_devices);
                     Settings.Default.Save();
-                    Settings.Default.Upgrade();
                 }
             }
             catch (Exception e) {
