@@ -9,7 +9,7 @@ using static Server.GlobalVariables;
 
 namespace Tests
 {
-    /// <summary>Server group 1 (core): robot settings files of Manager, the complex strings of test commands.</summary>
+    /// <summary>Server group 1 (core): robot settings files of Manager, the complex strings of test commands, SD-card debug rows and local database files.</summary>
     [LeaveManagerQuiet]
     public class ServerCoreTests
     {
@@ -49,6 +49,29 @@ namespace Tests
             List<DBComplexStringParse> list = GlobalFunctions.Convert_db_complex_string_to_list("{0:5}{3,7:20,21}{1-3:4,5,--6}");
             Assert.Equal(new[] { "0:5", "3,7:20,21", "1,2,3:4,5,-6" }, list.Select(p => string.Join(",", p.range1) + ":" + string.Join(",", p.range2)));
             Assert.Equal("{0:5}{3,7:20,21}{1,2,3:4,5,-6}", GlobalFunctions.Convert_db_complex_list_to_string(list));
+        }
+
+        [Fact]
+        public void An_sd_card_debug_row_that_cannot_be_stamped_is_moved_to_the_unfixed_rows()
+        {
+            var fixed_rows = new List<string> { "Fixed Rows", "b" };
+            var log = new List<string> { "a T*10:00:00:00", "b" };
+            var unfixed = new List<string> { "Unfixed Rows" };
+            DateTime date = new DateTime(2024, 3, 5);
+            Manager.Fix_sd_card_debug(ref fixed_rows, ref log, ref date, ref unfixed);
+            Assert.Equal(new[] { "Fixed Rows", "b => Removed." }, fixed_rows);
+            Assert.Equal(new[] { "Unfixed Rows", "b" }, unfixed);
+        }
+
+        [Fact]
+        public void Local_database_files_that_exist_are_kept()
+        {
+            Directory.CreateDirectory(LOCAL_ROBOTOOLS_SQL_SERVER_PATH);
+            string file = Path.Combine(LOCAL_ROBOTOOLS_SQL_SERVER_PATH, "SW_TESTING.mdf");
+            File.WriteAllText(file, "results waiting for upload");
+            Manager.Local_Database_files_to_create = new List<string> { "SW_TESTING" };
+            typeof(Manager).GetMethod("CreateLocalDBFiles", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
+            Assert.Equal("results waiting for upload", File.ReadAllText(file));
         }
     }
 }

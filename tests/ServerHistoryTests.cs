@@ -68,6 +68,10 @@ namespace Tests
             Assert.Equal(25, report.Battery_temp_when_operation_started);
             Assert.Equal(TimeSpan.FromHours(2), report.Charging_duration);
             Assert.Equal(TimeSpan.FromMinutes(12), report.Charge_suspended_duration);
+
+            // A charge day of -1 (0xFFFF, not recorded) gives no charge start.
+            foreach (DataRow row in table.Rows) row["Param 204"] = (short)-1;
+            Assert.Equal(new DateTime(), Assert.Single(new RkDataHistoryAPI("RK123").Get_history_raw_data(table)).Charge.Start_date_time);
         }
     }
 }

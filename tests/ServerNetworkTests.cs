@@ -401,6 +401,14 @@ namespace Tests
                         do Assert.True(updates.TryTake(out update, 10000));
                         while ((progress = (Server.Events.UpdateProgressBarEvent)update).Proces_state != ProcesState.finish);
                         Assert.Equal("setup of 9.1", File.ReadAllText(progress.Message.Replace('\\', '/')));
+
+                        // A user type without a release row is offered nothing.
+                        UserType user_type = Manager.User_type;
+                        Manager.User_type = user_type == UserType.Dev ? UserType.Beta : UserType.Dev;
+                        release = null;
+                        typeof(Manager).GetMethod("Check_for_new_version", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { ClientType.Robotools });
+                        Manager.User_type = user_type;
+                        Assert.Null(release);
                     }
                     finally
                     {

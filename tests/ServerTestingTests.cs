@@ -142,6 +142,11 @@ namespace Tests
             test = Run_test(Station_test(903, TestMode.Ignor_fail, max_current: 0.1));
             Assert.Equal(TestState.Finish_Success, test.Test_state);
             Assert.Equal(new[] { TestState.Pass, TestState.Fail, TestState.Pass, TestState.Pass, TestState.Pass, TestState.Finish_Success }, States(test));
+
+            // Ignor_fail also ends as a success where the pass chain ends at the failed command.
+            test = Station_test(909, TestMode.Ignor_fail, max_current: 0.1);
+            test.Test_commands[1].Pass_next_command = -1;
+            Assert.Equal(TestState.Finish_Success, Run_test(test).Test_state);
         }
 
         [Fact]
@@ -157,6 +162,26 @@ namespace Tests
             test.Start_command = 2;
             Run_test(test);
             Assert.Equal(new[] { TestState.Init, TestState.Pass, TestState.Init, TestState.Init, TestState.Init, TestState.Init }, States(test));
+
+            // A last command left unticked (006 then starts from a command) is skipped, and the run ends as a success.
+            test = Station_test(908, TestMode.Start_from);
+            test.Start_command = 5;
+            test.Test_commands[5].Command_enable = false;
+            Assert.Equal(TestState.Finish_Success, Run_test(test).Test_state);
+        }
+
+        [Fact]
+        public void A_bit_that_timed_out_or_failed_on_the_robot_does_not_pass()
+        {
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            typeof(Testing).GetField("Current_test", flags).SetValue(null, new Test { Current_command = new TestCommand() });
+            typeof(Testing).GetField("Current_command_result", flags).SetValue(null, new TestCommandParam());
+            Manager.Bit_time_out_reached = true;
+            Testing.Diagnostic_bit_result_handler(new BIT { Is_smart_test = true, Test_pass = true });
+            Assert.False(Testing.Bit_test_pass);
+            Manager.Bit_time_out_reached = false;
+            Testing.Diagnostic_bit_result_handler(new BIT { Is_smart_test = false, Test_pass = false });
+            Assert.False(Testing.Bit_test_pass);
         }
 
         [Fact]
