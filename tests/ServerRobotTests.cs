@@ -396,6 +396,7 @@ namespace Tests
                 Assert.True(Manager.Get_robot_telemetry());
                 Assert.Equal(1250, Manager.Get_robot_telemetry_by_index(0));
                 Manager.Release_device(DeviceType.Robot, ConnectionType.BLE);
+                Manager.Set_connection_type(ConnectionType.USB);   // as 006 changes the type: the BLE link closes first
                 Environment.SetEnvironmentVariable("BLE_DATA", null);
 
                 string wmi = Path.Combine(robot.Folder, "wmi.json");

@@ -66,6 +66,8 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
         private readonly List<GattCharacteristic> characteristics;
 
         private readonly SerialPort port;
+        private readonly Thread reader;
+        private volatile bool disposed;
 
         internal GattDeviceService(Peripheral p)
         {
@@ -78,17 +80,18 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
                 return;
             tx.Port = port = new SerialPort(p.Port, 115200) { ReadTimeout = 200 };
             port.Open();
-            new Thread(() =>
+            reader = new Thread(() =>
             {
                 var bytes = new byte[512];
-                while (port.IsOpen)
+                while (port.IsOpen && !disposed)
                 {
                     try { rx.Notify(bytes.Take(port.Read(bytes, 0, bytes.Length)).ToArray()); }
                     catch (TimeoutException) { }
                     catch (Exception) when (!port.IsOpen) { }
                     catch (Exception) { Thread.Sleep(200); }   // its far end is gone: the host gets no unhandled exception
                 }
-            }) { IsBackground = true }.Start();
+            }) { IsBackground = true };
+            reader.Start();
         }
 
         public Guid Uuid => Radio.Service;
@@ -97,7 +100,9 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
         public Task<GattCharacteristicsResult> GetCharacteristicsForUuidAsync(Guid characteristicUuid, BluetoothCacheMode cacheMode) =>
             Task.FromResult(new GattCharacteristicsResult(Radio.Status(peripheral), characteristics.Where(c => c.Uuid == characteristicUuid).ToList()));
 
-        public void Dispose() { port?.Close(); }
+        // The reader ends before the port closes: under Mono a read still in progress would go on with
+        // the descriptor that the next opening of a port is given.
+        public void Dispose() { disposed = true; if (reader != Thread.CurrentThread) reader?.Join(); port?.Close(); }
     }
 
     public sealed class GattCharacteristic
