@@ -9,7 +9,7 @@ using static Server.GlobalVariables;
 
 namespace Tests
 {
-    /// <summary>Server group 1 (core): robot settings files of Manager, the complex strings of test commands, SD-card debug rows and local database files.</summary>
+    /// <summary>Server core: robot settings files of Manager, the complex strings of test commands, SD-card debug rows and local database files.</summary>
     [LeaveManagerQuiet]
     public class ServerCoreTests
     {

@@ -8,7 +8,7 @@ using static Server.GlobalVariables;
 
 namespace Tests
 {
-    /// <summary>Server group 4: the local testing file, written by Manager through ExcelAPI as .xlsx and read back.</summary>
+    /// <summary>Server's local testing file, written by Manager through ExcelAPI as .xlsx and read back.</summary>
     [LeaveManagerQuiet]
     public class ServerDataTests
     {

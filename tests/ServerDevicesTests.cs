@@ -8,7 +8,7 @@ using static Server.GlobalVariables;
 
 namespace Tests
 {
-    /// <summary>Server group 3: device classes and transports (USB over the WMI stand-in).</summary>
+    /// <summary>Server's device classes and transports (USB over the WMI stand-in).</summary>
     [LeaveManagerQuiet]
     public class ServerDevicesTests
     {
