@@ -326,9 +326,9 @@ namespace Server
                 byte[] incomming_packet = new byte[512];
                 byte incomming_comm_phrase = 0;
                 int incomming_packet_length = 0;
+                int message_size = 0;
                 int packet_type = 0;
                 int message_id = 0;
-                int first_data_byte = 0;
                 int indication_byte_1 = 0;
                 int indication_byte_2 = 0;
                 bool is_uart_packet_id = false;
@@ -349,9 +349,9 @@ namespace Server
                                     {
                                         incomming_packet = new byte[512]; 
                                         incomming_packet_length = 0;                                          // clear packet length parameter
-                                        packet_type = 0;                                          // clear packet type parameter
-                                        message_id = 0;                                           // clear  message id parameter
-                                        first_data_byte = 0;
+                                        message_size = 0;                                          // clear packet size parameter
+                                        packet_type = 0;                                           // clear packet type parameter
+                                        message_id = 0;
                                         indication_byte_1 = 0;                                           // clear indication byte parameter
                                         indication_byte_2 = 0;
                                         is_uart_packet_id = false;
@@ -372,7 +372,7 @@ namespace Server
                                     {
                                         incomming_comm_phrase = 2;                                           // mark phrase stage 
                                         incomming_packet_length++;                                          // fill packet length parameter
-                                        packet_type = incomming_byte;                                          // packet type
+                                        message_size = incomming_byte;                                          // packet size
                                     }
                                     break;
                                 case 4:                                                                            // get packet type
@@ -383,7 +383,7 @@ namespace Server
                                 case 5:
                                     incomming_comm_phrase = 2;                                           // mark phrase stage 
                                     incomming_packet[incomming_packet_length] = incomming_byte;                   // fill packet type byte into received packet
-                                    packet_type = GlobalFunctions.Convert_byte_array_to_ushort_value(incomming_packet,2);  // 2 bytes for packet type  
+                                    message_size = GlobalFunctions.Convert_byte_array_to_ushort_value(incomming_packet,2);  // 2 bytes for packet size  
                                     incomming_packet_length++;                                          // fill packet length parameter
                                     break;
                                 case 2:                                                                              // get message id
@@ -395,7 +395,7 @@ namespace Server
                                     {
                                         incomming_packet_length++;                                          // fill packet length parameter
                                         incomming_comm_phrase = 3;                                           // mark phrase stage 
-                                        message_id = incomming_byte;
+                                        packet_type = incomming_byte;
                                     }
                                     else // Reset instead of getting meaningless messages
                                     {
@@ -406,11 +406,11 @@ namespace Server
                                 case 3:                                                                               // get packet periodic data into packet
                                     if (incomming_packet_length < 512)                                 // in case that recvicved packet reach to its maximum
                                     {
-                                        if (first_data_byte == 0)
-                                            first_data_byte = incomming_byte;
+                                        if (message_id == 0)
+                                            message_id = incomming_byte;
                                         incomming_packet[incomming_packet_length] = incomming_byte;
                                         incomming_packet_length++;
-                                        if (incomming_packet_length == packet_type)
+                                        if (incomming_packet_length == message_size)
                                         {
                                             if (is_uart_packet_id)
                                             {
@@ -419,10 +419,10 @@ namespace Server
                                             }
                                             incomming_comm_phrase = 0;                                   // set phrase to end - last byte of packet is received
                                             incomming_packet_length = 0;
-                                            if (incomming_packet[packet_type - 1] == GlobalFunctions.Check_sum(incomming_packet, packet_type))           // end of packet - check packet
+                                            if (incomming_packet[message_size - 1] == GlobalFunctions.Check_sum(incomming_packet, message_size))           // end of packet - check packet
                                             {
                                                 lock (packet_lock)
-                                                    Analyze_incoming_communication_packet(incomming_packet, packet_type, message_id, first_data_byte, indication_byte_1, indication_byte_2); // in case that checksum success, try analyze packet
+                                                    Analyze_incoming_communication_packet(incomming_packet, message_size, packet_type, message_id, indication_byte_1, indication_byte_2); // in case that checksum success, try analyze packet
                                             }
 
                                             Communication_device.Incoming_byte_auto_reset_event.Reset();
