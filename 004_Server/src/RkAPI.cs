@@ -283,7 +283,7 @@ namespace Server
             packet_payload.Add(right_direction);
             packet_payload.Add((byte)Math.Abs(right_pwm));
             packet_payload.Add(param_stop_button_respond);
-            Robot_packet_send(Robot_prepare_packet_to_send((int)ApiMessageId.Mow_motor, 0, 0, packet_payload, 0, 0, API_MSG_TYPE_RK_TELEMETRY_DRIVE_LEFT_SPEED),5);
+            Robot_packet_send(Robot_prepare_packet_to_send((int)ApiMessageId.Mow_motor, 0, 0, packet_payload, 0, 0, GlobalVariables.API_MSG_TYPE_UART),5);
 
             // Without waiting for an acknowledge, the method always returns true.
             if (wait_for_ack) return Wait_for_acknowledge(max_waiting_time);
@@ -433,7 +433,7 @@ namespace Server
                 }
             }
 
-            Robot_packet_send(Robot_prepare_packet_to_send((int)ApiMessageId.Bit, BIT_PACKET_ID, BIT_PACKET_ID, packet_payload, 0, 0, API_MSG_TYPE_RK_TELEMETRY_DRIVE_LEFT_SPEED),5);
+            Robot_packet_send(Robot_prepare_packet_to_send((int)ApiMessageId.Bit, BIT_PACKET_ID, BIT_PACKET_ID, packet_payload, 0, 0, GlobalVariables.API_MSG_TYPE_UART),5);
 
             bool success = false;
             // Without waiting for an acknowledge, the call always reports success once the packet
@@ -448,7 +448,7 @@ namespace Server
         {
             // Uses the message id looked up by name for the robot, then waits up to
             // max_waiting_time for the acknowledge.
-            Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_api_message_id("Dummy", GlobalVariables.DeviceType.Robot), 0, 0, null, 0, 0, API_MSG_TYPE_RK_TELEMETRY_DRIVE_LEFT_SPEED),5);
+            Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_api_message_id("Dummy", GlobalVariables.DeviceType.Robot), 0, 0, null, 0, 0, GlobalVariables.API_MSG_TYPE_UART),5);
             return Wait_for_acknowledge(max_waiting_time);
         }
         //-----------------------------------------------------------------------
@@ -459,7 +459,7 @@ namespace Server
             // Drive payload order is left direction, left PWM, right direction, right PWM,
             // stop-button flag. The parameters arrive with direction and PWM in a different order.
             var packet_payload = new List<byte> { left_direction, left_pwm, right_direction, right_pwm, param_stop_button_respond };
-            Robot_packet_send(Robot_prepare_packet_to_send((int)ApiMessageId.drive_motor, 0, 0, packet_payload, 0, 0, API_MSG_TYPE_RK_TELEMETRY_DRIVE_LEFT_SPEED),5);
+            Robot_packet_send(Robot_prepare_packet_to_send((int)ApiMessageId.drive_motor, 0, 0, packet_payload, 0, 0, GlobalVariables.API_MSG_TYPE_UART),5);
             if (wait_for_ack) return Wait_for_acknowledge(max_waiting_time);
             return true;
         }
@@ -774,7 +774,7 @@ namespace Server
 
                 // Payload layout: control byte, drive direction, drive speed, then two zero bytes.
                 var packet_payload = new List<byte> { value, drive_direction, drive_speed, 0, 0 };
-                Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_api_message_id("remote_control", GlobalVariables.DeviceType.Robot), 0, 0, packet_payload, 0, 0, API_MSG_TYPE_RK_TELEMETRY_DRIVE_LEFT_SPEED),10);
+                Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_api_message_id("remote_control", GlobalVariables.DeviceType.Robot), 0, 0, packet_payload, 0, 0, GlobalVariables.API_MSG_TYPE_UART),10);
                 Remote_control_safety_counter++;
 
                 // Wraps the safety counter after 14, so its values run 0 to 14 and then repeat.

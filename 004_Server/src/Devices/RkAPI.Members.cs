@@ -10,10 +10,6 @@ namespace Server
     /// </summary>
     public partial class RkAPI
     {
-        // DRIVE_LEFT_SPEED, named after an RK telemetry field, is reused by the commands as the UART
-        // packet type (30, as RobotAPI sends).
-        private const byte API_MSG_TYPE_RK_TELEMETRY_DRIVE_LEFT_SPEED = 30;
-
         public enum BitType { Normal = 1, Failure = 2, Final_test = 3 }
         public enum RobotCalibration { calibrate_wire = 1, calibrate_bumper = 2, calibrate_tilt = 3 }
         public enum TelemetryIndex { battery_voltage, battery_state, mainboard_temperature, software_version_test_id }
