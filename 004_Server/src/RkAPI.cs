@@ -570,7 +570,7 @@ namespace Server
                 var time_robot = GlobalFunctions.Get_eeprom_value_by_id((int)EepromParameterId.ROBOT_RK_EEPROM_PARAMETER_ID_RUN_TIME_LOG_TIME + i, GlobalVariables.Eeprom_param_values, false);
                 var battery_base_voltage = GlobalFunctions.Get_eeprom_value_by_id((int)EepromParameterId.ROBOT_RK_EEPROM_PARAMETER_ID_RUN_TIME_LOG_BATTERY_VOLTAGE + i, GlobalVariables.Eeprom_param_values, false);
                 // The value stored under the operation-time id is shown as a time in column 5.
-                var reason_to_stop = GlobalFunctions.Get_eeprom_value_by_id((int)EepromParameterId.ROBOT_RK_EEPROM_PARAMETER_ID_RUN_TIME_LOG_OPERATION_TIME + i, GlobalVariables.Eeprom_param_values, false);
+                var operation_time_minutes = GlobalFunctions.Get_eeprom_value_by_id((int)EepromParameterId.ROBOT_RK_EEPROM_PARAMETER_ID_RUN_TIME_LOG_OPERATION_TIME + i, GlobalVariables.Eeprom_param_values, false);
 
                 if (date_robot != -1)
                 {
@@ -579,7 +579,7 @@ namespace Server
                     row_run_time_log[2] = PCB_Days_counter != -1 ? PCB_Days_counter.ToString() : "Not Set";
                     row_run_time_log[3] = time_robot != 65535 ? GlobalFunctions.Convert_time_minutes_robot_to_pc(time_robot) : "Not Set";
                     row_run_time_log[4] = battery_base_voltage != 65535 ? battery_base_voltage.ToString() : "Not Set";
-                    row_run_time_log[5] = reason_to_stop != 65535 ? GlobalFunctions.Convert_time_minutes_robot_to_pc(reason_to_stop) : "Not Set";
+                    row_run_time_log[5] = operation_time_minutes != 65535 ? GlobalFunctions.Convert_time_minutes_robot_to_pc(operation_time_minutes) : "Not Set";
 
                     table_run_time_log.Rows.Add(row_run_time_log);
                 }
