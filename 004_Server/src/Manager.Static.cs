@@ -291,7 +291,7 @@ namespace Server
                 }),
                 new System.Action<object, System.Net.DownloadProgressChangedEventArgs>((o, e) => //Progess change action
                 {
-                    Publish(new UpdateProgressBarEvent(GlobalVariables.ProcesState.in_process, e.ProgressPercentage, newVersionArgs.Version.ToString().ToString()));
+                    Publish(new UpdateProgressBarEvent(GlobalVariables.ProcesState.in_process, e.ProgressPercentage, newVersionArgs.Version.ToString()));
                 })
                 );
         }

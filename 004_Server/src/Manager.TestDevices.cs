@@ -166,7 +166,7 @@ namespace Server
             // The length byte counts the checksum that is about to be appended. Example: 3
             // parameter bytes give 9 bytes so far, so the length is 10. Because it is a single
             // byte, frames longer than 255 bytes wrap.
-            packet[1] = (byte)((byte)(packet.Count() + 1));
+            packet[1] = (byte)(packet.Count() + 1);
             packet.Add(GlobalFunctions.Check_sum(packet.ToArray(), packet[1]));
 
             // The event is reset before sending so that a reply left over from an earlier message

@@ -49,7 +49,7 @@ namespace Server
 
             // Without a version table nothing can be matched, so the result reports an error with
             // no update.
-            if (GlobalVariables.Software_version_table is null || GlobalVariables.Software_version_table.Count == (int)0)
+            if (GlobalVariables.Software_version_table is null || GlobalVariables.Software_version_table.Count == 0)
                 return new SoftwareUpdatesEvent(true, false, "there is no Connection to the sql server or local DB", "");
 
             /* If no connection. */
