@@ -428,9 +428,7 @@ namespace Server
             if (Docking_station_api == null)
                 return false;
 
-            bool success = Docking_station_api.Set_signal_type(wires_signal);
-
-            return success;
+            return Docking_station_api.Set_signal_type(wires_signal);
         }
 
         /// <summary>
@@ -442,9 +440,7 @@ namespace Server
             if (Ate_api == null)
                 return false;
 
-            bool success = Ate_api.Ate_config_garden(garden_type, garden_length, wire_thicknes, open);
-
-            return success;
+            return Ate_api.Ate_config_garden(garden_type, garden_length, wire_thicknes, open);
         }
 
         /// <summary>

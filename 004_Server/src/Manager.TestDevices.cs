@@ -384,14 +384,12 @@ namespace Server
         /// </summary>
         private static string Get_valid_sql_row_value(object value)
         {
-            string valid_value = string.Empty;
             if (value == null || value.ToString() == string.Empty)
                 return "NULL";
             string text = value.ToString();
             if (text.StartsWith("'")) text = text.Substring(1);
             if (text.EndsWith("'")) text = text.Substring(0, text.Length - 1);
-            valid_value = "'" + text.Replace("'", "''") + "'";
-            return valid_value;
+            return "'" + text.Replace("'", "''") + "'";
 
         }
 

@@ -468,14 +468,12 @@ namespace Server
         {
             // Always returns a new, empty info object. Send_lawn_options_info always reports
             // success without sending anything.
-            GlobalVariables.LawnOptionsAlternativeInfo lawn_options_alternative_info = new GlobalVariables.LawnOptionsAlternativeInfo();
-            return lawn_options_alternative_info;
+            return new GlobalVariables.LawnOptionsAlternativeInfo();
 
         }
         public override bool Send_lawn_options_info(GlobalVariables.LawnOptionsAlternativeInfo lawn_options_alternative_info)
         {
-            Boolean success = true;
-            return success;
+            return true;
         }
 
         //------------------------------------------------------------

@@ -1542,8 +1542,7 @@ namespace Server
 
                 if (wait_for_ack)
             {
-                bool did_receive_answer=Wait_for_acknowledge(max_waiting_time);
-                return did_receive_answer;
+                return Wait_for_acknowledge(max_waiting_time);
             }
             else
             {
@@ -1972,8 +1971,7 @@ namespace Server
             Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_api_message_id("Automatic_operation", GlobalVariables.DeviceType.Robot), 0, 0, parameters, 0, 0, 30), 5);
             if (wait_for_ack)
             {
-                bool did_receive_answear = Wait_for_acknowledge(max_waiting_time);
-                return did_receive_answear;
+                return Wait_for_acknowledge(max_waiting_time);
             }
             else
                 return true;

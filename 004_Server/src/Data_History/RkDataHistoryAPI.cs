@@ -130,8 +130,7 @@ namespace Server.Data_History
 
         private TimeSpan Get_time_duration_from_short_value(short time_count)
         {
-            TimeSpan ts = new TimeSpan(0, 0, time_count);
-            return ts;
+            return new TimeSpan(0, 0, time_count);
         }
         private DateTime Get_date_time_from_short_value(short time_count, int year = 1, int month = 1, int day = 1)
         {

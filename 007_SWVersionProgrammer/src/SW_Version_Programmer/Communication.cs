@@ -94,8 +94,7 @@ namespace SW_Version_Programmer
 
 				// Any earlier port is closed and replaced, so reconnecting does not leave two
 				// ports feeding the same buffers.
-				bool result = m_com_port.Open(false);
-				return result;
+				return m_com_port.Open(false);
 			}
 			catch (Exception e)
 			{
