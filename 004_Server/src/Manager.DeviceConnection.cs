@@ -675,7 +675,7 @@ namespace Server
                     Settings.Default.Last_used_com_ports.Remove(com_port);
                     Settings.Default.Last_used_com_ports.Insert(0, com_port);
                 }
-                else if (Settings.Default.Last_used_com_ports.Count == 5)
+                else if (Settings.Default.Last_used_com_ports.Count == MAX_PORTS_SETTING_TO_SAVE)
                 {
                     Settings.Default.Last_used_com_ports.Insert(0, com_port);
                     Settings.Default.Last_used_com_ports.RemoveAt(Settings.Default.Last_used_com_ports.Count - 1);

@@ -136,7 +136,7 @@ namespace Server
                     if (row["Debug Group Name"] != DBNull.Value)
                         debug_info.Debug_gruop_name = row["Debug Group Name"].ToString();
 
-                    for (int i = 1; i <= 150; i++)
+                    for (int i = 1; i <= DEBUG_MAX_PARAM; i++)
                     {
                         if (row["Param " + i] != DBNull.Value)
                         {

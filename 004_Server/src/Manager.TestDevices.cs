@@ -156,9 +156,9 @@ namespace Server
         public static bool Device_send_api_message(GlobalVariables.TestDeviceType device, int api_message_id, List<byte> parameters, bool wait_for_ack = false, int max_waiting_time = SHORT_TIME_FOR_ROBOT_RESPONSE)
         {
             List<byte> packet = new List<byte>();
-            packet.Add(0xAA);
+            packet.Add(GlobalVariables.API_MSG_PREAMBLE);
             packet.Add(0);
-            packet.Add(30);
+            packet.Add(GlobalVariables.API_MSG_TYPE_UART);
             packet.Add((byte)api_message_id);
             packet.Add(0);
             packet.Add(0);

@@ -557,7 +557,7 @@ namespace Server
             DataTable table_run_time_log = null;
             table_run_time_log = GlobalFunctions.Get_table_with_columns(Battery_run_time_log_table_columns);
             int num_of_loges = 0;
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < BATTERY_RUN_TIME_HISTORY_SIZE; i++)
             {
                 DataRow row_run_time_log = table_run_time_log.NewRow();
                 var date_robot = GlobalFunctions.Get_eeprom_value_by_id((int)EepromParameterId.ROBOT_RK_EEPROM_PARAMETER_ID_RUN_TIME_LOG_DAYS_COUNTER + i, GlobalVariables.Eeprom_param_values, false);
@@ -591,7 +591,7 @@ namespace Server
             table_run_time_log = dv.ToTable();
 
             // Pads to exactly 10 rows, then numbers them from 1.
-            for (int i = 0; i < 10 - num_of_loges; i++)
+            for (int i = 0; i < BATTERY_RUN_TIME_HISTORY_SIZE - num_of_loges; i++)
             {
                 DataRow row_run_time_log = table_run_time_log.NewRow();
                 row_run_time_log[1] = "Not Set";
@@ -634,7 +634,7 @@ namespace Server
         {
             // Clears all ten run-time slots, including the second days counter at offset +10. The
             // values match the unset checks in Get_battery_run_time_log_table.
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < BATTERY_RUN_TIME_HISTORY_SIZE; i++)
             {
                 Update_eeprom((int)EepromParameterId.ROBOT_RK_EEPROM_PARAMETER_ID_RUN_TIME_LOG_DAYS_COUNTER + i, -1);
                 Update_eeprom((int)EepromParameterId.ROBOT_RK_EEPROM_PARAMETER_ID_RUN_TIME_LOG_TIME + i, 0xffff);

@@ -341,11 +341,11 @@ namespace Server
                         while (Communication_device.Receive_buffer_cyclic_index != last_read_index)      // run all time while there is unread bytes in buffer
                         {
                             incomming_byte = Communication_device.Incomming_buffer[last_read_index];        // read byte from buffer
-                            last_read_index = (last_read_index + 1) % 1024;             // promote read index of buffer
+                            last_read_index = (last_read_index + 1) % CommunicationType.COM_INCOMING_BUFFER_BYTES_NUMBER_MAX;             // promote read index of buffer
                             switch (incomming_comm_phrase)                                                    // detect phrase state
                             {
                                 case 0:                                                                              // still not find packet start byte
-                                    if (incomming_byte == 0xAA)                                                     // start new phrase (get packet header byte 1)
+                                    if (incomming_byte == GlobalVariables.API_MSG_PREAMBLE)                                                     // start new phrase (get packet header byte 1)
                                     {
                                         incomming_packet = new byte[512]; 
                                         incomming_packet_length = 0;                                          // clear packet length parameter
@@ -696,8 +696,8 @@ namespace Server
             {
                 switch (packet_type)
                 {
-                    case 9:  // debug ascii
-                    case 10: // debug bytes
+                    case GlobalVariables.API_MSG_TYPE_DEBUG_STR:  // debug ascii
+                    case GlobalVariables.API_MSG_TYPE_DEBUG_DATA: // debug bytes
                         if (Manager.Get_robot_debug_enable())
                         {
                             Analyze_incoming_communication_packet_debug(incoming_packet);
@@ -705,13 +705,13 @@ namespace Server
 
                         break;
 
-                    case 32: // ble
+                    case GlobalVariables.API_MSG_TYPE_BLUETOOTH: // ble
 
                         ble_connection_type.Set();
                         break;
 
-                    case 30: // uart
-                    case 31:
+                    case GlobalVariables.API_MSG_TYPE_UART: // uart
+                    case GlobalVariables.API_MSG_TYPE_MOBILE_APPLICATION:
 
                         uart_connection_type.Set();
 
@@ -1389,7 +1389,7 @@ namespace Server
         /// <param name="parameter_id"></param>
         /// <param name="bitmap"></param>
         /// <param name="uart_type_id"></param>
-        public virtual byte[] Robot_prepare_packet_to_send(int message_id, byte packet_id1 = 0, byte packet_id2 = 0, System.Collections.Generic.List<byte> parameters = null, int parameter_id = 0, byte bitmap = 0, byte uart_type_id = 30)
+        public virtual byte[] Robot_prepare_packet_to_send(int message_id, byte packet_id1 = 0, byte packet_id2 = 0, System.Collections.Generic.List<byte> parameters = null, int parameter_id = 0, byte bitmap = 0, byte uart_type_id = GlobalVariables.API_MSG_TYPE_UART)
         {
             System.Collections.Generic.List<byte> outgoing_packet;
             if (packet_id1 == 0 && packet_id2 == 0 && message_id != 22 && message_id != 15 && message_id != 3)
@@ -1403,7 +1403,7 @@ namespace Server
                 packet_id2 = Packet_id_2;
             }
             outgoing_packet = new System.Collections.Generic.List<byte>();
-            outgoing_packet.Add(170);
+            outgoing_packet.Add(GlobalVariables.API_MSG_PREAMBLE);
             outgoing_packet.Add(0);
             outgoing_packet.Add(uart_type_id);
             outgoing_packet.Add((byte)message_id);
