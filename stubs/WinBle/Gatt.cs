@@ -88,7 +88,6 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
                     try { rx.Notify(bytes.Take(port.Read(bytes, 0, bytes.Length)).ToArray()); }
                     catch (TimeoutException) { }
                     catch (Exception) when (!port.IsOpen) { }
-                    catch (Exception) { Thread.Sleep(200); }   // its far end is gone: the host gets no unhandled exception
                 }
             }) { IsBackground = true };
             reader.Start();
