@@ -70,6 +70,11 @@ namespace Tests
 
             Assert.Equal(new[] { 16, 16, 8 }, chunks.Select(c => c.Length));
             Assert.Equal(message, chunks.SelectMany(c => c));
+
+            // Out of range, the first packet fails every try: no later packet goes out, and Write says so.
+            File.WriteAllText(Environment.GetEnvironmentVariable("BLE_DATA"), "[]");
+            Assert.False(api.Write(message));
+            Assert.Equal(3, chunks.Count);
             api.Disconnect();
         }
 

@@ -50,6 +50,8 @@ namespace Tests
                 row["Param 204"] = (short)8830;     // charge day; start and ready in minutes from Sunday
                 row["Param 211"] = (short)1500;
                 row["Param 97"] = (short)1620;
+                row["Param 1"] = (short)8;          // bit 3: an automatic start
+                row["Param 61"] = (short)0;         // not from the base
                 table.Rows.Add(row);
             }
 
@@ -58,6 +60,7 @@ namespace Tests
             RkDataHistoryAPI.OperationInfo operation = Assert.Single(operations);
             Assert.Equal(1234, operation.General.Operation_id);
             Assert.Equal(RobotOperationStatus.Return_to_base, operation.General.Operation_status);
+            Assert.Equal(RobotOperationStartMode.Auto_from_lawn, operation.Operation_start.Start_mode);
             var report = new RkDataHistoryAPI.OperationsReport(operation);
             Assert.Equal("RK123", report.Robot_serial_number);
             Assert.Equal(3, report.Robot_model);

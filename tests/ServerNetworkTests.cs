@@ -111,7 +111,10 @@ namespace Tests
             Directory.CreateDirectory(ble);
             File.WriteAllText(Path.Combine(ble, "ble_firmware.bin"), "ble firmware");
             ZipFile.CreateFromDirectory(ble, Path.Combine(common, "Robotools Ble V2.zip"));
-            foreach (string old in new[] { "Test Images/arm.png", "Robotools Ble V2.zip", "Robotools Ble/ble_firmware.bin" })
+            // web.config is never taken; the root files listed after it still are.
+            File.WriteAllText(Path.Combine(common, "web.config"), "<configuration/>");
+            File.WriteAllText(Path.Combine(common, "welcome.txt"), "welcome");
+            foreach (string old in new[] { "Test Images/arm.png", "Robotools Ble V2.zip", "Robotools Ble/ble_firmware.bin", "welcome.txt" })
                 File.Delete(Path.Combine(DirectoryHelper.ProgramDataPath, old));
 
             File.WriteAllText(Path.Combine(root, "sql.txt"), "");
@@ -122,12 +125,13 @@ namespace Tests
                 Assert.Equal($"http://localhost:{http.Port}/rt/CommonData/", Manager.Http_server_folder_path);
                 typeof(Manager).GetMethod("Check_for_new_files_to_download", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { ClientType.Robotools });
 
-                Assert.Equal(2, Manager.Remote_server_files_to_download.Count);
+                Assert.Equal(3, Manager.Remote_server_files_to_download.Count);
                 // As the background thread's download state does, one file after the other.
                 foreach (var file in Manager.Remote_server_files_to_download)
                     await Manager.File_download_http(file.Key, file.Value);
             }
             Assert.Equal("arm picture", File.ReadAllText(Path.Combine(DirectoryHelper.ProgramDataPath, "Test Images", "arm.png")));
+            Assert.Equal("welcome", File.ReadAllText(Path.Combine(DirectoryHelper.ProgramDataPath, "welcome.txt")));
             Assert.True(Manager.Extract_ble_zip());
             Assert.Equal("ble firmware", File.ReadAllText(Path.Combine(DirectoryHelper.ProgramDataPath, "Robotools Ble", "ble_firmware.bin")));
             // A second extraction finds the files there: it fails and says so.

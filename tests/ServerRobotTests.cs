@@ -240,6 +240,9 @@ namespace Tests
                 Assert.Same(line, Manager.Debug_selection_data_to_save.Single());
                 Manager.Add_debug_row_to_excel(Manager.Debug_selection_data_to_save[0]);   // as the background thread does
                 Manager.Debug_selection_data_to_save.Clear();
+                // A line of the same time, its time stamp read into a string of its own, joins the same selection row.
+                Manager.Add_debug_row_to_excel(new DebugInfoType { Debug_name = "Turn", Debug_row_number = 1, Time_stamp = string.Concat("10:00:", "00:00"),
+                    Debug_data = new System.Collections.Generic.List<DebugInfoType.DebugParametersType> { new DebugInfoType.DebugParametersType { Name = "angle", Value = "5", Show_param = true } } });
 
                 Manager.Save_debug_file(robot.Folder, "debug", true);
                 Assert.False(Manager.Get_robot_debug_enable());
@@ -249,6 +252,9 @@ namespace Tests
                 Assert.DoesNotContain("hello", filtered);
                 var sheet = new ExcelAPI().Get_sheet_data_to_data_table(Path.Combine(robot.Folder, "debug.xlsx"), "Drive_1");
                 Assert.Equal("20", sheet.Rows[0]["speed"]);
+                var selection = new ExcelAPI().Get_sheet_data_to_data_table(Path.Combine(robot.Folder, "debug.xlsx"), "User Selection");
+                var at_ten = Assert.Single(selection.Rows.Cast<System.Data.DataRow>(), row => (string)row["Time Stamp"] == "10:00:00:00");
+                Assert.Equal(("20", "5"), ((string)at_ten["speed"], (string)at_ten["angle"]));
             }
         }
 
@@ -282,6 +288,7 @@ namespace Tests
                 Run.Quiet_manager();
 
                 Assert.True(Manager.Get_robot_eeprom_parameters());
+                Assert.True(Manager.Get_robot_eeprom_parameters(false, 100, 120));   // a range from parameter 100 on
                 var logs = Published<Server.Events.OperationLogResponseEvent>(Manager.Get_operation_log_data);
                 Assert.Equal("01/01/2026", logs.Operation_events_log_table.Rows[0]["date"]);
                 Assert.Equal("24", logs.Operation_events_log_table.Rows[0]["battery_base_voltage"]);

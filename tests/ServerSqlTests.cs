@@ -110,6 +110,7 @@ INSERT INTO [SW_ROBOT_OPERATION_DATA].[dbo].[Robot Operation Data Per Robot Type
             Manager.Check_network_connection().Wait();
             Test test = Test_list.Single(t => t.Test_id == 1);
             test.Test_name = "Motors again";
+            test.Show_in_calibrations = true;
             Manager.Insert_new_test(new List<Test> { test }, 1, 0);
 
             StoredProcedureEvent stored = Last<StoredProcedureEvent>();
@@ -119,6 +120,7 @@ INSERT INTO [SW_ROBOT_OPERATION_DATA].[dbo].[Robot Operation Data Per Robot Type
             Manager.Check_network_connection().Wait();
             Test copy = Test_list.Single(t => t.Test_id == 2);
             Assert.Equal(("Motors again", TimeSpan.FromMinutes(5)), (copy.Test_name, copy.Required_time));
+            Assert.Equal((true, false), (copy.Show_in_calibrations, copy.Show_in_bit_calibration));
             Assert.Equal(new[] { "Left motor", "Right motor" }, copy.Test_commands.Select(c => c.Command_name));
             Assert.Equal(("Robot", "Current"), (copy.Test_commands[0].Device_name, copy.Test_commands[0].Test_param_list.Single().Result_name));
             Assert.Equal(new[] { 12, 13 }, copy.Test_commands.Select(c => c.Test_command_id));   // numbered after the stored 10, 11 and 20

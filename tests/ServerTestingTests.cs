@@ -182,6 +182,18 @@ namespace Tests
             Manager.Bit_time_out_reached = false;
             Testing.Diagnostic_bit_result_handler(new BIT { Is_smart_test = false, Test_pass = false });
             Assert.False(Testing.Bit_test_pass);
+            // The error bits name the messages by their IDs, whatever their order in the list.
+            var bit = new BIT { Error_messages = new List<IDMessage> { new IDMessage(1, "Left wheel"), new IDMessage(0, "Right wheel") } };
+            Assert.Equal(new[] { "Left wheel" }, Manager.Get_bit_error_ids(bit, 2).Select(error => error.Message));
+        }
+
+        [Fact]
+        public void A_trial_whose_results_the_erp_does_not_take_does_not_pass()
+        {
+            // No ERP at its address: the reply to the results holds no answer.
+            var serial = Command(1, DeviceType.Robot, CommandFunctions.Production_procedures, (int)ProductionProceduresType.Input, -1, new TestCommandParam { Result_name = "Serial" });
+            Test trial = new Test { Test_id = 920, Test_name = "Trial", Test_mode = TestMode.Trial, Update_ERP = true, Save_to_db = false, Test_commands = new List<TestCommand> { serial } };
+            Assert.Equal(TestState.Finish_Fail, Run_test(trial).Test_state);
         }
 
         [Fact]

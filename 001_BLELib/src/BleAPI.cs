@@ -64,6 +64,7 @@ namespace BLELib
         protected ManualResetEvent _connected = new ManualResetEvent(false);
         protected ManualResetEvent _disconnected = new ManualResetEvent(false);
         protected ManualResetEvent _writeFinished = new ManualResetEvent(false);
+        protected volatile bool _writeFailed = false;
         protected byte[] _readData = null;
         protected readonly object _readLock = new Object();
         protected volatile bool _writeEnabled = false;
@@ -404,19 +405,20 @@ namespace BLELib
         }
         /// <summary>
         /// Synchronized locks on this instance, so at most one Write runs at a time, and it blocks
-        /// the caller until every chunk has been tried.
+        /// the caller until every chunk is sent or one has failed; it returns false on a failure.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
         public bool Write(byte[] data)
         {
             this._writeFinished.Reset();
             finish_write = false;
+            _writeFailed = false;
             Thread thread = new Thread(async () => { await WriteAsync(data); });
 
             thread.Start();
             _writeFinished.WaitOne();
             thread.Join();
-            return true;
+            return !_writeFailed;
         }
 
         /// <summary>
@@ -426,8 +428,8 @@ namespace BLELib
         protected async Task WriteAsync(byte[] data)
         {
             int remained = data.Length;
-            // Continues until data not fully written
-            while (remained > 0)
+            // Continues until data not fully written, or a chunk could not be sent
+            while (remained > 0 && !_writeFailed)
             {
                 // Computes length of write
                 int len = Math.Min(this.max_size_packet, remained);
@@ -441,8 +443,8 @@ namespace BLELib
                 DataWriter writer = new DataWriter();
                 writer.WriteBytes(region);
                 IBuffer buffer = writer.DetachBuffer();
-                // Each chunk gets up to MAX_WRITE_RETRY (4) tries. A chunk that fails all four is
-                // skipped and the next one is sent, so Write still returns true.
+                // Each chunk gets up to MAX_WRITE_RETRY (4) tries. A chunk that fails all four ends
+                // the write, so no later chunk is sent and Write returns false.
                 int write_cnt = MAX_WRITE_RETRY;
                 while (write_cnt > 0)
                 {
@@ -460,11 +462,13 @@ namespace BLELib
                                 break;
                             }
                             write_cnt--;
+                            if (write_cnt == 0)
+                                _writeFailed = true;
                         }
                         else
                         {
-                            // No tx characteristic means nothing can be sent, so each remaining
-                            // chunk is passed over without a write.
+                            // No tx characteristic means nothing can be sent, so the write fails.
+                            _writeFailed = true;
                             break;
                         }
                     }
@@ -473,8 +477,8 @@ namespace BLELib
                         Console.WriteLine(ex.Message);
                         Connected = false;
                         finish_write = true;
-                        // An exception ends the retries for this chunk only; the outer loop still
-                        // walks through the chunks that remain.
+                        // An exception ends the write; the chunks that remain are not sent.
+                        _writeFailed = true;
                         break;
                     }
                 }

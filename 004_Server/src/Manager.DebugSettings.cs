@@ -465,7 +465,7 @@ namespace Server
                     if (param.Show_param)
                     {
                         /*check if timestamp exist in last row of data table*/
-                        if (Debug_user_selection_table.Rows.Count == 0 || (Debug_user_selection_table.Rows[Debug_user_selection_table.Rows.Count - 1]["Time Stamp"]) != debug_info_type.Time_stamp)
+                        if (Debug_user_selection_table.Rows.Count == 0 || (Debug_user_selection_table.Rows[Debug_user_selection_table.Rows.Count - 1]["Time Stamp"]).ToString() != debug_info_type.Time_stamp)
                         {
                             Debug_user_selection_table.Rows.Add();
                             ((DataRow)(Debug_user_selection_table.Rows[Debug_user_selection_table.Rows.Count - 1]))["Time Stamp"] = debug_info_type.Time_stamp;
@@ -574,8 +574,8 @@ namespace Server
                 else
                 {
                     // Matches without a "T" are joined with the line that follows them in the
-                    // file, using the position recorded in indexes.
-                    lines_with_stop_oper[i] = Path.GetFileName(file_path) + " " + lines_with_stop_oper[i] + lines[indexes[i] + 1];
+                    // file, using the position recorded in indexes; the file's last line has none.
+                    lines_with_stop_oper[i] = Path.GetFileName(file_path) + " " + lines_with_stop_oper[i] + (indexes[i] + 1 < lines.Length ? lines[indexes[i] + 1] : "");
                 }
             }
 

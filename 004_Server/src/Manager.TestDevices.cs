@@ -419,13 +419,13 @@ namespace Server
                 for (int error_index = 0; error_index < bit.Error_messages.Count; error_index++)
                 {
                     // Example: error_number 5 has bits 0 and 2 set, so IDs 0 and 2 are checked.
-                    // The entry added is the one at list position error_index.
+                    // The entry added is the one whose ID is error_index.
                     long result = (long)error_number & mask;
                     if (result != 0)
                     { 
                         var foundValue = bit.Error_messages.Find(error => error.ID == error_index);
                         if (foundValue != null)
-                            errors.Add(bit.Error_messages[error_index]);
+                            errors.Add(foundValue);
                     }
                     mask <<= 1;
                 }
@@ -698,7 +698,7 @@ namespace Server
                         if (local_file_info.Name == "web.config")
                         {
                             //To skip updating web.config file which may cause for app pool restart which if we have hot start of the app this will cause cd to loop for closing app
-                            break;
+                            continue;
                         }
                         if (!Is_inside_application_folder(Application_local_folder_path + file.Path.Replace('/', '\\')))
                             continue;

@@ -344,7 +344,7 @@ namespace Server
                         test_table_row["IsTest"] = test.Show_in_tests;
                         test_table_row["IsCalibration"] = test.Show_in_calibrations;
                         test_table_row["IsBITTests"] = test.Show_in_bit_test;
-                        test_table_row["IsBITCalibration"] = test.Show_in_calibrations;
+                        test_table_row["IsBITCalibration"] = test.Show_in_bit_calibration;
                         test_table_row["IndicationID"] = test.Indication_id;
                         test_table_row["TestDescription"] = test.Test_description;
                         test_table_row["WhenToRun"] = test.When_to_run;

@@ -655,9 +655,9 @@ namespace Server
             // the retry budget is spent. Example: first 0, total 100 means 101 params are needed.
             while (number_of_params_received < number_of_params_to_receive - first_param_index + 1 && retry != 0) // get robot params 
             {
-                // Requests go out in chunks of at most 35 params, capped at the total. Example:
-                // with 80 received out of 100, the next chunk runs up to 100, not 115.
-                short last_param_sent = (short)(Math.Min(number_of_params_received + 35, number_of_params_to_receive));
+                // Requests go out in chunks of at most 35 params past the start, capped at the total.
+                // Example: with 80 received out of 100 from 0, the next chunk runs up to 100, not 115.
+                short last_param_sent = (short)(Math.Min(first_param_index + number_of_params_received + 35, number_of_params_to_receive));
                 Robot_api.Robot_get_eeprom_params(get_eeprom_params_id,
                                                   (short)(first_param_index + number_of_params_received),
                                                   last_param_sent, get_default_params, false, SHORT_TIME_FOR_ROBOT_RESPONSE);
@@ -672,7 +672,7 @@ namespace Server
                     // A short reply (fewer values than asked for) uses up a retry, but the values
                     // that did arrive are still stored and counted below. Progress continues from
                     // the new offset.
-                    if (len < last_param_sent - number_of_params_received)
+                    if (len < last_param_sent - first_param_index - number_of_params_received)
                     {
                         retry--;
                     }

@@ -765,10 +765,10 @@ namespace Server
 
                 value |= (byte)(mow_enable_int << 1);//bit 1 - Mowing control
                 value |= (byte)(mode << 2);//bit 2-1 - Remote control mode. 0 -> none, 1 -> by heading, 2 -> by nitchin, 3 -> by auto
-                // The rolling safety counter fills the bits from bit 3 up. It stays within 0 to
-                // 14, so the largest shifted value is 14 << 3 = 112, which fits in the byte beside
-                // the mode and mow bits.
-                value |= (byte)(Remote_control_safety_counter << 3);
+                // The rolling safety counter fills the bits from bit 4 up, above the two mode bits.
+                // It stays within 0 to 14, so the largest shifted value is 14 << 4 = 224, which
+                // fits in the byte beside the mode and mow bits.
+                value |= (byte)(Remote_control_safety_counter << 4);
 
                 // Payload layout: control byte, drive direction, drive speed, then two zero bytes.
                 var packet_payload = new List<byte> { value, drive_direction, drive_speed, 0, 0 };

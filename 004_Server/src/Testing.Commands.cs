@@ -462,10 +462,11 @@ namespace Server
                                             // back.
                                             if (Software_updates_event != null)
                                                 Get_response = true;
-                                            // On a failed check, Get_response remains true from
-                                            // above and Programming_result stays empty.
+                                            // A failed check fails the step, and Programming_result
+                                            // stays empty.
                                             if (Software_updates_event.Check_Fail == true)
                                             {
+                                                Get_response = false;
                                             }
                                             else if (Software_updates_event.Have_update == true)
                                             {
@@ -478,8 +479,7 @@ namespace Server
                                                 await Manager.Wait_for_robot_response(false, 60000);
                                                 Manager.Robot_enable_periodic_communication(false, 0);
 
-                                                if (Programming_result != null && Programming_result.Count() > 0)
-                                                    Get_response = true;
+                                                Get_response = Programming_result != null && Programming_result.Count() > 0;
                                             }
                                             else
                                             {

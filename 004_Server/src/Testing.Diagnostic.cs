@@ -161,7 +161,7 @@ namespace Server
 
         /// <summary>
         /// Stops the step timer and saves the results, then either starts another loop or shows the
-        /// end message to the operator. Exceptions are swallowed.
+        /// end message to the operator. An exception is logged and fails a test that was not cancelled.
         /// </summary>
         private async static Task Finish_diagnostic_test(GlobalVariables.TestState test_state)
         {
@@ -253,8 +253,12 @@ namespace Server
                 }
                 #endregion
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // A finish that could not save or report its results does not pass.
+                Manager.Catch_exception(ex);
+                if (Current_test.Test_state != GlobalVariables.TestState.Canceled)
+                    Current_test.Test_state = GlobalVariables.TestState.Finish_Fail;
             }
         }
 

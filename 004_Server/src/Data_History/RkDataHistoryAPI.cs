@@ -1235,7 +1235,7 @@ namespace Server.Data_History
                         if (Operation_info.Operation_start.Start_from_base == true)
                             Operation_info.Operation_start.Start_mode = RobotOperationStartMode.Auto_from_base;
                         else
-                            Operation_info.Operation_start.Start_mode = RobotOperationStartMode.Auto_from_base;
+                            Operation_info.Operation_start.Start_mode = RobotOperationStartMode.Auto_from_lawn;
                     }
                     else
                     {
