@@ -255,7 +255,6 @@ namespace Server
             }
             catch (Exception ex)
             {
-                // A finish that could not save or report its results does not pass.
                 Manager.Catch_exception(ex);
                 if (Current_test.Test_state != GlobalVariables.TestState.Canceled)
                     Current_test.Test_state = GlobalVariables.TestState.Finish_Fail;
